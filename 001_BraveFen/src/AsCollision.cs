@@ -116,7 +116,7 @@ namespace BraveFen
 		/// Ray against triangle. resultU and resultV are barycentric weights for v1 and v2. resultT
 		/// is the distance along dir measured in units of dir's length. Either winding is accepted.
 		/// </summary>
-		public static bool Line_Triangle(ref Vector3 Orig, ref Vector3 dir, ref Vector3 v0, ref Vector3 v1, ref Vector3 v2, out float resultT, out float resultU, out float resultV)
+		public static bool Line_Triangle(ref Vector3 Orig, ref Vector3 dir, ref Vector3 v0, ref Vector3 v1, ref Vector3 v2, ref float resultT, ref float resultU, ref float resultV)
 		{
 			const double epsilon = 0.001;
 
@@ -370,7 +370,7 @@ namespace BraveFen
 
 
 		//OBB		(総当たりで返すバージョン)
-		public static bool OBB_Plane(ref OBB obb, ref Vector3 planePos, ref Vector3 planeNormal, out float length)
+		public static bool OBB_Plane(ref OBB obb, ref Vector3 planePos, ref Vector3 planeNormal, ref float length)
 		{
 			length = 0.0f;
 
@@ -416,7 +416,8 @@ namespace BraveFen
 		//OBBとポリゴンの当たり判定（当たり判定が返ったら押し出す方向を求められるバージョン）
 		public static bool OBB_Triangle(ref OBB obb, ref Vector3 v0, ref Vector3 v1, ref Vector3 v2, ref Vector3 planeNormal, out float length)
 		{
-			bool result = OBB_Plane(ref obb, ref v0, ref planeNormal, out length);
+			length = 0;
+			bool result = OBB_Plane(ref obb, ref v0, ref planeNormal, ref length);
 
 			if (!result)
 			{
@@ -820,38 +821,38 @@ namespace BraveFen
 			VP0 = VP1 = VP2 = null;
 			UP0 = UP1 = UP2 = null;
 
-			float t, u, v;
+			float t = 0, u = 0, v = 0;
 
 			ver = U1 - U0;
 			// Normalizing makes t a world distance from the edge start. Because t is not limited
 			// to the edge length, a point past the edge's end can be returned.
 			ver.Normalize();
-			if (Line_Triangle(ref U0, ref ver, ref V0, ref V1, ref V2, out t, out u, out v))
+			if (Line_Triangle(ref U0, ref ver, ref V0, ref V1, ref V2, ref t, ref u, ref v))
 				VP0 = U0 + ver * t;
 
 			ver = U2 - U1;
 			ver.Normalize();
-			if (Line_Triangle(ref U1, ref ver, ref V0, ref V1, ref V2, out t, out u, out v))
+			if (Line_Triangle(ref U1, ref ver, ref V0, ref V1, ref V2, ref t, ref u, ref v))
 				VP1 = U1 + ver * t;
 
 			ver = U0 - U2;
 			ver.Normalize();
-			if (Line_Triangle(ref U2, ref ver, ref V0, ref V1, ref V2, out t, out u, out v))
+			if (Line_Triangle(ref U2, ref ver, ref V0, ref V1, ref V2, ref t, ref u, ref v))
 				VP2 = U2 + ver * t;
 
 			ver = V1 - V0;
 			ver.Normalize();
-			if (Line_Triangle(ref V0, ref ver, ref U0, ref U1, ref U2, out t, out u, out v))
+			if (Line_Triangle(ref V0, ref ver, ref U0, ref U1, ref U2, ref t, ref u, ref v))
 				UP0 = V0 + ver * t;
 
 			ver = V2 - V1;
 			ver.Normalize();
-			if (Line_Triangle(ref V1, ref ver, ref U0, ref U1, ref U2, out t, out u, out v))
+			if (Line_Triangle(ref V1, ref ver, ref U0, ref U1, ref U2, ref t, ref u, ref v))
 				UP1 = V1 + ver * t;
 
 			ver = V0 - V2;
 			ver.Normalize();
-			if (Line_Triangle(ref V2, ref ver, ref U0, ref U1, ref U2, out t, out u, out v))
+			if (Line_Triangle(ref V2, ref ver, ref U0, ref U1, ref U2, ref t, ref u, ref v))
 				UP2 = V2 + ver * t;
 		}
 
@@ -1224,7 +1225,7 @@ namespace BraveFen
 		}
 
 		//カプセルと球の当たり判定
-		public static bool Capsule_Sphere(ref Capsule a, ref Sphere b, out Vector3 aP)
+		public static bool Capsule_Sphere(ref Capsule a, ref Sphere b, ref Vector3 aP)
 		{
 			//カプセルと球の半径の和の2乗を求める
 			float bLength = (float)Math.Pow((a.radius + b.radius), 2);
@@ -1499,7 +1500,7 @@ namespace BraveFen
 
 
 			//boxのｉ番目の三角形の頂点を返す
-			public void GetTriangle(int i, out Vector3 v0, out Vector3 v1, out Vector3 v2)
+			public void GetTriangle(int i, ref Vector3 v0, ref Vector3 v1, ref Vector3 v2)
 			{
 				v0 = vertex[BOXindex[i * 3 + 0]];
 				v1 = vertex[BOXindex[i * 3 + 1]];

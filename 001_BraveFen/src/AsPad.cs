@@ -26,6 +26,27 @@ namespace BraveFen {
 		public const uint PADcancel   = PADRright;	// キャンセル
         public const uint PADback     = PADRup;
         public const uint PADnext     = PADRleft;
+        // 呼び出し側の表記による別名（どれも上のビットと同じ値）
+        public static class Buttons {
+            public const uint A = PADRdown, B = PADRright, X = PADRleft, Y = PADRup, Start = PADstart, Back = PADselect;
+            public const uint LeftShoulder = PADLB, RightShoulder = PADRB, RightThumbstick = PADRS;
+            public const uint Up = PADLup, Down = PADLdown, Left = PADLleft, Right = PADLright;
+        }
+        public static class Button {
+            public const uint A = PADRdown, B = PADRright, X = PADRleft, Y = PADRup, Start = PADstart, Back = PADselect;
+        }
+        public static class LSX {
+            public const uint LEFT = PADLleft, RIGHT = PADLright;
+        }
+        public static class LSY {
+            public const uint UP = PADLup, DOWN = PADLdown;
+        }
+        public static class key {
+            public const uint A = PADRdown, B = PADRright, X = PADRleft, Y = PADRup, Back = PADselect;
+            public const uint LeftRight = PADLleft | PADLright, UpDown = PADLup | PADLdown;
+        }
+        // CPUのパッド（index < 0）が立てるジャンプ・ダッシュ・攻撃のビット
+        public const uint KEY_CROSS = PADRdown, KEY_SQUARE = PADRleft, KEY_TRIANGLE = PADRup;
 
 		/// <summary>
 		/// Counted in Update calls: the first repeat comes 32 calls after a change, then every 4

@@ -15,8 +15,8 @@ namespace Main
             // このスレッドはハードウェアスレッド3でしか動作しません
             Thread.CurrentThread.SetProcessorAffinity(new int[] { 3 });
 
-            // Runs one job per cycle and is never exited. The main thread drives each cycle
-            // through threadStart, threadEnd and threadComplete.
+            // Runs one job per cycle until UnloadContent wakes it with no threadGamer. The main
+            // thread drives each cycle through threadStart, threadEnd and threadComplete.
             while (true)
             {
                 // メインスレッドの開始発行待ち
@@ -27,12 +27,14 @@ namespace Main
                 // The barrier makes sure threadGamer, as written by the main thread, is read fresh
                 // after the wakeup.
                 Thread.MemoryBarrier();
+                JoinPlayerBaseScreen.GamerInfo gamer = JoinPlayerBaseScreen.threadGamer;
+                if (gamer == null) break;
 
-                JoinPlayerBaseScreen.AvatarCreate(JoinPlayerBaseScreen.threadGamer);
+                JoinPlayerBaseScreen.AvatarCreate(gamer);
 
                 // The done state is written before threadEnd is signalled, so a waiter woken by
                 // threadEnd sees the finished state.
-                JoinPlayerBaseScreen.threadGamer.syncState = JoinPlayerBaseScreen.GamerInfo.STATE.done;
+                gamer.syncState = JoinPlayerBaseScreen.GamerInfo.STATE.done;
 
 
                 JoinPlayerBaseScreen.threadEnd.Set();

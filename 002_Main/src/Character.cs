@@ -84,7 +84,7 @@ namespace Main
                 name = s.gameDataList.chara[ix].GamerTag;
                 com = s.gameDataList.chara[ix].Com;
                 // algoType must follow com; ChangeComPlayer sets both in the same order.
-                algoType = !com ? AlgoType.Human : AlgoType.Com;
+                algoType = !com ? AlgoType.Player : AlgoType.Com;
 
                 point = 0;
 
@@ -173,7 +173,7 @@ namespace Main
                                             // index must stay in 0..15. The next byte is the
                                             // course-out kind (1 knock-down, 2 removal, 3 respawn
                                             // at a position).
-                                            byte p = (byte)GameMain.PacketType.CourseOut;
+                                            byte p = (byte)GameMain.PacketType.CourseOutData;
                                             p |= (byte)(index << 4);
                                             screen.packetWriter.Write(p);
                                             screen.packetWriter.Write((byte)1);
@@ -198,7 +198,7 @@ namespace Main
                                     {
                                         if (!g.IsDisposed)
                                         {
-                                            byte p = (byte)GameMain.PacketType.CourseOut;
+                                            byte p = (byte)GameMain.PacketType.CourseOutData;
                                             p |= (byte)(index << 4);
                                             screen.packetWriter.Write(p);
                                             screen.packetWriter.Write((byte)2);
@@ -227,7 +227,7 @@ namespace Main
                                     {
                                         if (!g.IsDisposed)
                                         {
-                                            byte p = (byte)GameMain.PacketType.CourseOut;
+                                            byte p = (byte)GameMain.PacketType.CourseOutData;
                                             p |= (byte)(index << 4);
                                             screen.packetWriter.Write(p);
                                             screen.packetWriter.Write((byte)3);
@@ -268,13 +268,13 @@ namespace Main
                 if (Program.game.runData.runMode == RunData.RunMode.Game)
                 {
                     // チェックポイント
-                    if (Program.game.runData.gameMode == RunData.GameMode.Rank && IsNetHost)
+                    if (Program.game.runData.gameMode == RunData.GameMode.ScoreAttack && IsNetHost)
                     {
                         // Checkpoint n starts at floor (n+1)*10. For example, with checkPointIndex
-                        // 0 the line is 10 floors times FloorSizeMax; the top of the whole floor
+                        // 0 the line is 10 floors times FloorSapalateHeightSize; the top of the whole floor
                         // list ends the range so the goal area gives no checkpoint.
-                        float cpBeginY = (checkPointIndex + 1) * 10.0f * Map.FloorSizeMax;
-                        float cpEndY = screen.map.floorListTotalSize * Map.FloorSizeMax;
+                        float cpBeginY = (checkPointIndex + 1) * 10.0f * Map.FloorSapalateHeightSize;
+                        float cpEndY = screen.map.floorListTotalSize * Map.FloorSapalateHeightSize;
                         if (pos.Y >= cpBeginY && pos.Y < cpEndY)
                         {
                             for (int cpi = 0; cpi < screen.map.checkPointState[checkPointIndex].index.Length; cpi++)
@@ -292,7 +292,7 @@ namespace Main
                                         {
                                             if (!g.IsDisposed)
                                             {
-                                                byte p = (byte)GameMain.PacketType.CheckPoint;
+                                                byte p = (byte)GameMain.PacketType.CheckPointData;
                                                 p |= (byte)(index << 4);
                                                 screen.packetWriter.Write(p);
                                                 screen.packetWriter.Write((byte)cpi);
@@ -327,7 +327,7 @@ namespace Main
                             Map.FloorType ft = screen.map.floorList[i].type;
                             if (ft == Map.FloorType.FloorGoal)
                             {
-                                t.Y = s * Map.FloorSizeMax;
+                                t.Y = s * Map.FloorSapalateHeightSize;
                                 if (pos.Y > t.Y)
                                 {
                                     // ゴールポイント獲得
@@ -368,7 +368,7 @@ namespace Main
                                                         {
                                                             if (!g.IsDisposed)
                                                             {
-                                                                byte p = (byte)GameMain.PacketType.Goal;
+                                                                byte p = (byte)GameMain.PacketType.GoalData;
                                                                 p |= (byte)(index << 4);
                                                                 screen.packetWriter.Write(p);
                                                                 screen.packetWriter.Write((byte)golptno);
@@ -387,7 +387,7 @@ namespace Main
                             // The floor index, height and size sums must move forward together
                             // each pass, or the goal height is wrong for every floor after this
                             // one.
-                            v.Y += (Map.FloorSize[(int)ft] * Map.FloorSizeMax);
+                            v.Y += (Map.FloorSize[(int)ft] * Map.FloorSapalateHeightSize);
                             s += Map.FloorSize[(int)ft];
                         }
                     }
@@ -1011,7 +1011,7 @@ namespace Main
                         // every floor block broken during the demo.
                         if (howToPlay.howToPlayTime.TotalSeconds > 26.5)
                         {
-                            pos = new Vector3(0, 0, Map.FloorSizeMax * 5);
+                            pos = new Vector3(0, 0, Map.FloorSapalateHeightSize * 5);
                             ChangeDominantArm(BraveFen.AsAvatarModel.DominantArm.Right);
                             screen.map.FloorListDataAllEnable();
                             howToPlay.howToPlayTime = TimeSpan.Zero;
@@ -1040,15 +1040,15 @@ namespace Main
                                 howToPlay.howToPlayTime = TimeSpan.Zero;
 
                                 screen.character[0].goalDone = false;
-                                screen.character[0].pos = new Vector3(0, 0, Map.FloorSizeMax * 5);
+                                screen.character[0].pos = new Vector3(0, 0, Map.FloorSapalateHeightSize * 5);
                                 screen.character[0].ChangeDominantArm(BraveFen.AsAvatarModel.DominantArm.Right);
 
                                 screen.character[1].goalDone = false;
-                                screen.character[1].pos = new Vector3(20.0f, 0, Map.FloorSizeMax * 5);
+                                screen.character[1].pos = new Vector3(20.0f, 0, Map.FloorSapalateHeightSize * 5);
                                 screen.character[1].ChangeDominantArm(BraveFen.AsAvatarModel.DominantArm.Left);
 
                                 screen.character[2].goalDone = false;
-                                screen.character[2].pos = new Vector3(-20.0f, 0, Map.FloorSizeMax * 5);
+                                screen.character[2].pos = new Vector3(-20.0f, 0, Map.FloorSapalateHeightSize * 5);
                                 screen.character[2].ChangeDominantArm(BraveFen.AsAvatarModel.DominantArm.Right);
                             }
                             break;
@@ -1065,17 +1065,17 @@ namespace Main
                                 howToPlay.howToPlayTime = TimeSpan.Zero;
 
                                 screen.character[0].goalDone = false;
-                                screen.character[0].pos = new Vector3(0, 0, Map.FloorSizeMax * 5);
+                                screen.character[0].pos = new Vector3(0, 0, Map.FloorSapalateHeightSize * 5);
                                 screen.character[0].vec = Vector3.Zero;
                                 screen.character[0].ChangeDominantArm(BraveFen.AsAvatarModel.DominantArm.Right);
 
                                 screen.character[1].goalDone = false;
-                                screen.character[1].pos = new Vector3(20.0f, 0, Map.FloorSizeMax * 5);
+                                screen.character[1].pos = new Vector3(20.0f, 0, Map.FloorSapalateHeightSize * 5);
                                 screen.character[1].vec = Vector3.Zero;
                                 screen.character[1].ChangeDominantArm(BraveFen.AsAvatarModel.DominantArm.Left);
 
                                 screen.character[2].goalDone = false;
-                                screen.character[2].pos = new Vector3(-20.0f, 0, Map.FloorSizeMax * 5);
+                                screen.character[2].pos = new Vector3(-20.0f, 0, Map.FloorSapalateHeightSize * 5);
                                 screen.character[2].vec = Vector3.Zero;
                                 screen.character[2].ChangeDominantArm(BraveFen.AsAvatarModel.DominantArm.Right);
                             }
@@ -1176,7 +1176,7 @@ namespace Main
                                 howToPlay.howToPlayTime = TimeSpan.Zero;
 
                                 screen.character[0].goalDone = false;
-                                screen.character[0].pos = new Vector3(0, 0, Map.FloorSizeMax * 5);
+                                screen.character[0].pos = new Vector3(0, 0, Map.FloorSapalateHeightSize * 5);
                                 screen.character[0].vec = Vector3.Zero;
                                 screen.character[0].ChangeState(STATE.Stand);
                                 // howToPlayEventSub goes up on every loop, so the starting
@@ -1220,14 +1220,14 @@ namespace Main
 
                                 screen.map.FloorListDataAllEnable();
                                 screen.character[0].goalDone = false;
-                                screen.character[0].pos = new Vector3(0, 0, Map.FloorSizeMax * 5);
+                                screen.character[0].pos = new Vector3(0, 0, Map.FloorSapalateHeightSize * 5);
                                 screen.character[0].vec = Vector3.Zero;
                                 screen.character[0].ChangeState(STATE.Stand);
                                 screen.character[0].ChangeDominantArm(BraveFen.AsAvatarModel.DominantArm.Right);
 
                                 screen.character[1].goalDone = false;
                                 screen.character[1].SetFlashingEnable(false, 0);
-                                screen.character[1].pos = new Vector3(0, Map.FloorSizeMax, Map.FloorSizeMax * 5);
+                                screen.character[1].pos = new Vector3(0, Map.FloorSapalateHeightSize, Map.FloorSapalateHeightSize * 5);
                                 screen.character[1].vec = Vector3.Zero;
                                 screen.character[1].ChangeState(STATE.Stand);
                                 screen.character[1].ChangeDominantArm(BraveFen.AsAvatarModel.DominantArm.Right);
@@ -1263,7 +1263,7 @@ namespace Main
                                         howToPlay.howToPlayTimeSub = TimeSpan.Zero;
 
                                         screen.character[0].goalDone = false;
-                                        screen.character[0].pos = new Vector3(-150.0f, 0, Map.FloorSizeMax * 5);
+                                        screen.character[0].pos = new Vector3(-150.0f, 0, Map.FloorSapalateHeightSize * 5);
                                         screen.character[0].vec = Vector3.Zero;
                                         screen.character[0].ChangeState(STATE.Stand);
                                         screen.character[0].ChangeDominantArm(BraveFen.AsAvatarModel.DominantArm.Right);
@@ -1297,7 +1297,7 @@ namespace Main
                                         howToPlay.howToPlayTimeSub = TimeSpan.Zero;
 
                                         screen.character[0].goalDone = false;
-                                        screen.character[0].pos = new Vector3(-200.0f, 0, Map.FloorSizeMax * 5);
+                                        screen.character[0].pos = new Vector3(-200.0f, 0, Map.FloorSapalateHeightSize * 5);
                                         screen.character[0].vec = Vector3.Zero;
                                         screen.character[0].ChangeState(STATE.Stand);
                                         screen.character[0].ChangeDominantArm(BraveFen.AsAvatarModel.DominantArm.Right);
@@ -1334,7 +1334,7 @@ namespace Main
                                         howToPlay.howToPlayTimeSub = TimeSpan.Zero;
 
                                         screen.character[0].goalDone = false;
-                                        screen.character[0].pos = new Vector3(0, 0, Map.FloorSizeMax * 5);
+                                        screen.character[0].pos = new Vector3(0, 0, Map.FloorSapalateHeightSize * 5);
                                         screen.character[0].vec = Vector3.Zero;
                                         screen.character[0].ChangeState(STATE.Stand);
                                         screen.character[0].ChangeDominantArm(BraveFen.AsAvatarModel.DominantArm.Right);
@@ -1363,7 +1363,7 @@ namespace Main
                                 break;
                             case 3:
                                 screen.character[0].goalDone = false;
-                                screen.character[0].pos = new Vector3(0, 0, Map.FloorSizeMax * 5);
+                                screen.character[0].pos = new Vector3(0, 0, Map.FloorSapalateHeightSize * 5);
                                 screen.character[0].vec = Vector3.Zero;
                                 screen.character[0].ChangeState(STATE.Stand);
                                 screen.character[0].ChangeDominantArm(BraveFen.AsAvatarModel.DominantArm.Right);
@@ -1410,7 +1410,7 @@ namespace Main
                                         howToPlay.howToPlayTimeSub = TimeSpan.Zero;
 
                                         screen.character[0].goalDone = false;
-                                        screen.character[0].pos = new Vector3(0, 0, Map.FloorSizeMax * 5);
+                                        screen.character[0].pos = new Vector3(0, 0, Map.FloorSapalateHeightSize * 5);
                                         screen.character[0].vec = Vector3.Zero;
                                         screen.character[0].ChangeState(STATE.Stand);
                                         screen.character[0].ChangeDominantArm(BraveFen.AsAvatarModel.DominantArm.Right);
@@ -1449,7 +1449,7 @@ namespace Main
                                         howToPlay.howToPlayTimeSub = TimeSpan.Zero;
 
                                         screen.character[0].goalDone = false;
-                                        screen.character[0].pos = new Vector3(0, 0, Map.FloorSizeMax * 5);
+                                        screen.character[0].pos = new Vector3(0, 0, Map.FloorSapalateHeightSize * 5);
                                         screen.character[0].vec = Vector3.Zero;
                                         screen.character[0].ChangeState(STATE.Stand);
                                         screen.character[0].ChangeDominantArm(BraveFen.AsAvatarModel.DominantArm.Right);
@@ -1465,7 +1465,7 @@ namespace Main
                                 break;
                             case 6:
                                 screen.character[0].goalDone = false;
-                                screen.character[0].pos = new Vector3(0, 0, Map.FloorSizeMax * 5);
+                                screen.character[0].pos = new Vector3(0, 0, Map.FloorSapalateHeightSize * 5);
                                 screen.character[0].vec = Vector3.Zero;
                                 screen.character[0].ChangeState(STATE.Stand);
                                 screen.character[0].ChangeDominantArm(BraveFen.AsAvatarModel.DominantArm.Right);
@@ -1884,7 +1884,7 @@ namespace Main
                 {
                     if (screen.state == GameMain.STATE.Run || screen.state == GameMain.STATE.Goal)
                     {
-                        if (algoType == AlgoType.Human)
+                        if (algoType == AlgoType.Player)
                         {
                             if (screen.IsActive)
                             {
@@ -1903,7 +1903,7 @@ namespace Main
                 {
                     if (screen.state == GameMain.STATE.Run || screen.state == GameMain.STATE.Goal)
                     {
-                        if (algoType == AlgoType.Human)
+                        if (algoType == AlgoType.Player)
                         {
                             if (!IsNet)
                             {
@@ -2143,7 +2143,7 @@ namespace Main
                                                 {
                                                     if (!g.IsDisposed)
                                                     {
-                                                        byte p = (byte)GameMain.PacketType.Our;
+                                                        byte p = (byte)GameMain.PacketType.EnemyAttackData;
                                                         p |= (byte)(index << 4);
                                                         screen.packetWriter.Write(p);
                                                         screen.packetWriter.Write((byte)e.index);
@@ -2246,7 +2246,7 @@ namespace Main
                                                     Vector3 v = (enemyCollsionCalc.pos + RotateVec(cb.vec) * (ii)) - (charCollsionCalc.pos + RotateVec(vec) * (ii));
                                                     Vector3 vn2 = v;
                                                     vn2.Normalize();
-                                                    if (Vector3.Dot(vn2, Vector3.Up) > 0.98f && System.Math.Abs(v.Y) < Map.FloorSizeMax)
+                                                    if (Vector3.Dot(vn2, Vector3.Up) > 0.98f && System.Math.Abs(v.Y) < Map.FloorSapalateHeightSize)
                                                     {
                                                         algoCollsionCharUpFloor = true;
                                                     }
@@ -2280,7 +2280,7 @@ namespace Main
                                                     enemyCollsionCalc.GetTriangle(c2, ref v0, ref v1, ref v2);
                                                     if (BraveFen.AsCollision.Triangle_Triangle(ref pv0, ref pv1, ref pv2, ref v0, ref v1, ref v2))
                                                     {
-                                                        BraveFen.AsCollision.PlaneNormal(ref v0, ref v1, ref v2, ref pn);
+                                                        BraveFen.AsCollision.PlaneNormal(ref v0, ref v1, ref v2, out pn);
                                                         BraveFen.AsCollision.OBB_Plane(ref charCollsionCalc, ref v0, ref pn, ref pl);
                                                         if (!pushOverDone || (pl < pushOverDiscDistance))
                                                         {
@@ -2426,7 +2426,7 @@ namespace Main
                             {
                                 Map.FloorCollisionList cc = Map.floorCollision[mapStateIndex];
 
-                                mapOffset.Y = mapDrawEffectFloorSize * Map.FloorSizeMax;
+                                mapOffset.Y = mapDrawEffectFloorSize * Map.FloorSapalateHeightSize;
 
                                 BoundingBox cbb = new BoundingBox();
                                 bool cbc = false;
@@ -2545,7 +2545,7 @@ namespace Main
 
                         // The offset and size sums move on for every floor, tested or not, so
                         // later floors get the right height.
-                        mapDrawEffectOffset.Y += (Map.FloorSizeMax * Map.FloorSize[mapStateIndex]);
+                        mapDrawEffectOffset.Y += (Map.FloorSapalateHeightSize * Map.FloorSize[mapStateIndex]);
                         mapDrawEffectFloorSize += (Map.FloorSize[mapStateIndex]);
                     }
                 }
@@ -2649,7 +2649,7 @@ namespace Main
                                 {
                                     if (!g.IsDisposed)
                                     {
-                                        byte p = (byte)GameMain.PacketType.Point;
+                                        byte p = (byte)GameMain.PacketType.PointData;
                                         p |= (byte)(index << 4);
                                         screen.packetWriter.Write(p);
                                         // The change is sent as a short, so it must fit in
@@ -2835,7 +2835,7 @@ namespace Main
 
             public void DrawPoint(GameTime gameTime)
             {
-                if (Program.game.runData.gameMode != RunData.GameMode.Rank)
+                if (Program.game.runData.gameMode != RunData.GameMode.ScoreAttack)
                 {
                     return;
                 }
@@ -2884,7 +2884,7 @@ namespace Main
                 pad = new BraveFen.AsPad((PlayerIndex)(-1));
                 name = screen.gameDataList.chara[index].GamerTag;
                 com = true;
-                algoType = !com ? AlgoType.Human : AlgoType.Com;
+                algoType = !com ? AlgoType.Player : AlgoType.Com;
                 currentSmoothing = 0;
 
                 CreateModel(screen.gameDataList.chara[index].AvatarDescription);

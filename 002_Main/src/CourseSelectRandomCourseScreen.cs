@@ -51,32 +51,32 @@ namespace Main
 			createMenuEntries[0].SubNumMin = "Dummy";
 			createMenuEntries[0].SubNumMax = "Dummy";
 
-			createMenuEntries[1].Arrangement = MenuEntry.ArrangementTypes.Right;
+			createMenuEntries[1].Arrangement = 6;
 			createMenuEntries[1].PositionX =  -200;
 			createMenuEntries[1].PositionXSub = 160;
-			createMenuEntries[1].SubNumMin = Floor.FloorEditLengthMin.ToString();
-			createMenuEntries[1].SubNumMax = Floor.FloorEditLengthMax.ToString();
+			createMenuEntries[1].SubNumMin = Map.FloorCapacityMin.ToString();
+			createMenuEntries[1].SubNumMax = Map.FloorCapacityMax.ToString();
 			createMenuEntries[1].keyInfoData.Clear();
 			createMenuEntries[1].keyInfoData.Add(new MenuEntry.KeyInfoData(MenuEntry.KeyInfoData.Buttom.B, DorvaBex.Main.Localization.Strings.Common_Back));
-			createMenuEntries[2].Arrangement = MenuEntry.ArrangementTypes.Right;
+			createMenuEntries[2].Arrangement = 6;
 			createMenuEntries[2].PositionX =  -200;
 			createMenuEntries[2].PositionXSub = 160;
-			createMenuEntries[2].SubNumMin = Floor.FloorEditBaseSpeedMin.ToString("F2");
-			createMenuEntries[2].SubNumMax = Floor.FloorEditBaseSpeedMax.ToString("F2");
+			createMenuEntries[2].SubNumMin = Map.FloorBaseSpeedMin.ToString("F2");
+			createMenuEntries[2].SubNumMax = Map.FloorBaseSpeedMax.ToString("F2");
 			createMenuEntries[2].keyInfoData.Clear();
 			createMenuEntries[2].keyInfoData.Add(new MenuEntry.KeyInfoData(MenuEntry.KeyInfoData.Buttom.B, DorvaBex.Main.Localization.Strings.Common_Back));
-			createMenuEntries[3].Arrangement = MenuEntry.ArrangementTypes.Right;
+			createMenuEntries[3].Arrangement = 6;
 			createMenuEntries[3].PositionX =  -200;
 			createMenuEntries[3].PositionXSub = 160;
-			createMenuEntries[3].SubNumMin = Floor.FloorEditBaseSpeedMin.ToString("F2");
-			createMenuEntries[3].SubNumMax = Floor.FloorEditBaseSpeedMax.ToString("F2");
+			createMenuEntries[3].SubNumMin = Map.FloorBaseSpeedMin.ToString("F2");
+			createMenuEntries[3].SubNumMax = Map.FloorBaseSpeedMax.ToString("F2");
 			createMenuEntries[3].keyInfoData.Clear();
 			createMenuEntries[3].keyInfoData.Add(new MenuEntry.KeyInfoData(MenuEntry.KeyInfoData.Buttom.B, DorvaBex.Main.Localization.Strings.Common_Back));
 			// RandomBeginIndex and RandomEndIndex bound the four share rows, and EntryAnyAdd uses
 			// the same range.
 			for (int i = RandomBeginIndex; i < RandomEndIndex; i++)
 			{
-				createMenuEntries[i].Arrangement = MenuEntry.ArrangementTypes.Right;
+				createMenuEntries[i].Arrangement = 6;
 				createMenuEntries[i].PositionX =  -200;
 				createMenuEntries[i].PositionXSub =  160;
 				createMenuEntries[i].SubNumMin = "0%";
@@ -119,8 +119,8 @@ namespace Main
                 // A fresh array replaces the stored one rather than editing it in place, so any
                 // CourseData that already took the old array through GetCouse keeps its old
                 // values.
-                Program.game.systemData.randomParam = new int[(int)Map.RadomCreateParamType.Num];
-                // The upper bound is Special inclusive. The refresh loop below runs up to Num, and
+                Program.game.systemData.randomParam = new int[(int)Map.RadomCreateParamType.TypeMax];
+                // The upper bound is Special inclusive. The refresh loop below runs up to TypeMax, and
                 // it also writes into menu entries i + 4.
                 for (int i = 0; i <= (int)Map.RadomCreateParamType.Special; i++)
                 {
@@ -133,7 +133,7 @@ namespace Main
                 // reaching the top: x = 0.5 gives about 0.293, and x = 0.9 gives about 0.844. This
                 // keeps most random courses short even though the length range is wide.
                 length = (float)(1 - Math.Cos(MathHelper.PiOver2 * length));
-                Program.game.systemData.floorCapacityLength = (int)(Floor.FloorEditLengthMin + (Floor.FloorEditLengthMax - Floor.FloorEditLengthMin) * length);
+                Program.game.systemData.floorCapacityLength = (int)(Map.FloorCapacityMin + (Map.FloorCapacityMax - Map.FloorCapacityMin) * length);
                 // 10で割り切れる数字にする
                 Program.game.systemData.floorCapacityLength = (Program.game.systemData.floorCapacityLength / 10) * 10;
                 // 階段の速さは大小関係がでるように
@@ -150,17 +150,17 @@ namespace Main
                 }
                 buf = (float)(1 - Math.Cos(MathHelper.PiOver2 * buf));
                 // The minimum maps the eased draw linearly onto
-                // FloorEditBaseSpeedMin..FloorEditBaseSpeedMax.
-                Program.game.systemData.floorEditBaseSpeedMin = (Floor.FloorEditBaseSpeedMin + (Floor.FloorEditBaseSpeedMax - Floor.FloorEditBaseSpeedMin) * (buf));
+                // FloorBaseSpeedMin..FloorBaseSpeedMax.
+                Program.game.systemData.floorEditBaseSpeedMin = (Map.FloorBaseSpeedMin + (Map.FloorBaseSpeedMax - Map.FloorBaseSpeedMin) * (buf));
                 buf2 = (float)(1 - Math.Cos(MathHelper.PiOver2 * buf2));
-                // The maximum is a plain fraction of FloorEditBaseSpeedMax with no offset from
-                // FloorEditBaseSpeedMin, so its mapping differs from the minimum's.
-                Program.game.systemData.floorEditBaseSpeedMax = (Floor.FloorEditBaseSpeedMax * (buf2));
+                // The maximum is a plain fraction of FloorBaseSpeedMax with no offset from
+                // FloorBaseSpeedMin, so its mapping differs from the minimum's.
+                Program.game.systemData.floorEditBaseSpeedMax = (Map.FloorBaseSpeedMax * (buf2));
 
                 this.MenuEntries[1].TextSub = Program.game.systemData.floorCapacityLength.ToString();
                 this.MenuEntries[2].TextSub = Program.game.systemData.floorEditBaseSpeedMin.ToString("F2");
                 this.MenuEntries[3].TextSub = Program.game.systemData.floorEditBaseSpeedMax.ToString("F2");
-                for (int i = 0; i < (int)Map.RadomCreateParamType.Num; i++)
+                for (int i = 0; i < (int)Map.RadomCreateParamType.TypeMax; i++)
                 {
                     // Menu entries 4 to 7 line up with randomParam indexes 0 to 3 through the
                     // RandomBeginIndex offset. Reordering the constructor's entry array would
@@ -247,7 +247,7 @@ namespace Main
                     //移動量
                     var addMove = 10.0f * move;
                     //設定
-                    Program.game.systemData.floorCapacityLength = (int)MathHelper.Clamp(((float)Program.game.systemData.floorCapacityLength + (float)addMove), Floor.FloorEditLengthMin, Floor.FloorEditLengthMax);
+                    Program.game.systemData.floorCapacityLength = (int)MathHelper.Clamp(((float)Program.game.systemData.floorCapacityLength + (float)addMove), Map.FloorCapacityMin, Map.FloorCapacityMax);
                     // If the clamp leaves the value unchanged, the player has hit a limit, so the
                     // NG sound plays instead of the cursor sound.
                     if (oldBuf != Program.game.systemData.floorCapacityLength)
@@ -271,7 +271,7 @@ namespace Main
                     //移動量
                     float addMove = (move * 0.01f);
                     //設定
-                    Program.game.systemData.floorEditBaseSpeedMin = MathHelper.Clamp((Program.game.systemData.floorEditBaseSpeedMin + addMove), Floor.FloorEditBaseSpeedMin, Floor.FloorEditBaseSpeedMax);
+                    Program.game.systemData.floorEditBaseSpeedMin = MathHelper.Clamp((Program.game.systemData.floorEditBaseSpeedMin + addMove), Map.FloorBaseSpeedMin, Map.FloorBaseSpeedMax);
                     if (oldBuf != Program.game.systemData.floorEditBaseSpeedMin)
                     {
                         // SE
@@ -298,7 +298,7 @@ namespace Main
                     //移動量
                     float addMove = (move * 0.01f);
                     //設定
-                    Program.game.systemData.floorEditBaseSpeedMax = MathHelper.Clamp((Program.game.systemData.floorEditBaseSpeedMax + addMove), Floor.FloorEditBaseSpeedMin, Floor.FloorEditBaseSpeedMax);
+                    Program.game.systemData.floorEditBaseSpeedMax = MathHelper.Clamp((Program.game.systemData.floorEditBaseSpeedMax + addMove), Map.FloorBaseSpeedMin, Map.FloorBaseSpeedMax);
                     if (oldBuf != Program.game.systemData.floorEditBaseSpeedMax)
                     {
                         // SE

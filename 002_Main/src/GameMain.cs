@@ -13,14 +13,13 @@ using Microsoft.Xna.Framework.Audio;
 using BraveFen;
 using Microsoft.Xna.Framework.Net;
 using System.Threading;
-using SendDataBack = LobbyManager.SendDataBack;
 using ReceiveDataEnter = System.Byte;
 
 namespace Main
 {
     namespace Game01
     {
-        public partial class GameMain : GameplayScreen
+        public partial class GameMain : GameScreen
         {
             public class GameDataList
             {
@@ -51,12 +50,14 @@ namespace Main
                 public CharacterData[] chara = null;
                 public CourseData course = null;
             }
+#if false // repeated in Game01/GameMain.cs, the copy that is built
             public GameDataList gameDataList;
             /// <summary>
             /// マップ
             /// </summary>
             public Map map;
             public Character[] character;
+#endif
             public enum STATE
             {
                 Init, Begin, Ready, Run, Goal, End, Result, ResultBoxtusyuto, ResultBoxtusyutoEnd, ResultWinner, ResultEnd, Exit
@@ -103,7 +104,9 @@ namespace Main
                 public float totalTimeSec;
                 public float moveLength;
             }
+#if false // repeated in Game01/GameMain.cs, the copy that is built
             public List<PointLight> pointLightList;
+#endif
             /// <summary>
             /// Reuses a disabled slot first; if every slot is busy, it overwrites the light
             /// furthest through its lifetime (highest timer/totalTimeSec), so the list never grows.
@@ -172,7 +175,9 @@ namespace Main
                 ResultWinnerData,
             };
 
+#if false // repeated in Game01/GameMain.cs, the copy that is built
             public NetworkSession networkSession;
+#endif
 
             /// <summary>
             /// Sort comparer: the higher point total comes first. On equal points, the lower index
@@ -274,9 +279,9 @@ namespace Main
         }
 
         /// <summary>
-        /// Worker pinned to hardware thread 4. It runs forever, doing one batch of threadCharacter4
-        /// for each signal on collisionMapThreadStart4, then reports completion on
-        /// collisionMapThreadEnd4.
+        /// Worker pinned to hardware thread 4. Until UnloadContent clears threadCharacter4, it does
+        /// one batch of threadCharacter4 for each signal on collisionMapThreadStart4, then reports
+        /// completion on collisionMapThreadEnd4.
         /// </summary>
         public class CharacterCollisionMapThread4
         {
@@ -290,8 +295,10 @@ namespace Main
                     // Blocks until the main thread has filled threadCharacter4 and threadGameTime4
                     // for this frame.
                     GameMain.collisionMapThreadStart4.WaitOne();
+                    List<CharacterBase> list = GameMain.threadCharacter4;
+                    if (list == null) break;
 
-                    foreach (var c in GameMain.threadCharacter4)
+                    foreach (var c in list)
                     {
                         c.CollisionCharEffect(GameMain.threadGameTime4);
                         c.CollisionMap();
@@ -316,8 +323,10 @@ namespace Main
                 while (true)
                 {
                     GameMain.collisionMapThreadStart5.WaitOne();
+                    List<CharacterBase> list = GameMain.threadCharacter5;
+                    if (list == null) break;
 
-                    foreach (var c in GameMain.threadCharacter5)
+                    foreach (var c in list)
                     {
                         c.CollisionCharEffect(GameMain.threadGameTime5);
                         c.CollisionMap();
@@ -340,8 +349,10 @@ namespace Main
                 while (true)
                 {
                     GameMain.collisionMapThreadStart3.WaitOne();
+                    List<CharacterBase> list = GameMain.threadCharacter3;
+                    if (list == null) break;
 
-                    foreach (var c in GameMain.threadCharacter3)
+                    foreach (var c in list)
                     {
                         c.CollisionCharEffect(GameMain.threadGameTime3);
                         c.CollisionMap();

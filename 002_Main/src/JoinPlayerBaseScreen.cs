@@ -250,10 +250,11 @@ namespace Main
 		public override void UnloadContent()
 		{
             //アバタースレッドを消去
+            threadGamer = null;
             threadStart.Set();
             threadEnd.Set();
             threadComplete.Set();
-            thread.Abort();
+            thread.Join();
             thread = null;
             threadStart = null;
             threadEnd = null;
@@ -801,18 +802,18 @@ namespace Main
                     {
                         if (gamers[index].ready == true)
                         {
-                            Program.game.spriteBatch.DrawString(Program.game.wideFontSmall, DaiPellavo.Main.Localization.Strings.JoinPlayer_Ready, an, color);
+                            Program.game.spriteBatch.DrawString(Program.game.wideFontSmall, DorvaBex.Main.Localization.Strings.JoinPlayer_Ready, an, color);
                         }
                         else
                         {
-                            Program.game.spriteBatch.DrawString(Program.game.wideFontSmall, DaiPellavo.Main.Localization.Strings.JoinPlayer_Signout, an, color);
+                            Program.game.spriteBatch.DrawString(Program.game.wideFontSmall, DorvaBex.Main.Localization.Strings.JoinPlayer_Signout, an, color);
                         }
                     }
                     else
                     {
                         if (gamers[index].ready == true)
                         {
-                            Program.game.spriteBatch.DrawString(Program.game.wideFontSmall, DaiPellavo.Main.Localization.Strings.JoinPlayer_Ready, an, color);
+                            Program.game.spriteBatch.DrawString(Program.game.wideFontSmall, DorvaBex.Main.Localization.Strings.JoinPlayer_Ready, an, color);
                         }
                     }
                 }
@@ -858,8 +859,8 @@ namespace Main
                     //ログインアナウンス (通常はこのアナウンスは出さない)
                     if (networkSession == null)
                     {
-                        Vector2 length = Program.game.wideFontSmall.MeasureString(DaiPellavo.Main.Localization.Strings.JoinPlayer_Signin) / 2;
-                        Program.game.spriteBatch.DrawString(Program.game.wideFontSmall, DaiPellavo.Main.Localization.Strings.JoinPlayer_Signin, pos, Color.White * TransitionAlpha, 0, length, 1f, SpriteEffects.None, 0);
+                        Vector2 length = Program.game.wideFontSmall.MeasureString(DorvaBex.Main.Localization.Strings.JoinPlayer_Signin) / 2;
+                        Program.game.spriteBatch.DrawString(Program.game.wideFontSmall, DorvaBex.Main.Localization.Strings.JoinPlayer_Signin, pos, Color.White * TransitionAlpha, 0, length, 1f, SpriteEffects.None, 0);
                     }
                 }
                 else if(gamers[index].syncState > GamerInfo.STATE.getProfile)
@@ -873,7 +874,7 @@ namespace Main
                     //アナウンス
                     if (networkSession == null)
                     {
-                        Program.game.spriteBatch.DrawString(Program.game.wideFontSmall, DaiPellavo.Main.Localization.Strings.JoinPlayer_Ready, new Vector2(icon.X, pos.Y), Color.White * TransitionAlpha);
+                        Program.game.spriteBatch.DrawString(Program.game.wideFontSmall, DorvaBex.Main.Localization.Strings.JoinPlayer_Ready, new Vector2(icon.X, pos.Y), Color.White * TransitionAlpha);
                     }
                 }
             }
@@ -1213,7 +1214,7 @@ namespace Main
                                             NetworkGamer tt = gamers[selectedEntry].gamer as NetworkGamer;
                                             tt.Machine.RemoveFromSession();
                                         };
-                                        base.ScreenManager.AddScreen(new MessageBoxYesNoScreen(DaiPellavo.Main.Localization.Strings.Network_Kick_PlayerQ, exitCallBack), playerIndex);
+                                        base.ScreenManager.AddScreen(new MessageBoxYesNoScreen(DorvaBex.Main.Localization.Strings.Network_Kick_PlayerQ, exitCallBack), playerIndex);
                                         break;
                                     }
                                     else
@@ -1424,8 +1425,8 @@ namespace Main
 				fade.Exit += delegate(object sender2, EventArgs e2)
 				{
                     Program.game.runData.runMode = RunData.RunMode.Game;
-                    Main.Game01.GameMain main = new Main.Game01.GameMain(networkSession, dataList);
-                    LoadingScreen.Load(this.ScreenManager, true, DaiPellavo.Main.Localization.Strings.Common_Loading, null, main);
+                    Main.Game01.GameMain main = new Main.Game01.GameMain(networkSession, dataList, null);
+                    LoadingScreen.Load(this.ScreenManager, true, DorvaBex.Main.Localization.Strings.Common_Loading, null, main);
 				};
 				ScreenManager.AddScreen(fade, null);
 			}
@@ -1458,34 +1459,34 @@ namespace Main
                     {
                         if (enable == false)
                         {
-                            menuEntries[index].keyInfoData.Add(new MenuEntry.KeyInfoData(MenuEntry.KeyInfoData.Buttom.A, DaiPellavo.Main.Localization.Strings.JoinPlayer_KeyStateReady));
-                            menuEntries[index].keyInfoData.Add(new MenuEntry.KeyInfoData(MenuEntry.KeyInfoData.Buttom.B, DaiPellavo.Main.Localization.Strings.JoinPlayer_KeyStateLeaveLobby));
+                            menuEntries[index].keyInfoData.Add(new MenuEntry.KeyInfoData(MenuEntry.KeyInfoData.Buttom.A, DorvaBex.Main.Localization.Strings.JoinPlayer_KeyStateReady));
+                            menuEntries[index].keyInfoData.Add(new MenuEntry.KeyInfoData(MenuEntry.KeyInfoData.Buttom.B, DorvaBex.Main.Localization.Strings.JoinPlayer_KeyStateLeaveLobby));
                         }
                         else
                         {
-                            menuEntries[index].keyInfoData.Add(new MenuEntry.KeyInfoData(MenuEntry.KeyInfoData.Buttom.B, DaiPellavo.Main.Localization.Strings.JoinPlayer_KeyStateNotReady));
+                            menuEntries[index].keyInfoData.Add(new MenuEntry.KeyInfoData(MenuEntry.KeyInfoData.Buttom.B, DorvaBex.Main.Localization.Strings.JoinPlayer_KeyStateNotReady));
                         }
                         if (networkSession.SessionType == NetworkSessionType.PlayerMatch)
                         {
-                            menuEntries[index].keyInfoData.Add(new MenuEntry.KeyInfoData(MenuEntry.KeyInfoData.Buttom.X, DaiPellavo.Main.Localization.Strings.JoinPlayer_KeyStateInvite));
+                            menuEntries[index].keyInfoData.Add(new MenuEntry.KeyInfoData(MenuEntry.KeyInfoData.Buttom.X, DorvaBex.Main.Localization.Strings.JoinPlayer_KeyStateInvite));
                         }
-                        menuEntries[index].keyInfoData.Add(new MenuEntry.KeyInfoData(MenuEntry.KeyInfoData.Buttom.Y, DaiPellavo.Main.Localization.Strings.Common_GamerCard));
+                        menuEntries[index].keyInfoData.Add(new MenuEntry.KeyInfoData(MenuEntry.KeyInfoData.Buttom.Y, DorvaBex.Main.Localization.Strings.Common_GamerCard));
                         if (enable == false)
                         {
-                            menuEntries[index].keyInfoData.Add(new MenuEntry.KeyInfoData(MenuEntry.KeyInfoData.Buttom.Start, DaiPellavo.Main.Localization.Strings.JoinPlayer_KeyStateCourseSelect));
+                            menuEntries[index].keyInfoData.Add(new MenuEntry.KeyInfoData(MenuEntry.KeyInfoData.Buttom.Start, DorvaBex.Main.Localization.Strings.JoinPlayer_KeyStateCourseSelect));
                         }
                     }
                     else
                     {
                         if (gamers[index].gamer != null)
                         {
-                            menuEntries[index].keyInfoData.Add(new MenuEntry.KeyInfoData(MenuEntry.KeyInfoData.Buttom.B, DaiPellavo.Main.Localization.Strings.JoinPlayer_KeyStateLeaveLobby));
-                            menuEntries[index].keyInfoData.Add(new MenuEntry.KeyInfoData(MenuEntry.KeyInfoData.Buttom.Y, DaiPellavo.Main.Localization.Strings.Common_GamerCard));
-                            menuEntries[index].keyInfoData.Add(new MenuEntry.KeyInfoData(MenuEntry.KeyInfoData.Buttom.X, DaiPellavo.Main.Localization.Strings.Network_Kick_Player));
+                            menuEntries[index].keyInfoData.Add(new MenuEntry.KeyInfoData(MenuEntry.KeyInfoData.Buttom.B, DorvaBex.Main.Localization.Strings.JoinPlayer_KeyStateLeaveLobby));
+                            menuEntries[index].keyInfoData.Add(new MenuEntry.KeyInfoData(MenuEntry.KeyInfoData.Buttom.Y, DorvaBex.Main.Localization.Strings.Common_GamerCard));
+                            menuEntries[index].keyInfoData.Add(new MenuEntry.KeyInfoData(MenuEntry.KeyInfoData.Buttom.X, DorvaBex.Main.Localization.Strings.Network_Kick_Player));
                         }
                         else
                         {
-                            menuEntries[index].keyInfoData.Add(new MenuEntry.KeyInfoData(MenuEntry.KeyInfoData.Buttom.B, DaiPellavo.Main.Localization.Strings.JoinPlayer_KeyStateLeaveLobby));
+                            menuEntries[index].keyInfoData.Add(new MenuEntry.KeyInfoData(MenuEntry.KeyInfoData.Buttom.B, DorvaBex.Main.Localization.Strings.JoinPlayer_KeyStateLeaveLobby));
                         }
                     }
                 }
@@ -1496,25 +1497,25 @@ namespace Main
                         //ローカルプレイヤー
                         if (enable == false)
                         {
-                            menuEntries[index].keyInfoData.Add(new MenuEntry.KeyInfoData(MenuEntry.KeyInfoData.Buttom.A, DaiPellavo.Main.Localization.Strings.JoinPlayer_KeyStateReady));
-                            menuEntries[index].keyInfoData.Add(new MenuEntry.KeyInfoData(MenuEntry.KeyInfoData.Buttom.B, DaiPellavo.Main.Localization.Strings.JoinPlayer_KeyStateLeaveLobby));
+                            menuEntries[index].keyInfoData.Add(new MenuEntry.KeyInfoData(MenuEntry.KeyInfoData.Buttom.A, DorvaBex.Main.Localization.Strings.JoinPlayer_KeyStateReady));
+                            menuEntries[index].keyInfoData.Add(new MenuEntry.KeyInfoData(MenuEntry.KeyInfoData.Buttom.B, DorvaBex.Main.Localization.Strings.JoinPlayer_KeyStateLeaveLobby));
                         }
                         else
                         {
-                            menuEntries[index].keyInfoData.Add(new MenuEntry.KeyInfoData(MenuEntry.KeyInfoData.Buttom.B, DaiPellavo.Main.Localization.Strings.JoinPlayer_KeyStateNotReady));
+                            menuEntries[index].keyInfoData.Add(new MenuEntry.KeyInfoData(MenuEntry.KeyInfoData.Buttom.B, DorvaBex.Main.Localization.Strings.JoinPlayer_KeyStateNotReady));
                         }
-                        menuEntries[index].keyInfoData.Add(new MenuEntry.KeyInfoData(MenuEntry.KeyInfoData.Buttom.Y, DaiPellavo.Main.Localization.Strings.Common_GamerCard));
+                        menuEntries[index].keyInfoData.Add(new MenuEntry.KeyInfoData(MenuEntry.KeyInfoData.Buttom.Y, DorvaBex.Main.Localization.Strings.Common_GamerCard));
                     }
                     else
                     {
                         if (gamers[index].gamer != null)
                         {
-                            menuEntries[index].keyInfoData.Add(new MenuEntry.KeyInfoData(MenuEntry.KeyInfoData.Buttom.B, DaiPellavo.Main.Localization.Strings.JoinPlayer_KeyStateLeaveLobby));
-                            menuEntries[index].keyInfoData.Add(new MenuEntry.KeyInfoData(MenuEntry.KeyInfoData.Buttom.Y, DaiPellavo.Main.Localization.Strings.Common_GamerCard));
+                            menuEntries[index].keyInfoData.Add(new MenuEntry.KeyInfoData(MenuEntry.KeyInfoData.Buttom.B, DorvaBex.Main.Localization.Strings.JoinPlayer_KeyStateLeaveLobby));
+                            menuEntries[index].keyInfoData.Add(new MenuEntry.KeyInfoData(MenuEntry.KeyInfoData.Buttom.Y, DorvaBex.Main.Localization.Strings.Common_GamerCard));
                         }
                         else
                         {
-                            menuEntries[index].keyInfoData.Add(new MenuEntry.KeyInfoData(MenuEntry.KeyInfoData.Buttom.B, DaiPellavo.Main.Localization.Strings.JoinPlayer_KeyStateLeaveLobby));
+                            menuEntries[index].keyInfoData.Add(new MenuEntry.KeyInfoData(MenuEntry.KeyInfoData.Buttom.B, DorvaBex.Main.Localization.Strings.JoinPlayer_KeyStateLeaveLobby));
                         }
                     }
                 }
@@ -1524,18 +1525,18 @@ namespace Main
 				//ローカルマルチプレイ
 				if (enable == false)
 				{
-					menuEntries[index].keyInfoData.Add(new MenuEntry.KeyInfoData(MenuEntry.KeyInfoData.Buttom.A, DaiPellavo.Main.Localization.Strings.JoinPlayer_KeyStateReady));
-					menuEntries[index].keyInfoData.Add(new MenuEntry.KeyInfoData(MenuEntry.KeyInfoData.Buttom.B, DaiPellavo.Main.Localization.Strings.JoinPlayer_KeyStateLeaveLobby));
+					menuEntries[index].keyInfoData.Add(new MenuEntry.KeyInfoData(MenuEntry.KeyInfoData.Buttom.A, DorvaBex.Main.Localization.Strings.JoinPlayer_KeyStateReady));
+					menuEntries[index].keyInfoData.Add(new MenuEntry.KeyInfoData(MenuEntry.KeyInfoData.Buttom.B, DorvaBex.Main.Localization.Strings.JoinPlayer_KeyStateLeaveLobby));
                     // Offline, only the main gamer's slot gets the course-select hint, which
                     // matches the A-button check in HandleInput.
                     if (index == (int)Program.game.currentGamer.PlayerIndex)
                     {
-                        menuEntries[index].keyInfoData.Add(new MenuEntry.KeyInfoData(MenuEntry.KeyInfoData.Buttom.Start, DaiPellavo.Main.Localization.Strings.JoinPlayer_KeyStateCourseSelect));
+                        menuEntries[index].keyInfoData.Add(new MenuEntry.KeyInfoData(MenuEntry.KeyInfoData.Buttom.Start, DorvaBex.Main.Localization.Strings.JoinPlayer_KeyStateCourseSelect));
                     }
 				}
 				else
 				{
-					menuEntries[index].keyInfoData.Add(new MenuEntry.KeyInfoData(MenuEntry.KeyInfoData.Buttom.B, DaiPellavo.Main.Localization.Strings.JoinPlayer_KeyStateNotReady));
+					menuEntries[index].keyInfoData.Add(new MenuEntry.KeyInfoData(MenuEntry.KeyInfoData.Buttom.B, DorvaBex.Main.Localization.Strings.JoinPlayer_KeyStateNotReady));
 				}
 			}
 		}

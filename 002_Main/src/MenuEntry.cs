@@ -114,8 +114,8 @@ namespace Main
             // Capacity 12 equals the number of Buttom values before Max. Every entry starts with A
             // to confirm and B to go back.
             keyInfoData = new List<KeyInfoData>(12);
-            keyInfoData.Add(new KeyInfoData(KeyInfoData.Buttom.A, DaiHaseisai.Main.Localization.Strings.Common_Confirm));
-            keyInfoData.Add(new KeyInfoData(KeyInfoData.Buttom.B, DaiHaseisai.Main.Localization.Strings.Common_Back));
+            keyInfoData.Add(new KeyInfoData(KeyInfoData.Buttom.A, DorvaBex.Main.Localization.Strings.Common_Confirm));
+            keyInfoData.Add(new KeyInfoData(KeyInfoData.Buttom.B, DorvaBex.Main.Localization.Strings.Common_Back));
 
 
             // Content.Load caches by asset name, so all entries share one texture. Program.game

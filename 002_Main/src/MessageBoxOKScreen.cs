@@ -3,8 +3,6 @@ namespace Main
     using BraveFen;
     using DorvaBex.Main;
     using DorvaBex.Main.Localization;
-    using DorvaBex.Xna.Framework;
-    using DorvaBex.Xna.Framework.Graphics;
     using Microsoft.Xna.Framework;
     using Microsoft.Xna.Framework.Content;
     using Microsoft.Xna.Framework.Graphics;
@@ -36,7 +34,7 @@ namespace Main
         protected int selectedEntry = 0;
         protected Vector2 menuPosition;
 
-        public MessageBoxOKScreen(string m, EventHandler<PlayerIndexEventArgs> okEvent)
+        public MessageBoxOKScreen(string m, EventHandler<PlayerIndexEventArgs> okEvent = null)
             : base(m)
         {
             // The OK text is appended only to reserve room: it is measured for the window size but

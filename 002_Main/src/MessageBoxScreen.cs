@@ -1,8 +1,6 @@
 namespace Main
 {
     using BraveFen;
-    using DorvaBex.Xna.Framework;
-    using DorvaBex.Xna.Framework.Graphics;
     using Microsoft.Xna.Framework;
     using Microsoft.Xna.Framework.Graphics;
     using Microsoft.Xna.Framework.Input;
@@ -64,7 +62,7 @@ namespace Main
             TransitionOffTime = TimeSpan.FromSeconds(0.2);
             // Starts centred on the viewport; callers may move the box by setting Position after
             // construction.
-            Position = new Vector2(BraveFen.BraveFen.viewport.Width / 2, BraveFen.BraveFen.viewport.Height / 2);
+            Position = new Vector2(global::BraveFen.BraveFen.viewport.Width / 2, global::BraveFen.BraveFen.viewport.Height / 2);
             FadeBackBufferToBlackEnable = true;
 
             // Assigning rather than adding makes the cancel sound the first handler; later

@@ -2,7 +2,6 @@ using System;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Net;
-using BraveFen.Main;
 using DorvaBex.Main.Localization;
 using Main.Game01;
 

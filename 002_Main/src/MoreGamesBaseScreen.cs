@@ -8,6 +8,7 @@ using BraveFen;
 
 namespace Main
 {
+    using VideoStandIn;
     /// <summary>
     /// MoreGames紹介画面用ベース画面
     /// </summary>

@@ -2,7 +2,7 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
-using Microsoft.Xna.Framework.Media;
+using VideoStandIn;
 
 namespace Main
 {
@@ -34,7 +34,7 @@ namespace Main
             packageTexture = Program.game.Content.Load<Texture2D>("Common/AvatarRunningPackage");
             packageText = "Released on 08/2011" + "\n" +
                             "Price 80MSP";
-            video = Program.game.Content.Load<Video>("Common/Avatar Running");
+            video = new Video(Program.game.GraphicsDevice, "Common/Avatar Running");
             player = new VideoPlayer();
             player.IsLooped = true;
             // Starts looping as soon as content loads; UnloadContent stops and disposes this
@@ -71,7 +71,7 @@ namespace Main
             packageText = "Released on 12/2011" + "\n" +
                             "Price 80MSP";
             // Uses the same video asset as the Avatar Running page.
-            video = Program.game.Content.Load<Video>("Common/Avatar Running");
+            video = new Video(Program.game.GraphicsDevice, "Common/Avatar Running");
             player = new VideoPlayer();
             player.IsLooped = true;
             player.Play(video);

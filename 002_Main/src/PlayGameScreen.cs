@@ -3,7 +3,6 @@ using System;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.GamerServices;
 using DorvaBex.Main.Localization;
-using DorvaBex.SharingService.P2PData;
 using Microsoft.Xna.Framework.Net;
 
 namespace Main

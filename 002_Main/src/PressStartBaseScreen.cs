@@ -43,7 +43,7 @@ namespace Main
             this.EnableFrame = false;
             foreach (SignedInGamer gamer in Gamer.SignedInGamers)
             {
-                gamer.Presence.PresenceMode = GamerPresenceMode.At_the_Title;
+                gamer.Presence.PresenceMode = GamerPresenceMode.AtMenu;
             }
         }
 

@@ -103,7 +103,7 @@ namespace Main
                         // After the box closes, the next active update takes the exit branch.
                         haveShownGuide = true;
 
-                        string message = DaiHaseisai.Main.Localization.Strings.ErrorGamerPrivilege;
+                        string message = DorvaBex.Main.Localization.Strings.ErrorGamerPrivilege;
 
                         MessageBoxOKScreen inner = new MessageBoxOKScreen(message, delegate(object sender, PlayerIndexEventArgs e)
                         {
@@ -153,7 +153,7 @@ namespace Main
         /// </summary>
         void ShowMarketplace()
         {
-            MessageBoxYesNoScreen inner = new MessageBoxYesNoScreen(DaiHaseisai.Main.Localization.Strings.ConfirmMarketplace, delegate(object sender, PlayerIndexEventArgs e)
+            MessageBoxYesNoScreen inner = new MessageBoxYesNoScreen(DorvaBex.Main.Localization.Strings.ConfirmMarketplace, delegate(object sender, PlayerIndexEventArgs e)
             {
                 // Any exception from Guide.ShowMarketplace is caught. The player hears the error
                 // sound and sees the privilege message instead.
@@ -164,7 +164,7 @@ namespace Main
                 catch
                 {
                     Program.game.SE_PlayNG();
-                    MessageBoxOKScreen screen = new MessageBoxOKScreen(DaiHaseisai.Main.Localization.Strings.ErrorGamerPrivilege, null);
+                    MessageBoxOKScreen screen = new MessageBoxOKScreen(DorvaBex.Main.Localization.Strings.ErrorGamerPrivilege, null);
                     ScreenManager.AddScreen(screen, ControllingPlayer.Value);
                 }
             });

@@ -195,9 +195,9 @@ namespace Main.Game01
                             drawSize += Map.FloorSize[type];
                         }
 
-                        if (Program.game.runData.gameMode == RunData.GameMode.Normal)
+                        if (Program.game.runData.gameMode == RunData.GameMode.ScoreAttack)
                         {
-                            // In normal mode the forced creep continues only until the view is 100
+                            // In score attack the forced creep continues only until the view is 100
                             // units past the goal floor, then only character height moves it.
                             if (goalFloorOffset.Y - scrollPos.Y >= ScrollGoalDoneMax)
                             {

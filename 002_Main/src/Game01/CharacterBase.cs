@@ -71,6 +71,8 @@ namespace Main.Game01
             RepairBegin = STATE.Repair,
             RepairEnd = STATE.Total,
         }
+        /// <summary>DrawSpriteのパス番号です</summary>
+        public static class DrawType { public const int OpaqueEffect = 0, ShadowEffect = 1; }
 
         /// <summary>アバターの高さ</summary>
         protected const float MetreSize = 30.0f;
@@ -970,7 +972,7 @@ namespace Main.Game01
         /// <param name="gameTime">前フレーム更新から呼ばれた渡された時間</param>
         public virtual void UpdateBefore(GameTime gameTime)
         {
-            if (screen.IsActiveGame && screen.state < GameMain.GameState.FinalResult
+            if (screen.IsActiveGame && screen.state < GameMain.STATE.Result
                 && !goalDone)
             {
                 if (posAddNext != null)
@@ -1074,7 +1076,7 @@ namespace Main.Game01
         /// <param name="gameTime">前フレーム更新から呼ばれた渡された時間</param>
         public virtual void Update(GameTime gameTime)
         {
-            if (screen.IsActiveGame && screen.state < GameMain.GameState.FinalResult
+            if (screen.IsActiveGame && screen.state < GameMain.STATE.Result
                 && !goalDone)
             {
                 //接地検索
@@ -1118,7 +1120,7 @@ namespace Main.Game01
         /// <param name="gameTime">前フレーム更新から呼ばれた渡された時間</param>
         public virtual void UpdateEnd(GameTime gameTime)
         {
-            if (screen.IsActiveGame && screen.state < GameMain.GameState.FinalResult
+            if (screen.IsActiveGame && screen.state < GameMain.STATE.Result
                 && !goalDone)
             {
                 //足元移動更新
@@ -1397,7 +1399,7 @@ namespace Main.Game01
                                                 if (!remoteGamer.IsDisposed)
                                                 {
                                                     //復帰
-                                                    byte type = (byte)GameMain.PacketType.ToClientBlockEnable;
+                                                    byte type = (byte)GameMain.PacketType.BlockEnableData;
                                                     type |= (byte)(index << 4);
                                                     screen.packetWriter.Write((byte)type);
                                                     screen.packetWriter.Write((short)repairFloorIndex);
@@ -1499,7 +1501,7 @@ namespace Main.Game01
                                                 if (!remoteGamer.IsDisposed)
                                                 {
                                                     //アッパー攻撃用消滅情報送信
-                                                    byte type = (byte)GameMain.PacketType.ToServerUpBreak;
+                                                    byte type = (byte)GameMain.PacketType.UpBreakData;
                                                     type |= (byte)(index << 4);
                                                     screen.packetWriter.Write((byte)type);
                                                     screen.packetWriter.Write((short)mapCollsionFloorIndex);
@@ -1526,7 +1528,7 @@ namespace Main.Game01
                                                 if (!remoteGamer.IsDisposed)
                                                 {
                                                     //アッパー攻撃用消滅情報送信
-                                                    byte type = (byte)GameMain.PacketType.ToServerUpBreak;
+                                                    byte type = (byte)GameMain.PacketType.UpBreakData;
                                                     type |= (byte)(index << 4);
                                                     screen.packetWriter.Write((byte)type);
                                                     screen.packetWriter.Write((short)-1);
@@ -1864,7 +1866,7 @@ namespace Main.Game01
                                             if (!remoteGamer.IsDisposed)
                                             {
                                                 //衝突情報を送信
-                                                byte type = (byte)GameMain.PacketType.ToClientCollisionAttack;
+                                                byte type = (byte)GameMain.PacketType.EnemyAttackData;
                                                 type |= (byte)(block.moveChara.index << 4);
                                                 screen.packetWriter.Write((byte)type);
                                                 screen.packetWriter.Write((byte)index);
@@ -3204,7 +3206,7 @@ namespace Main.Game01
         /// <returns>現在の座標</returns>
         public Vector3 Pos()
         {
-            if (screen.state < GameMain.GameState.FinalResult)
+            if (screen.state < GameMain.STATE.Result)
             {
                 return smoothingPos;
             }
@@ -3450,7 +3452,7 @@ namespace Main.Game01
         /// <param name="gameTime">更新時間情報</param>
         public virtual void WriteCharacterPacket(PacketWriter packetWriter, GameTime gameTime)
         {
-            byte type = (byte)GameMain.PacketType.ToClientCharacter;
+            byte type = (byte)GameMain.PacketType.CharacterData;
             type |= (byte)(index << 4);
             packetWriter.Write((byte)type);
 
@@ -3696,7 +3698,7 @@ namespace Main.Game01
                         {
                             if (!remoteGamer.IsDisposed)
                             {
-                                byte type = (byte)GameMain.PacketType.ToClientChangeState;
+                                byte type = (byte)GameMain.PacketType.ChangeStateData;
                                 type |= (byte)(index << 4);
                                 screen.packetWriter.Write((byte)type);
                                 screen.packetWriter.Write((byte)updateState);

@@ -2,8 +2,6 @@ namespace Main.Game01
 {
     using DorvaBex.Main;
     using DorvaBex.Main.Localization;
-    using DorvaBex.Xna.Framework;
-    using DorvaBex.Xna.Framework.Graphics;
     using Microsoft.Xna.Framework;
     using Microsoft.Xna.Framework.Graphics;
 

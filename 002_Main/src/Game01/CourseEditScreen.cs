@@ -121,7 +121,7 @@ namespace Main.Game01
             {
                 // Every signed-in gamer gets the editor presence, not just the player who opened
                 // the screen.
-                gamer.Presence.PresenceMode = GamerPresenceMode.CreatingJourneyEditor;
+                gamer.Presence.PresenceMode = GamerPresenceMode.EditingLevel;
             }
             // With a 1280x720 viewport this gives a frame at X+128, Y+80, 1024 wide and 512 high:
             // 128 pixels of margin on each side and 208 pixels taken off the height.

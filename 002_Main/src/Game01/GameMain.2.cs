@@ -11,11 +11,10 @@ using Microsoft.Xna.Framework.Net;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Audio;
 using BraveFen;
-using Program = AvatarClimbing.Program;
 
 namespace Main.Game01
 {
-    public partial class GameMain : GameplayScreen
+    public partial class GameMain : GameScreen
     {
         /// <summary>
         /// コンテンツをロードします。
@@ -230,7 +229,7 @@ namespace Main.Game01
                     }
 
                 }
-                else if (Program.game.runData.gameMode == RunData.GameMode.StoryMode)
+                else if (Program.game.runData.gameMode == RunData.GameMode.ScoreAttack)
                 {
                     if (!gameDataList.chara[i].Com)
                     {
@@ -683,26 +682,26 @@ namespace Main.Game01
             lightRT.Dispose();
             specularRT.Dispose();
 
-            // Both events are signalled before Abort so that a worker blocked on either wait
-            // handle wakes up and can be aborted, rather than staying parked in the wait.
+            // Each list is cleared before its start event is signalled: the woken worker finds no
+            // list, leaves its loop and is joined.
+            threadCharacter4 = null;
             collisionMapThreadStart4.Set();
             collisionMapThreadEnd4.Set();
-            collisionMapThread4.Abort();
-            threadCharacter4 = null;
+            collisionMapThread4.Join();
             collisionMapThread4 = null;
             collisionMapThreadStart4 = null;
             collisionMapThreadEnd4 = null;
+            threadCharacter5 = null;
             collisionMapThreadStart5.Set();
             collisionMapThreadEnd5.Set();
-            collisionMapThread5.Abort();
-            threadCharacter5 = null;
+            collisionMapThread5.Join();
             collisionMapThread5 = null;
             collisionMapThreadStart5 = null;
             collisionMapThreadEnd5 = null;
+            threadCharacter3 = null;
             collisionMapThreadStart3.Set();
             collisionMapThreadEnd3.Set();
-            collisionMapThread3.Abort();
-            threadCharacter3 = null;
+            collisionMapThread3.Join();
             collisionMapThread3 = null;
             collisionMapThreadStart3 = null;
             collisionMapThreadEnd3 = null;

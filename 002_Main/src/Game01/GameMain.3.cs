@@ -1,6 +1,5 @@
 using BraveFen;
 using DorvaBex.Main.Localization;
-using Main.Props;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Graphics;
@@ -10,11 +9,10 @@ using Microsoft.Xna.Framework.Net;
 using System;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Storage;
-using Main.Editor;
  
 namespace Main.Game01
 {
-    public partial class GameMain : GameplayScreen
+    public partial class GameMain : GameScreen
     {
         public void RetryGame()
         {
@@ -111,7 +109,7 @@ namespace Main.Game01
             foreach (AsPad pad in input)
             {
                 PlayerIndex playerIndex = pad.index;
-                if (Program.game.runData.runMode == RunData.RunMode.Normal)
+                if (Program.game.runData.runMode == RunData.RunMode.Game)
                 {
                     // A disconnected pad or the visible Guide also opens the pause menu, so play
                     // stops while no one can steer.
@@ -676,10 +674,10 @@ namespace Main.Game01
                 collisionMapThreadStart3.Set();
             }
 
-            // When the session drops back to the Creating state, every screen is cut without a
+            // When the session drops back to the Lobby state, every screen is cut without a
             // transition and a fade returns to the lobby. base.IsExiting is set so this block runs
             // only once while the fade plays.
-            if (networkSession != null && !base.IsExiting && networkSession.SessionState == NetworkSessionState.Creating)
+            if (networkSession != null && !base.IsExiting && networkSession.SessionState == NetworkSessionState.Lobby)
             {
                 foreach (GameScreen screen in ScreenManager.GetScreens())
                 {
@@ -688,7 +686,7 @@ namespace Main.Game01
                 FadeoutFilterScreen fadeout = new FadeoutFilterScreen();
                 fadeout.Exit += (sender, e) =>
                 {
-                    if (Program.game.runData.gameMode == RunData.GameMode.Normal)
+                    if (Program.game.runData.gameMode == RunData.GameMode.ScoreAttack)
                     {
                         LoadingScreen.Load(ScreenManager, false, null, null, new GameScreen[] { new BackgroundScreen(), new JoinPlayerScreen(networkSession) });
                         return;

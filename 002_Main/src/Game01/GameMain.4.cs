@@ -21,13 +21,13 @@ using Microsoft.Xna.Framework.Storage;
 #endif
 
 using BraveFen;
-using DaiHaseisai.Main.Localization;
+using DorvaBex.Main.Localization;
 
 #endregion
 
 namespace Main.Game01
 {
-	public partial class GameMain : GameplayScreen
+	public partial class GameMain : GameScreen
 	{
 		void UpdateRun( GameTime gameTime, bool otherScreenHasFocus, bool coveredByOtherScreen )
 		{
@@ -236,7 +236,7 @@ namespace Main.Game01
 				if( networkSession != null ) {
 					if( networkSession.IsHost && stateTime == TimeSpan.Zero ) {
 						foreach( LocalNetworkGamer gamer in networkSession.LocalGamers ) {
-							packetWriter.Write( (byte)PacketType.PointAll );
+							packetWriter.Write( (byte)PacketType.GameResultData );
 							for( int j = 0; j < character.Length; j++ ) {
 								packetWriter.Write( (short)character[j].point );
 							}
@@ -257,7 +257,7 @@ namespace Main.Game01
 				if( change ) {
 					state = STATE.End;
 					stateTime = TimeSpan.FromSeconds( 0 );
-					if( Program.game.runData.gameMode == RunData.GameMode.Quest ) {
+					if( Program.game.runData.gameMode == RunData.GameMode.ScoreAttack ) {
 						FilterScreen filterScreen = new FilterScreen();
 						filterScreen.Exit += ( a, b ) =>
 						{
@@ -298,7 +298,7 @@ namespace Main.Game01
 
 									foreach( NetworkGamer gamer2 in networkSession.RemoteGamers ) {
 										if( !gamer2.IsDisposed ) {
-											byte type = (byte)PacketType.NetworkResult;
+											byte type = (byte)PacketType.ResultWinnerData;
 											type |= (byte)( gamerIndex << 4 );
 											packetWriter.Write( type );
 											packetWriter.Write( (byte)character[gamerIndex].resultwinner );

@@ -12,7 +12,7 @@ using DorvaBex.Main.Localization;
 
 namespace Main.Game01
 {
-    public partial class GameMain : GameplayScreen
+    public partial class GameMain : GameScreen
     {
         #region アップデート(ステート)
 
@@ -430,7 +430,7 @@ namespace Main.Game01
                                     {
                                         // Online players go back to the join screen for the same
                                         // session. Everyone else goes back to the main menu.
-                                        if (Program.game.runData.runMode == RunData.RunMode.Online)
+                                        if (networkSession != null)
                                         {
                                             LoadingScreen.Load(ScreenManager, false, null, null,
                                                 new GameScreen[] { new BackgroundScreen(), new JoinPlayerScreen(networkSession) });
@@ -445,7 +445,7 @@ namespace Main.Game01
                         }
                         else
                         {
-                            if (Program.game.runData.runMode == RunData.RunMode.Online)
+                            if (networkSession != null)
                             {
                                 LoadingScreen.Load(ScreenManager, false, null, null,
                                     new GameScreen[] { new BackgroundScreen(), new JoinPlayerScreen(networkSession) });
@@ -531,7 +531,7 @@ namespace Main.Game01
                     new GameScreen[] {
                         new SystemDataAutoSaveScreen(Program.game.currentGamer.PlayerIndex, (object sender, PlayerIndexEventArgs e) =>
                         {
-                            if (Program.game.runData.runMode == RunData.RunMode.Online)
+                            if (networkSession != null)
                             {
                                 LoadingScreen.Load(ScreenManager, false, null, null,
                                     new GameScreen[] { new BackgroundScreen(), new JoinPlayerScreen(networkSession) });
@@ -546,7 +546,7 @@ namespace Main.Game01
             }
             else
             {
-                if (Program.game.runData.runMode == RunData.RunMode.Online)
+                if (networkSession != null)
                 {
                     LoadingScreen.Load(ScreenManager, false, null, null,
                         new GameScreen[] { new BackgroundScreen(), new JoinPlayerScreen(networkSession) });
@@ -564,7 +564,7 @@ namespace Main.Game01
         {
             // Fixed courses keep their rankings in system data. Created courses keep their
             // rankings in their own course data at 538.
-            if (gameDataList.course.type == Map.CourseType.CourseList)
+            if (gameDataList.course.type == Map.CourseType.FixedListCreate)
             {
                 //ローカルランキングとオンラインランキングの追加
                 if (Program.game.systemData.localRanking == null)

@@ -12,7 +12,7 @@ using System.Xml.Serialization;
 
 namespace Main.Game01
 {
-    public partial class GameMain : GameplayScreen
+    public partial class GameMain : GameScreen
     {
         /// <summary>
         /// エディタ編集指示処理のUpdate
@@ -283,7 +283,7 @@ namespace Main.Game01
             if (IsActiveGame)
             {
                 //ゲーム中
-                if (state < GameMain.State.GoalCameraRun)
+                if (state < GameMain.STATE.Result)
                 {
                     //ディレクショナルライト
                     directionalLightVector = (camera.target - camera.position);
@@ -478,31 +478,31 @@ namespace Main.Game01
                         case PacketType.GlobalData:
                             // Gameplay records are ignored once the goal camera starts, so late
                             // data cannot change the final state.
-                            if (state < GameMain.State.GoalCameraRun)
+                            if (state < GameMain.STATE.Result)
                             {
                                 ReadGlobalPacket(packetReader, gameTime, sender);
                             }
                             break;
                         case PacketType.CharacterData:
-                            if (state < GameMain.State.GoalCameraRun)
+                            if (state < GameMain.STATE.Result)
                             {
                                 characterList[charNo].ReadCharacterPacket(packetReader, gameTime, sender);
                             }
                             break;
                         case PacketType.ChangeStateData:
-                            if (state < GameMain.State.GoalCameraRun)
+                            if (state < GameMain.STATE.Result)
                             {
                                 characterList[charNo].ReadChangeStatePacket((PacketType)type, packetReader, gameTime, sender);
                             }
                             break;
                         case PacketType.CourseOutData:
-                            if (state < GameMain.State.GoalCameraRun)
+                            if (state < GameMain.STATE.Result)
                             {
                                 characterList[charNo].ReadCourseOutPacket((PacketType)type, packetReader, gameTime, sender);
                             }
                             break;
                         case PacketType.PointData:
-                            if (state < GameMain.State.GoalCameraRun)
+                            if (state < GameMain.STATE.Result)
                             {
                                 character[charNo].ReadPointPacket((PacketType)type, packetReader, gameTime, sender);
                             }
@@ -512,25 +512,25 @@ namespace Main.Game01
                             character[charNo].ReadCheckPointPacket((PacketType)type, packetReader, gameTime, sender);
                             break;
                         case PacketType.GoalData:
-                            if (state < GameMain.State.GoalCameraRun)
+                            if (state < GameMain.STATE.Result)
                             {
                                 character[charNo].ReadGoalPacket((PacketType)type, packetReader, gameTime, sender);
                             }
                             break;
                         case PacketType.UpBreakData:
-                            if (state < GameMain.State.GoalCameraRun)
+                            if (state < GameMain.STATE.Result)
                             {
                                 characterList[charNo].ReadUpBreakPacket((PacketType)type, packetReader, gameTime, sender);
                             }
                             break;
                         case PacketType.BlockEnableData:
-                            if (state < GameMain.State.GoalCameraRun)
+                            if (state < GameMain.STATE.Result)
                             {
                                 characterList[charNo].ReadBlockEnablePacket((PacketType)type, packetReader, gameTime, sender);
                             }
                             break;
                         case PacketType.EnemyAttackData:
-                            if (state < GameMain.State.GoalCameraRun)
+                            if (state < GameMain.STATE.Result)
                             {
                                 characterList[charNo].ReadEnemyAttackPacket((PacketType)type, packetReader, gameTime, sender);
                             }

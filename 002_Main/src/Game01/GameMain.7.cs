@@ -3,11 +3,10 @@ using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
 using BraveFen;
-using AvatarClimbing;
 
 namespace Main.Game01
 {
-    public partial class GameMain : GameplayScreen
+    public partial class GameMain : GameScreen
     {
         #region 画面に輝きを出すための描画を行う
         /// <summary>

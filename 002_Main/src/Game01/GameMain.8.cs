@@ -7,22 +7,17 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Net;
-using DorvaBex.BraveFen;
+using BraveFen;
 using DorvaBex.Main.Localization;
 
-#if WINDOWS
-using DorvaBex.BraveFen.GamerServices;
-using SdlInput = DorvaBex.BraveFen.SdlInput;
-#else
 using Microsoft.Xna.Framework.GamerServices;
-#endif
 
 namespace Main.Game01
 {
     /// <summary>
 	/// This screen implements the actual game logic.
 	/// </summary>
-	public partial class GameMain : GameplayScreen
+	public partial class GameMain : GameScreen
 	{
         void DrawEditOverlay(GameTime gameTime)
         {
@@ -31,7 +26,7 @@ namespace Main.Game01
             Color color = Color.White * TransitionAlpha;
             Program.game.spriteBatch.Begin();
 
-            if (editMode == EditMode.List)
+            if (editMode == EditMode.Floor)
             {
                 if (editEditInfoDisp)
                 {

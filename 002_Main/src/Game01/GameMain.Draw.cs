@@ -6,7 +6,7 @@ using BraveFen;
 
 namespace Main.Game01
 {
-    public partial class GameMain : GameplayScreen
+    public partial class GameMain : GameScreen
     {
         /// <summary>
         /// Draw
@@ -16,14 +16,14 @@ namespace Main.Game01
         {
             // Before the goal camera, the full deferred path is used. Afterwards, only point mode
             // draws a result scene.
-            if (state < State.GoalCameraRun)
+            if (state < STATE.Result)
             {
                 //マッププレイ時間表示(オンスクリーン描画)
                 if (Program.game.runData.gameMode == RunData.GameMode.TimeAttack)
                 {
                     map.DrawRenderTime(gameTimeTotal);
                 }
-                else if (Program.game.runData.gameMode == RunData.GameMode.Point)
+                else if (Program.game.runData.gameMode == RunData.GameMode.ScoreAttack)
                 {
                     map.DrawRenderCheckPoint();
                 }
@@ -95,7 +95,7 @@ namespace Main.Game01
             }
             else
             {
-                if (Program.game.runData.gameMode == RunData.GameMode.Point)
+                if (Program.game.runData.gameMode == RunData.GameMode.ScoreAttack)
                 {
                     //GBufferクリア
                     Program.game.GraphicsDevice.SetRenderTargets(renderGBufferBindings);

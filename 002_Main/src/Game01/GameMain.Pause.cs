@@ -252,14 +252,14 @@ namespace Main.Game01
             // position. The padded sub text reserves room for the icon drawn in Draw.
             for (int i = 0; i < 3; ++i)
             {
-                entries[i].Arrangement = MenuEntry.ArrangementType.LeftToRight;
+                entries[i].Arrangement = 4;
                 entries[i].PositionX = 20 * -5;     //左方向に移動する
                 entries[i].PositionXSub = 20 * 6;   //右方向に移動する
                 entries[i].SubNumMin = "Dummy";     //移動する方向の整列を揃える為にダミーをセットしておく
                 entries[i].SubNumMax = "Dummy";
             }
             // The vibration entry uses the same layout but shows ON/OFF text instead of an icon.
-            entries[3].Arrangement = MenuEntry.ArrangementType.LeftToRight;
+            entries[3].Arrangement = 4;
             entries[3].PositionX = 20 * -5;     //左方向に移動する
             entries[3].PositionXSub = 20 * 6;   //右方向に移動する
             entries[3].SubNumMin = "Dummy";     //移動する方向の整列を揃える為にダミーをセットしておく

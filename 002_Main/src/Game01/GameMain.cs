@@ -8,11 +8,9 @@ using Microsoft.Xna.Framework.Net;
 
 using BraveFen;
 
-using Input;
-
 namespace Main.Game01
 {
-    public partial class GameMain : GameplayScreen
+    public partial class GameMain : GameScreen
     {
         #region define
         

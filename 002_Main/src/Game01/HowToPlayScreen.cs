@@ -1,8 +1,6 @@
 using System;
 using System.Linq;
 using BraveFen;
-using Main.GameObject;
-using DaiHaseisai.Main;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
@@ -107,7 +105,7 @@ namespace Main.Game01 {
 			Program.game.spriteBatch.Begin();
 			// Key hint bar: text is right-aligned at 90% of the width, and button icons are placed
 			// leftward from it.
-			MenuEntry.KeyInfoData keyInfo = new MenuEntry.KeyInfoData(MenuEntry.KeyInfoData.Buttom.A, DaiHaseisai.Main.Localization.Strings.Common_Next);
+			MenuEntry.KeyInfoData keyInfo = new MenuEntry.KeyInfoData(MenuEntry.KeyInfoData.Buttom.A, DorvaBex.Main.Localization.Strings.Common_Next);
 			Rectangle keyInfoRect = new Rectangle(0, 72, Program.game.viewport.Width, 40);
 			Program.game.spriteBatch.Draw(windowTexture, keyInfoRect, color);
 			Vector2 keyInfoPosition = new Vector2(Program.game.viewport.Width * 0.9f, keyInfoRect.Y + 4);
@@ -189,7 +187,7 @@ namespace Main.Game01 {
 		int countB = 8;
 		int countRT = 8;
 
-		public HowToPlayDefault(string m, EventHandler<PlayerIndexEventArgs> okEvent) : base(m, okEvent) {
+		public HowToPlayDefault(string m, EventHandler<PlayerIndexEventArgs> okEvent = null) : base(m, okEvent) {
 		}
 
 		public override void Draw(GameTime gameTime) {

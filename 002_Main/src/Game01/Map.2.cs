@@ -62,9 +62,9 @@ namespace Main.Game01
 
                 //------------床の見た目モデル：インスタンス-----------
 
-                floorInstanceObjectList = new MapModel[(int)InstanceObjectType.InstanceObjectMax];
+                floorInstanceObjectList = new MapModel[(int)InstanceObjectType.Total];
 
-                for (int i = 0; i < (int)InstanceObjectType.InstanceObjectMax; i++)
+                for (int i = 0; i < (int)InstanceObjectType.Total; i++)
                 {
                     string path = string.Format("Game01/{0}", (InstanceObjectType)i);
                     floorInstanceObjectList[i] = new MapModel(new AsModel(Program.game.Content.Load<Model>(path)), floorMaterial);
@@ -163,7 +163,7 @@ namespace Main.Game01
                         }
 
                         // 親の名前がObjectTypeと一致しているか調べる
-                        for (int index = 0; index < (int)ObjectType.ObjectMax; index++)
+                        for (int index = 0; index < (int)ObjectType.Total; index++)
                         {
                             // Compares against enum names, so the group names in the model must
                             // spell the ObjectType members exactly.
@@ -382,7 +382,7 @@ namespace Main.Game01
                             for (int p = 0; p < parts.PrimitiveCount; p++)
                             {
                                 //平面の法線ベクトル計算
-                                AsCollision.PlaneNormal(ref coll.pos[coll.plane[pIndex + p].face[0]], ref coll.pos[coll.plane[pIndex + p].face[1]], ref coll.pos[coll.plane[pIndex + p].face[2]], ref coll.plane[pIndex + p].normal);
+                                AsCollision.PlaneNormal(ref coll.pos[coll.plane[pIndex + p].face[0]], ref coll.pos[coll.plane[pIndex + p].face[1]], ref coll.pos[coll.plane[pIndex + p].face[2]], out coll.plane[pIndex + p].normal);
 
                                 //当たり判定用の球とAABBを生成
                                 find[0] = coll.pos[coll.plane[pIndex + p].face[0]];
@@ -708,7 +708,7 @@ namespace Main.Game01
 
                     // 床の生成パラメーターの元となる種類の項目
                     LinkedList<RadomCreateParamType> radomCreateParamTypeList = new LinkedList<RadomCreateParamType>();
-                    for (int index = 0; index < (int)RadomCreateParamType.RadomCreateParamMax; index++)
+                    for (int index = 0; index < (int)RadomCreateParamType.TypeMax; index++)
                     {
                         radomCreateParamTypeList.AddLast((RadomCreateParamType)index);
                     }
@@ -725,7 +725,7 @@ namespace Main.Game01
                         foreach (RadomCreateParamType radomType in radomCreateParamTypeList.OrderBy(randomType => Program.game.random.NextDouble()))
                         {
                             if (
-                                (int)radomType < (int)RadomCreateParamType.RadomCreateParamMax &&
+                                (int)radomType < (int)RadomCreateParamType.TypeMax &&
                                 screen.gameDataList.course.randomParam[(int)radomType] > Program.game.random.Next(100)
                                 )
                             {
@@ -760,7 +760,7 @@ namespace Main.Game01
                     floorList.Add(new Floor(FloorType.FloorGoal));
                     floorListEnd = floorList.Count;
                 }
-                else if (screen.gameDataList.course.type == CourseType.CourseListCreate || screen.gameDataList.course.type == CourseType.CreateMenu)
+                else if (screen.gameDataList.course.type == CourseType.CourseListCreate || screen.gameDataList.course.type == CourseType.FixedListCreate)
                 {
                     //　決められたリスト通りに作成する場合
 
@@ -802,7 +802,7 @@ namespace Main.Game01
                         {
                             if (!remote.IsDisposed)
                             {
-                                screen.packetWriter.Write((byte)GameMain.PacketType.MapSeed);
+                                screen.packetWriter.Write((byte)GameMain.PacketType.MapData);
                                 screen.packetWriter.Write(seed);
 
                                 // The order seed, capacity, count, then type, rotation and speed
@@ -843,7 +843,7 @@ namespace Main.Game01
                             {
                                 GameMain.PacketType type = (GameMain.PacketType)screen.packetReader.ReadByte();
 
-                                if (type == GameMain.PacketType.MapSeed)
+                                if (type == GameMain.PacketType.MapData)
                                 {
                                     try
                                     {

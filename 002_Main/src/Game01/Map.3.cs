@@ -29,12 +29,12 @@ namespace Main.Game01
 
         /// <summary>
         /// Animation runs only while the game screen is active and its state is at or before
-        /// GameLoop. Floor offsets are computed before block offsets, because block positions read
+        /// Goal. Floor offsets are computed before block offsets, because block positions read
         /// the floor matrices this frame.
         /// </summary>
         public void Update(GameTime gameTime)
         {
-            if (screen.IsActiveGame && screen.state <= GameMain.STATE.GameLoop)
+            if (screen.IsActiveGame && screen.state <= GameMain.STATE.Goal)
             {
                 UpdateFloorModel(gameTime);
                 UpdateFloorOffset(gameTime);
@@ -69,7 +69,7 @@ namespace Main.Game01
                 {
                     float time;
 
-                    if (floorList[floorIndex].objectTypeOffsetMatrix[(int)ObjectType.Wind].HasValue)
+                    if (floorList[floorIndex].objectTypeOffsetMatrix[(int)ObjectType.RotateRightFloor].HasValue)
                     {
                         // One full turn takes 60 / editBaseSpeed seconds. With editBaseSpeed 2,
                         // that is one turn every 30 s, and after 15 s time is 0.5, or half a turn.
@@ -77,56 +77,56 @@ namespace Main.Game01
 
                         // The previous value must be saved before the overwrite.
                         // GetBlockOffsetMatrixOne builds the frame-to-frame delta from the pair.
-                        floorList[floorIndex].objectTypeOffsetMatrixPrev[(int)ObjectType.Wind] = floorList[floorIndex].objectTypeOffsetMatrix[(int)ObjectType.Wind];
-                        floorList[floorIndex].objectTypeOffsetMatrix[(int)ObjectType.Wind] = Matrix.CreateRotationY(time * MathHelper.TwoPi);
+                        floorList[floorIndex].objectTypeOffsetMatrixPrev[(int)ObjectType.RotateRightFloor] = floorList[floorIndex].objectTypeOffsetMatrix[(int)ObjectType.RotateRightFloor];
+                        floorList[floorIndex].objectTypeOffsetMatrix[(int)ObjectType.RotateRightFloor] = Matrix.CreateRotationY(time * MathHelper.TwoPi);
                     }
 
-                    if (floorList[floorIndex].objectTypeOffsetMatrix[(int)ObjectType.SpinRound].HasValue)
+                    if (floorList[floorIndex].objectTypeOffsetMatrix[(int)ObjectType.RotateLeftFloor].HasValue)
                     {
-                        // Same period as Wind, but time is negated so the rotation runs the other
+                        // Same period as RotateRightFloor, but time is negated so the rotation runs the other
                         // way.
                         time = -(float)(screen.screenTimeTotal.TotalMilliseconds / TimeSpan.FromSeconds(60d / floorList[floorIndex].editBaseSpeed).TotalMilliseconds);
 
-                        floorList[floorIndex].objectTypeOffsetMatrixPrev[(int)ObjectType.SpinRound] = floorList[floorIndex].objectTypeOffsetMatrix[(int)ObjectType.SpinRound];
-                        floorList[floorIndex].objectTypeOffsetMatrix[(int)ObjectType.SpinRound] = Matrix.CreateRotationY(time * MathHelper.TwoPi);
+                        floorList[floorIndex].objectTypeOffsetMatrixPrev[(int)ObjectType.RotateLeftFloor] = floorList[floorIndex].objectTypeOffsetMatrix[(int)ObjectType.RotateLeftFloor];
+                        floorList[floorIndex].objectTypeOffsetMatrix[(int)ObjectType.RotateLeftFloor] = Matrix.CreateRotationY(time * MathHelper.TwoPi);
                     }
 
-                    if (floorList[floorIndex].objectTypeOffsetMatrix[(int)ObjectType.SwingRightSmall].HasValue)
+                    if (floorList[floorIndex].objectTypeOffsetMatrix[(int)ObjectType.RoundTripRightFloor].HasValue)
                     {
                         // Swings back and forth once every 15 / editBaseSpeed seconds, at most 35
                         // degrees either side. With speed 1, the peak is reached at 3.75 s.
                         time = (float)(screen.screenTimeTotal.TotalMilliseconds / TimeSpan.FromSeconds(15d / floorList[floorIndex].editBaseSpeed).TotalMilliseconds);
 
-                        floorList[floorIndex].objectTypeOffsetMatrixPrev[(int)ObjectType.SwingRightSmall] = floorList[floorIndex].objectTypeOffsetMatrix[(int)ObjectType.SwingRightSmall];
-                        floorList[floorIndex].objectTypeOffsetMatrix[(int)ObjectType.SwingRightSmall] = Matrix.CreateRotationY((float)Math.Sin(time * MathHelper.TwoPi) * MathHelper.ToRadians(35));
+                        floorList[floorIndex].objectTypeOffsetMatrixPrev[(int)ObjectType.RoundTripRightFloor] = floorList[floorIndex].objectTypeOffsetMatrix[(int)ObjectType.RoundTripRightFloor];
+                        floorList[floorIndex].objectTypeOffsetMatrix[(int)ObjectType.RoundTripRightFloor] = Matrix.CreateRotationY((float)Math.Sin(time * MathHelper.TwoPi) * MathHelper.ToRadians(35));
                     }
-                    if (floorList[floorIndex].objectTypeOffsetMatrix[(int)ObjectType.SwingLeftSmall].HasValue)
+                    if (floorList[floorIndex].objectTypeOffsetMatrix[(int)ObjectType.RoundTripLeftFloor].HasValue)
                     {
-                        // Mirror of SwingRightSmall: same period, with the sine negated so it
+                        // Mirror of RoundTripRightFloor: same period, with the sine negated so it
                         // swings to the opposite side.
                         time = (float)(screen.screenTimeTotal.TotalMilliseconds / TimeSpan.FromSeconds(15d / floorList[floorIndex].editBaseSpeed).TotalMilliseconds);
 
-                        floorList[floorIndex].objectTypeOffsetMatrixPrev[(int)ObjectType.SwingLeftSmall] = floorList[floorIndex].objectTypeOffsetMatrix[(int)ObjectType.SwingLeftSmall];
-                        floorList[floorIndex].objectTypeOffsetMatrix[(int)ObjectType.SwingLeftSmall] = Matrix.CreateRotationY(-(float)Math.Sin(time * MathHelper.TwoPi) * MathHelper.ToRadians(35));
+                        floorList[floorIndex].objectTypeOffsetMatrixPrev[(int)ObjectType.RoundTripLeftFloor] = floorList[floorIndex].objectTypeOffsetMatrix[(int)ObjectType.RoundTripLeftFloor];
+                        floorList[floorIndex].objectTypeOffsetMatrix[(int)ObjectType.RoundTripLeftFloor] = Matrix.CreateRotationY(-(float)Math.Sin(time * MathHelper.TwoPi) * MathHelper.ToRadians(35));
                     }
 
-                    if (floorList[floorIndex].objectTypeOffsetMatrix[(int)ObjectType.RoundTripUpBarSmall].HasValue)
+                    if (floorList[floorIndex].objectTypeOffsetMatrix[(int)ObjectType.RoundTripUpFloor].HasValue)
                     {
                         // Bobs up and down once every 6 / editBaseSpeed seconds. The amplitude is
                         // half of FloorSapalateHeightSize, so the total travel is one full
                         // FloorSapalateHeightSize.
                         time = (float)(screen.screenTimeTotal.TotalMilliseconds / TimeSpan.FromSeconds(6d / floorList[floorIndex].editBaseSpeed).TotalMilliseconds);
 
-                        floorList[floorIndex].objectTypeOffsetMatrixPrev[(int)ObjectType.RoundTripUpBarSmall] = floorList[floorIndex].objectTypeOffsetMatrix[(int)ObjectType.RoundTripUpBarSmall];
-                        floorList[floorIndex].objectTypeOffsetMatrix[(int)ObjectType.RoundTripUpBarSmall] = Matrix.CreateTranslation(0f, (float)Math.Sin(time * MathHelper.TwoPi) * (FloorSapalateHeightSize / 2f), 0);
+                        floorList[floorIndex].objectTypeOffsetMatrixPrev[(int)ObjectType.RoundTripUpFloor] = floorList[floorIndex].objectTypeOffsetMatrix[(int)ObjectType.RoundTripUpFloor];
+                        floorList[floorIndex].objectTypeOffsetMatrix[(int)ObjectType.RoundTripUpFloor] = Matrix.CreateTranslation(0f, (float)Math.Sin(time * MathHelper.TwoPi) * (FloorSapalateHeightSize / 2f), 0);
                     }
-                    if (floorList[floorIndex].objectTypeOffsetMatrix[(int)ObjectType.RoundTripDownBarSmall].HasValue)
+                    if (floorList[floorIndex].objectTypeOffsetMatrix[(int)ObjectType.RoundTripDownFloor].HasValue)
                     {
-                        // Mirror of RoundTripUpBarSmall: moves down while the other moves up.
+                        // Mirror of RoundTripUpFloor: moves down while the other moves up.
                         time = (float)(screen.screenTimeTotal.TotalMilliseconds / TimeSpan.FromSeconds(6d / floorList[floorIndex].editBaseSpeed).TotalMilliseconds);
 
-                        floorList[floorIndex].objectTypeOffsetMatrixPrev[(int)ObjectType.RoundTripDownBarSmall] = floorList[floorIndex].objectTypeOffsetMatrix[(int)ObjectType.RoundTripDownBarSmall];
-                        floorList[floorIndex].objectTypeOffsetMatrix[(int)ObjectType.RoundTripDownBarSmall] = Matrix.CreateTranslation(0f, -(float)Math.Sin(time * MathHelper.TwoPi) * (FloorSapalateHeightSize / 2f), 0);
+                        floorList[floorIndex].objectTypeOffsetMatrixPrev[(int)ObjectType.RoundTripDownFloor] = floorList[floorIndex].objectTypeOffsetMatrix[(int)ObjectType.RoundTripDownFloor];
+                        floorList[floorIndex].objectTypeOffsetMatrix[(int)ObjectType.RoundTripDownFloor] = Matrix.CreateTranslation(0f, -(float)Math.Sin(time * MathHelper.TwoPi) * (FloorSapalateHeightSize / 2f), 0);
                     }
 
                     if (floorList[floorIndex].objectTypeOffsetMatrix[(int)ObjectType.InfinityRightFloor].HasValue)
@@ -136,23 +136,23 @@ namespace Main.Game01
                         // over one period the bar rises and falls twice per side-to-side swing.
                         time = (float)(screen.screenTimeTotal.TotalMilliseconds / TimeSpan.FromSeconds(10d / floorList[floorIndex].editBaseSpeed).TotalMilliseconds);
 
-                        floorList[floorIndex].objectTypeOffsetMatrixPrev[(int)ObjectType.InfinityRightRotBar] = floorList[floorIndex].objectTypeOffsetMatrix[(int)ObjectType.InfinityRightRotBar];
-                        floorList[floorIndex].objectTypeOffsetMatrix[(int)ObjectType.InfinityRightRotBar] = Matrix.CreateRotationY(-(float)Math.Sin(time * MathHelper.TwoPi) * MathHelper.ToRadians(15f));
+                        floorList[floorIndex].objectTypeOffsetMatrixPrev[(int)ObjectType.InfinityRightFloor] = floorList[floorIndex].objectTypeOffsetMatrix[(int)ObjectType.InfinityRightFloor];
+                        floorList[floorIndex].objectTypeOffsetMatrix[(int)ObjectType.InfinityRightFloor] = Matrix.CreateRotationY(-(float)Math.Sin(time * MathHelper.TwoPi) * MathHelper.ToRadians(15f));
 
                         // The translation is multiplied after the rotation, so under XNA's
                         // row-vector convention the bar is rotated first and then lifted in world
                         // Y.
-                        floorList[floorIndex].objectTypeOffsetMatrix[(int)ObjectType.InfinityRightRotBar] *= Matrix.CreateTranslation(0f, (float)Math.Sin(time * 2f * MathHelper.TwoPi) * (FloorSapalateHeightSize / 2f), 0);
+                        floorList[floorIndex].objectTypeOffsetMatrix[(int)ObjectType.InfinityRightFloor] *= Matrix.CreateTranslation(0f, (float)Math.Sin(time * 2f * MathHelper.TwoPi) * (FloorSapalateHeightSize / 2f), 0);
                     }
                     if (floorList[floorIndex].objectTypeOffsetMatrix[(int)ObjectType.InfinityLeftFloor].HasValue)
                     {
                         time = (float)(screen.screenTimeTotal.TotalMilliseconds / TimeSpan.FromSeconds(10d / floorList[floorIndex].editBaseSpeed).TotalMilliseconds);
 
-                        floorList[floorIndex].objectTypeOffsetMatrixPrev[(int)ObjectType.InfinityLeftRotBar] = floorList[floorIndex].objectTypeOffsetMatrix[(int)ObjectType.InfinityLeftRotBar];
+                        floorList[floorIndex].objectTypeOffsetMatrixPrev[(int)ObjectType.InfinityLeftFloor] = floorList[floorIndex].objectTypeOffsetMatrix[(int)ObjectType.InfinityLeftFloor];
                         // Mirror of the right-hand variant: both the yaw and the vertical phase
                         // are negated.
-                        floorList[floorIndex].objectTypeOffsetMatrix[(int)ObjectType.InfinityLeftRotBar] = Matrix.CreateRotationY((float)Math.Sin(time * MathHelper.TwoPi) * MathHelper.ToRadians(15f));
-                        floorList[floorIndex].objectTypeOffsetMatrix[(int)ObjectType.InfinityLeftRotBar] *= Matrix.CreateTranslation(0f, -(float)Math.Sin(time * 2f * MathHelper.TwoPi) * (FloorSapalateHeightSize / 2f), 0);
+                        floorList[floorIndex].objectTypeOffsetMatrix[(int)ObjectType.InfinityLeftFloor] = Matrix.CreateRotationY((float)Math.Sin(time * MathHelper.TwoPi) * MathHelper.ToRadians(15f));
+                        floorList[floorIndex].objectTypeOffsetMatrix[(int)ObjectType.InfinityLeftFloor] *= Matrix.CreateTranslation(0f, -(float)Math.Sin(time * 2f * MathHelper.TwoPi) * (FloorSapalateHeightSize / 2f), 0);
                     }
                 }
 
@@ -264,7 +264,7 @@ namespace Main.Game01
 
                             switch (mesh.effectData.type)
                             {
-                                case (int)ObjectType.RoundTripRightBlock:
+                                case RoundTripRightBlock:
                                     {
                                         block.moveOffsetMatrixPrev = block.moveOffsetMatrix;
 
@@ -554,7 +554,7 @@ namespace Main.Game01
                                                         if (networkGamer.IsDisposed)
                                                             continue;
 
-                                                        const byte type = (byte)GameMain.Packet.SetFloorRightBlockMoveOffsetMatrix;
+                                                        const byte type = (byte)GameMain.PacketType.BlockEnableData;
                                                         screen.packetWriter.Write(type);
 
                                                         screen.packetWriter.Write((Int16)floorIndex);
@@ -597,7 +597,7 @@ namespace Main.Game01
 
                         switch (mesh.effectData.type)
                         {
-                            case (int)ObjectType.RoundTripRightBlock:
+                            case RoundTripRightBlock:
                                 {
                                     // Blocks of this type are kept moving while they carry the
                                     // effect.
@@ -805,7 +805,7 @@ namespace Main.Game01
         {
             minY = maxY = 0f;
 
-            ObjectType objectType = floorList[floorIndex].type;
+            ObjectType objectType;
 
             bool isSet = false;
 
@@ -823,7 +823,7 @@ namespace Main.Game01
             {
                 // Scans every object type but keeps only the four floor-level movers. The switch's
                 // default skips all the others.
-                for (objectType = ObjectType.Frame; (int)objectType < (int)ObjectType.Max; objectType++)
+                for (objectType = ObjectType.Frame; (int)objectType < (int)ObjectType.Total; objectType++)
                 {
                     switch (objectType)
                     {

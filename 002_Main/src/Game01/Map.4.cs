@@ -149,7 +149,7 @@ namespace Main.Game01
 
 						// 雑魚戦はエフェクトを表示
 						if (Program.game.runData.runMode ==
-							RunData.RunMode.ARCADE)
+							RunData.RunMode.Game)
 						{
 							// 表示位置
 							Vector3 pos = enemy.Pos() -
@@ -724,7 +724,7 @@ namespace Main.Game01
 			switch (screen.state)
 			{
 				// クリア時
-				case Screen.State.CLEAR:
+				case >= GameMain.STATE.Result:
 					// On the clear screen only the result is drawn; floors, pillars and the cursor
 					// are skipped.
 					DrawResult(gameTime, pass);

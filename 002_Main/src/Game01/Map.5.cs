@@ -184,10 +184,10 @@ namespace Main.Game01
                                             case FloorType.FloorStart:
                                                 {
                                                     {
-                                                        this.guidStart.instance.objectInstances[guidStart.instance.ObjectCount].Position = offset;
-                                                        this.guidStart.instance.objectInstances[guidStart.instance.ObjectCount].Rotate = Quaternion.Identity;
-                                                        this.guidStart.instance.objectInstances[guidStart.instance.ObjectCount].Scale = 1.0f;
-                                                        this.guidStart.instance.ObjectCount++;
+                                                        guidStart.instance.objectInstances[guidStart.instance.ObjectCount].Position = offset;
+                                                        guidStart.instance.objectInstances[guidStart.instance.ObjectCount].Rotate = Quaternion.Identity;
+                                                        guidStart.instance.objectInstances[guidStart.instance.ObjectCount].Scale = 1.0f;
+                                                        guidStart.instance.ObjectCount++;
                                                     }
                                                 }
                                                 break;
@@ -195,10 +195,10 @@ namespace Main.Game01
                                                 {
                                                     {
                                                         {
-                                                            this.guidGoal.instance.objectInstances[guidGoal.instance.ObjectCount].Position = offset;
-                                                            this.guidGoal.instance.objectInstances[guidGoal.instance.ObjectCount].Rotate = Quaternion.Identity;
-                                                            this.guidGoal.instance.objectInstances[guidGoal.instance.ObjectCount].Scale = 1.0f;
-                                                            this.guidGoal.instance.ObjectCount++;
+                                                            guidGoal.instance.objectInstances[guidGoal.instance.ObjectCount].Position = offset;
+                                                            guidGoal.instance.objectInstances[guidGoal.instance.ObjectCount].Rotate = Quaternion.Identity;
+                                                            guidGoal.instance.objectInstances[guidGoal.instance.ObjectCount].Scale = 1.0f;
+                                                            guidGoal.instance.ObjectCount++;
                                                         }                                               
                                                     }
                                                 }
@@ -512,7 +512,7 @@ namespace Main.Game01
                     // All floor instance lists from InstanceObjectType00 through
                     // InstanceObjectType14 are emptied; the draw loop at the end covers the same
                     // range.
-                    for (InstanceObjectType i = InstanceObjectType.InstanceObjectType00; i <= InstanceObjectType.InstanceObjectType14; i++)
+                    for (InstanceObjectType i = InstanceObjectType.InstanceObjectType00; i < InstanceObjectType.Total; i++)
                     {
                         floorInstanceObjectList[(int)i].instance.ObjectCount = 0;
                     }
@@ -673,7 +673,7 @@ namespace Main.Game01
             }
 
             // The lists are drawn on every pass, but filled only on pass 0.
-            for (InstanceObjectType i = InstanceObjectType.InstanceObjectType00; i <= InstanceObjectType.InstanceObjectType14; i++)
+            for (InstanceObjectType i = InstanceObjectType.InstanceObjectType00; i < InstanceObjectType.Total; i++)
             {
                 DrawInstance(floorInstanceObjectList[(int)i], pass);
             }

@@ -13,7 +13,6 @@ namespace Main.Game01
     using Microsoft.Xna.Framework.Media;
 
     using BraveFen;
-    using BraveFen.Jint;
     using SkinnedModel;
 
     using Microsoft.Xna.Framework.Storage;
@@ -317,7 +316,7 @@ namespace Main.Game01
 				// mesh's Y offset and turned by its Y rotation.
 				var srt = Matrix.Identity;
 
-				for (var j = InstanceObjectType.InstanceObjectType00; j < InstanceObjectType.InstanceObjectTypeNum; j++)
+				for (var j = InstanceObjectType.InstanceObjectType00; j < InstanceObjectType.Total; j++)
 				{
 					// Instance counts are cleared so each preview draws only the current floor
 					// type.
@@ -347,7 +346,7 @@ namespace Main.Game01
 				}
 
 				//---use instancing
-				for (var j = InstanceObjectType.InstanceObjectType00; j < InstanceObjectType.InstanceObjectTypeNum; j++)
+				for (var j = InstanceObjectType.InstanceObjectType00; j < InstanceObjectType.Total; j++)
 				{
 					if (floorInstanceObjectList[(int)j].instance.ObjectCount == 0)
 						continue;

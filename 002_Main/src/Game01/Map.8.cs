@@ -25,6 +25,11 @@ namespace Main.Game01
         }
 
         /// <summary>
+        /// Drawのパス番号
+        /// </summary>
+        public static class DrawType { public const int OpaqueEffect = 0, Stadium = 1; }
+
+        /// <summary>
         /// 床タイプ
         /// </summary>
         public enum FloorType

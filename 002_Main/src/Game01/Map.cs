@@ -62,6 +62,8 @@ namespace Main.Game01
         public const string MaterialString = "Mat_";
         public const string EnemyString = "Enemy";
         public const string EffectString = "Effect";
+        // Effect<N> の N：往復する移動ブロック
+        public const int RoundTripRightBlock = 0;
 
         public CourseEditData[] courseEditData;
         
@@ -82,6 +84,7 @@ namespace Main.Game01
 
         Effect normalMappingEffect;
          
+#if false // repeated in full in Map.7.cs
         /// <summary>
         /// Floor type pools grouped by category. They are static and shared by every Map instance.
         /// </summary>
@@ -102,6 +105,7 @@ namespace Main.Game01
         /// field marked static below is shared across maps in the same way.
         /// </summary>
         static bool InitFloorModel = false;
+#endif
         static MapModel floorMaterial;
         public static MapModel [] floorTypeList;
         static MapModel[] floorInstanceObjectList;
@@ -160,6 +164,7 @@ namespace Main.Game01
         Texture2D remainingSepalateNormTexture;
 
         #region 固定マップ
+#if false // repeated in full in Map.7.cs
         /// <summary>
         /// Each fixed course is a separate array instance. Courses whose contents match (for
         /// example 11 to 24) can still be edited one at a time without changing the others.
@@ -508,6 +513,7 @@ namespace Main.Game01
         };
 
 
+#endif
         #endregion
 
         /// <summary>

@@ -1,0 +1,110 @@
+// Stand-in for the XNA effect compiler: an MGFX (version 10, OpenGL) effect whose GLSL passes the
+// position through and draws nothing, declaring the parameters and techniques the game uses.
+using System.IO;
+using System.Text;
+
+static class Mgfx
+{
+	const byte Vector = 1, Matrix = 2, Object = 3;
+	const byte Single = 3, Texture2D = 7, TextureCube = 9;
+
+	const string VertexShader = "attribute vec4 vs_v0;\nvoid main() { gl_Position = vs_v0; }\n";
+	const string PixelShader = "void main() { discard; }\n";
+
+	/// <summary>
+	/// Parameters by kind: "M" a 4x4 matrix, "T" a 2D texture, "C" a cube texture, "V" a float4
+	/// (takes float, int and vectors), "V15" an array of 15 float4.
+	/// </summary>
+	public static byte[] Build(string[][] parameters, string[] techniques)
+	{
+		MemoryStream m = new MemoryStream();
+		BinaryWriter w = new BinaryWriter(m);
+		w.Write(0);
+		w.Write(2);
+		Shader(w, true, VertexShader);
+		Shader(w, false, PixelShader);
+
+		w.Write(parameters.Length);
+		foreach (string[] p in parameters)
+		{
+			string kind = p[1];
+			if (kind == "M")
+				Parameter(w, Matrix, Single, p[0], 4, 4, 0);
+			else if (kind == "T")
+				Parameter(w, Object, Texture2D, p[0], 0, 0, 0);
+			else if (kind == "C")
+				Parameter(w, Object, TextureCube, p[0], 0, 0, 0);
+			else
+				Parameter(w, Vector, Single, p[0], 1, 4, kind.Length > 1 ? int.Parse(kind.Substring(1)) : 0);
+		}
+
+		w.Write(techniques.Length);
+		foreach (string t in techniques)
+		{
+			w.Write(t);
+			w.Write(0);
+			w.Write(1);
+			w.Write("P0");
+			w.Write(0);
+			w.Write(0);
+			w.Write(1);
+			w.Write(false);
+			w.Write(false);
+			w.Write(false);
+		}
+		w.Write("MGFX"u8);
+		byte[] body = m.ToArray();
+
+		// The header's key identifies the effect in the device's effect cache.
+		int key = 17;
+		foreach (byte b in body)
+			key = key * 31 + b;
+		MemoryStream f = new MemoryStream();
+		BinaryWriter h = new BinaryWriter(f);
+		h.Write("MGFX"u8);
+		h.Write((byte)10);
+		h.Write((byte)0);
+		h.Write(key);
+		h.Write(body);
+		return f.ToArray();
+	}
+
+	static void Shader(BinaryWriter w, bool vertex, string glsl)
+	{
+		byte[] code = Encoding.ASCII.GetBytes(glsl);
+		w.Write(vertex);
+		w.Write(code.Length);
+		w.Write(code);
+		w.Write((byte)0);
+		w.Write((byte)0);
+		if (vertex)
+		{
+			// The position attribute: usage Position, index 0, location 0.
+			w.Write((byte)1);
+			w.Write("vs_v0");
+			w.Write((byte)0);
+			w.Write((byte)0);
+			w.Write((short)0);
+		}
+		else
+			w.Write((byte)0);
+	}
+
+	static void Parameter(BinaryWriter w, byte parameterClass, byte type, string name, int rows, int columns, int elements)
+	{
+		w.Write(parameterClass);
+		w.Write(type);
+		w.Write(name);
+		w.Write("");
+		w.Write(0);
+		w.Write((byte)rows);
+		w.Write((byte)columns);
+		w.Write(elements);
+		for (int i = 0; i < elements; i++)
+			Parameter(w, parameterClass, type, "", rows, columns, 0);
+		w.Write(0);
+		if (elements == 0 && type == Single)
+			for (int i = 0; i < rows * columns; i++)
+				w.Write(0f);
+	}
+}

@@ -1,0 +1,68 @@
+// MonoGame ties graphics work to the first thread that touches it, so every test that makes a
+// Game or a GraphicsDevice does it through GameThread: one thread, one test after another.
+using System;
+using System.Collections.Concurrent;
+using System.Runtime.ExceptionServices;
+using System.Threading;
+using Microsoft.Xna.Framework;
+
+namespace Tests
+{
+	static class GameThread
+	{
+		static readonly BlockingCollection<Action> queue = new BlockingCollection<Action>();
+
+		static GameThread()
+		{
+			new Thread(() => { foreach (Action action in queue.GetConsumingEnumerable()) action(); }) { IsBackground = true }.Start();
+		}
+
+		// Runs action on the game thread and waits; an exception from it is thrown here.
+		public static void Invoke(Action action)
+		{
+			ExceptionDispatchInfo error = null;
+			using (ManualResetEventSlim done = new ManualResetEventSlim())
+			{
+				queue.Add(() =>
+				{
+					try
+					{
+						action();
+					}
+					catch (Exception e)
+					{
+						error = ExceptionDispatchInfo.Capture(e);
+					}
+					done.Set();
+				});
+				done.Wait();
+			}
+			error?.Throw();
+		}
+
+		// Runs a Game with a graphics device, calling frame(game, n) from its Update (n = 0, 1, ...)
+		// until it returns false. The game is not disposed: a game made after a disposed one that
+		// had run crashes MonoGame.
+		public static void Run(Func<Game, int, bool> frame)
+		{
+			Invoke(() => new FrameGame(frame).Run());
+		}
+
+		class FrameGame : Game
+		{
+			readonly Func<Game, int, bool> frame;
+			int count;
+
+			public FrameGame(Func<Game, int, bool> frame)
+			{
+				new GraphicsDeviceManager(this);
+				this.frame = frame;
+			}
+
+			protected override void Update(GameTime gameTime)
+			{
+				if (!frame(this, count++)) Exit();
+			}
+		}
+	}
+}
