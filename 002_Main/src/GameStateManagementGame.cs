@@ -90,6 +90,8 @@ namespace Main
             this.graphics.PreferredBackBufferHeight = 720;
             // ゲーム全体的にマルチサンプリング（簡易的な画面内アンチエイリアス）を有効にする
             this.graphics.PreferMultiSampling = true;
+            // MonoGame asks the display for 32 samples, which no OpenGL visual offers: take the Xbox 360's 4
+            graphics.PreparingDeviceSettings += (sender, e) => e.GraphicsDeviceInformation.PresentationParameters.MultiSampleCount = 4;
             this.Content.RootDirectory = "Content";
 
             // GamerServicesコンポーネントをゲームに追加します。
