@@ -1,5 +1,7 @@
-// Stand-in for the XNA effect compiler: an MGFX (version 10, OpenGL) effect whose GLSL passes the
-// position through and draws nothing, declaring the parameters and techniques the game uses.
+// Stand-in for the XNA effect compiler: an MGFX (version 10, OpenGL) effect declaring the parameters
+// and techniques the game uses, whose GLSL passes through: a sprite effect draws the sprite texture
+// as SpriteBatch gives it, any other effect passes the position through and draws nothing.
+using System;
 using System.IO;
 using System.Text;
 
@@ -10,19 +12,32 @@ static class Mgfx
 
 	const string VertexShader = "attribute vec4 vs_v0;\nvoid main() { gl_Position = vs_v0; }\n";
 	const string PixelShader = "void main() { discard; }\n";
+	// Takes SpriteBatch's vertex shader outputs; its texture comes in on slot 0.
+	const string SpritePixelShader = "uniform sampler2D ps_s0;\nvarying vec4 vFrontColor;\nvarying vec4 vTexCoord0;\n" +
+		"void main() { gl_FragColor = texture2D(ps_s0, vTexCoord0.xy) * vFrontColor; }\n";
 
 	/// <summary>
 	/// Parameters by kind: "M" a 4x4 matrix, "T" a 2D texture, "C" a cube texture, "V" a float4
-	/// (takes float, int and vectors), "V15" an array of 15 float4.
+	/// (takes float, int and vectors), "V15" an array of 15 float4. A sprite effect has no vertex
+	/// shader, so it runs after SpriteBatch's own, as XNA sprite effects do.
 	/// </summary>
-	public static byte[] Build(string[][] parameters, string[] techniques)
+	public static byte[] Build(string[][] parameters, string[] techniques, bool sprite)
 	{
 		MemoryStream m = new MemoryStream();
 		BinaryWriter w = new BinaryWriter(m);
 		w.Write(0);
-		w.Write(2);
-		Shader(w, true, VertexShader);
-		Shader(w, false, PixelShader);
+		if (sprite)
+		{
+			// One pixel shader whose sampler is fed from the first texture parameter.
+			w.Write(1);
+			Shader(w, false, SpritePixelShader, Array.FindIndex(parameters, p => p[1] == "T"));
+		}
+		else
+		{
+			w.Write(2);
+			Shader(w, true, VertexShader);
+			Shader(w, false, PixelShader);
+		}
 
 		w.Write(parameters.Length);
 		foreach (string[] p in parameters)
@@ -46,8 +61,8 @@ static class Mgfx
 			w.Write(1);
 			w.Write("P0");
 			w.Write(0);
-			w.Write(0);
-			w.Write(1);
+			w.Write(sprite ? -1 : 0);
+			w.Write(sprite ? 0 : 1);
 			w.Write(false);
 			w.Write(false);
 			w.Write(false);
@@ -69,13 +84,25 @@ static class Mgfx
 		return f.ToArray();
 	}
 
-	static void Shader(BinaryWriter w, bool vertex, string glsl)
+	static void Shader(BinaryWriter w, bool vertex, string glsl, int samplerParameter = -1)
 	{
 		byte[] code = Encoding.ASCII.GetBytes(glsl);
 		w.Write(vertex);
 		w.Write(code.Length);
 		w.Write(code);
-		w.Write((byte)0);
+		if (samplerParameter < 0)
+			w.Write((byte)0);
+		else
+		{
+			// A 2D sampler on texture and sampler slot 0, without its own state.
+			w.Write((byte)1);
+			w.Write((byte)0);
+			w.Write((byte)0);
+			w.Write((byte)0);
+			w.Write(false);
+			w.Write("ps_s0");
+			w.Write((byte)samplerParameter);
+		}
 		w.Write((byte)0);
 		if (vertex)
 		{

@@ -35,11 +35,16 @@ class Program
 
 	static readonly string[] Effects =
 	{
-		"Shader/BillboardGrass", "Shader/BloomCombine", "Shader/BloomExtract", "Shader/DeferredShading/CharPrimitive", "Shader/DeferredShading/ClearGBuffer",
+		"Shader/BillboardGrass", "Shader/DeferredShading/CharPrimitive", "Shader/DeferredShading/DS_ParticleEffect",
+		"Shader/DeferredShading/PointLight", "Shader/NormalMapping", "Shader/PixelMotionBlur", "Shader/SkySphere",
+	};
+
+	// The effects given to SpriteBatch.Begin.
+	static readonly string[] SpriteEffects =
+	{
+		"Shader/BloomCombine", "Shader/BloomExtract", "Shader/DeferredShading/ClearGBuffer",
 		"Shader/DeferredShading/CombineFinal", "Shader/DeferredShading/DS_BloomCombine",
-		"Shader/DeferredShading/DS_ParticleEffect", "Shader/DeferredShading/DirectionalLight",
-		"Shader/DeferredShading/PointLight", "Shader/GaussianBlur", "Shader/NormalMapping",
-		"Shader/PixelMotionBlur", "Shader/SkySphere", "Shader/StopWatchTime",
+		"Shader/DeferredShading/DirectionalLight", "Shader/GaussianBlur", "Shader/StopWatchTime",
 	};
 
 	// Every parameter any effect of the game is given, by kind (see Mgfx.Build).
@@ -142,9 +147,12 @@ class Program
 		foreach ((string name, float height) in Fonts)
 			Font.Write(Asset(name), FontFile, height);
 
-		byte[] mgfx = Mgfx.Build(Parameters, Techniques);
+		byte[] mgfx = Mgfx.Build(Parameters, Techniques, false);
 		foreach (string name in Effects)
 			Xnb.EffectFile(Asset(name), mgfx);
+		byte[] spriteMgfx = Mgfx.Build(Parameters, Techniques, true);
+		foreach (string name in SpriteEffects)
+			Xnb.EffectFile(Asset(name), spriteMgfx);
 
 		foreach (string name in Floors)
 			ModelXnb.Square(Asset("Game01/" + name), "Mat_Normal", mgfx);
