@@ -38,12 +38,10 @@ namespace Tests.AvatarModel
 			return avatar;
 		}
 
-		static Game CreateGame()
+		// The device comes from a running game on GameThread, as every test that makes a Game does.
+		static void WithGame(Action<Game> body)
 		{
-			Game game = new Game();
-			IGraphicsDeviceManager manager = new GraphicsDeviceManager(game);
-			manager.CreateDevice();
-			return game;
+			GameThread.Run((game, frame) => { body(game); return false; });
 		}
 
 		static void Step(AsAvatarModel avatar, double seconds)
@@ -61,55 +59,59 @@ namespace Tests.AvatarModel
 		[Fact]
 		public void ClipPlaysToItsEndOrLoopsAndFadesIntoTheNext()
 		{
-			using Game game = CreateGame();
-			AsAvatarModel avatar = CreateAvatar(game);
-			avatar.CreateDefaultMotionExpressionData();
-			avatar.SetMotionExpressionData("Jump", new AsAvatarModel.ExpressionData[] {
-				new AsAvatarModel.ExpressionData(TimeSpan.Zero, new AvatarExpression()),
-				new AsAvatarModel.ExpressionData(TimeSpan.FromSeconds(0.5), new AvatarExpression { Mouth = AvatarMouth.Angry }) });
+			WithGame(game =>
+			{
+				AsAvatarModel avatar = CreateAvatar(game);
+				avatar.CreateDefaultMotionExpressionData();
+				avatar.SetMotionExpressionData("Jump", new AsAvatarModel.ExpressionData[] {
+					new AsAvatarModel.ExpressionData(TimeSpan.Zero, new AvatarExpression()),
+					new AsAvatarModel.ExpressionData(TimeSpan.FromSeconds(0.5), new AvatarExpression { Mouth = AvatarMouth.Angry }) });
 
-			avatar.LoopEnable = false;
-			avatar.StartClip("Jump");
-			Step(avatar, 0.6);
-			Assert.Equal(TimeSpan.FromSeconds(0.6), avatar.currentTimeValue);
-			Assert.False(avatar.EndMotion);
-			Assert.Equal(110f, BonePosition(avatar, AvatarBone.Head).Y, 3);
-			Assert.Equal(AvatarMouth.Angry, avatar.Expression.Mouth);
-			Step(avatar, 0.6);
-			Assert.True(avatar.EndMotion);
-			Assert.Equal(TimeSpan.FromSeconds(1), avatar.currentTimeValue);
-			Assert.True(avatar.CheckClip("Jump"));
+				avatar.LoopEnable = false;
+				avatar.StartClip("Jump");
+				Step(avatar, 0.6);
+				Assert.Equal(TimeSpan.FromSeconds(0.6), avatar.currentTimeValue);
+				Assert.False(avatar.EndMotion);
+				Assert.Equal(110f, BonePosition(avatar, AvatarBone.Head).Y, 3);
+				Assert.Equal(AvatarMouth.Angry, avatar.Expression.Mouth);
+				Step(avatar, 0.6);
+				Assert.True(avatar.EndMotion);
+				Assert.Equal(TimeSpan.FromSeconds(1), avatar.currentTimeValue);
+				Assert.True(avatar.CheckClip("Jump"));
 
-			// Half way through a 0.2 s fade from the raised pose to Stand.
-			avatar.StartClip("Stand", TimeSpan.FromSeconds(0.2));
-			Step(avatar, 0.1);
-			Assert.Equal(5f, BonePosition(avatar, AvatarBone.Root).Y, 3);
+				// Half way through a 0.2 s fade from the raised pose to Stand.
+				avatar.StartClip("Stand", TimeSpan.FromSeconds(0.2));
+				Step(avatar, 0.1);
+				Assert.Equal(5f, BonePosition(avatar, AvatarBone.Root).Y, 3);
 
-			avatar.LoopEnable = true;
-			avatar.StartClip("Jump");
-			Step(avatar, 1.2);
-			Assert.Equal(TimeSpan.FromSeconds(0.2), avatar.currentTimeValue);
-			Assert.False(avatar.EndMotion);
-			Assert.Equal(0f, BonePosition(avatar, AvatarBone.Root).Y, 3);
-			Assert.Equal(AvatarMouth.Neutral, avatar.Expression.Mouth);
+				avatar.LoopEnable = true;
+				avatar.StartClip("Jump");
+				Step(avatar, 1.2);
+				Assert.Equal(TimeSpan.FromSeconds(0.2), avatar.currentTimeValue);
+				Assert.False(avatar.EndMotion);
+				Assert.Equal(0f, BonePosition(avatar, AvatarBone.Root).Y, 3);
+				Assert.Equal(AvatarMouth.Neutral, avatar.Expression.Mouth);
+			});
 		}
 
 		[Fact]
 		public void RightDominantArmPlaysTheClipMirrored()
 		{
-			using Game game = CreateGame();
-			AsAvatarModel avatar = CreateAvatar(game);
-			avatar.StartClip("Jump");
-			Step(avatar, 0.5);
-			Assert.Equal(5f, BonePosition(avatar, AvatarBone.Root).X, 3);
+			WithGame(game =>
+			{
+				AsAvatarModel avatar = CreateAvatar(game);
+				avatar.StartClip("Jump");
+				Step(avatar, 0.5);
+				Assert.Equal(5f, BonePosition(avatar, AvatarBone.Root).X, 3);
 
-			// A 0.2 s fade to the clip reflected in x.
-			avatar.SetDominantArm(AsAvatarModel.DominantArm.Right, TimeSpan.FromSeconds(0.2));
-			Step(avatar, 0.1);
-			Assert.Equal(0f, BonePosition(avatar, AvatarBone.Root).X, 3);
-			Step(avatar, 0.1);
-			Assert.Equal(-5f, BonePosition(avatar, AvatarBone.Root).X, 3);
-			Assert.Equal(AsAvatarModel.DominantArm.Right, avatar.dominantArm);
+				// A 0.2 s fade to the clip reflected in x.
+				avatar.SetDominantArm(AsAvatarModel.DominantArm.Right, TimeSpan.FromSeconds(0.2));
+				Step(avatar, 0.1);
+				Assert.Equal(0f, BonePosition(avatar, AvatarBone.Root).X, 3);
+				Step(avatar, 0.1);
+				Assert.Equal(-5f, BonePosition(avatar, AvatarBone.Root).X, 3);
+				Assert.Equal(AsAvatarModel.DominantArm.Right, avatar.dominantArm);
+			});
 		}
 	}
 }

@@ -56,6 +56,8 @@ namespace Tests
 			public FrameGame(Func<Game, int, bool> frame)
 			{
 				new GraphicsDeviceManager(this);
+				// One Update a Tick, as SDL's input is pumped once a Tick.
+				IsFixedTimeStep = false;
 				this.frame = frame;
 			}
 
