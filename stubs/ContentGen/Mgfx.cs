@@ -58,14 +58,19 @@ static class Mgfx
 		{
 			w.Write(t);
 			w.Write(0);
-			w.Write(1);
-			w.Write("P0");
-			w.Write(0);
-			w.Write(sprite ? -1 : 0);
-			w.Write(sprite ? 0 : 1);
-			w.Write(false);
-			w.Write(false);
-			w.Write(false);
+			// The game draws models and characters with passes 0 and 1.
+			int passes = sprite ? 1 : 2;
+			w.Write(passes);
+			for (int i = 0; i < passes; i++)
+			{
+				w.Write("P" + i);
+				w.Write(0);
+				w.Write(sprite ? -1 : 0);
+				w.Write(sprite ? 0 : 1);
+				w.Write(false);
+				w.Write(false);
+				w.Write(false);
+			}
 		}
 		w.Write("MGFX"u8);
 		byte[] body = m.ToArray();

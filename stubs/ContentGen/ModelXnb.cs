@@ -7,7 +7,8 @@ static class ModelXnb
 	const float Half = 320;
 
 	/// <summary>
-	/// Bones #Root > Frame > Block0 and one mesh "Block0" on the last bone, whose one part (Tag =
+	/// Bones #Root > Frame > Block0 and one mesh "Block0InstanceObjectType00" on the last bone (Map
+	/// draws a floor's mesh through the instance model its name holds), whose one part (Tag =
 	/// tag) is a flat square at y = 0 facing up, wide enough for a racer to stand on anywhere
 	/// around the tower. Vertices are Position, Normal, TextureCoordinate; indices are 16-bit.
 	/// The part's effect is the given MGFX effect, or a BasicEffect when mgfx is null.
@@ -40,7 +41,7 @@ static class ModelXnb
 
 		w.Write(1);
 		x.Obj(Xnb.String);
-		w.Write("Block0");
+		w.Write("Block0InstanceObjectType00");
 		w.Write((byte)bones.Length);
 		w.Write(0f);
 		w.Write(0f);

@@ -587,9 +587,10 @@ namespace Main.Game01
                         });
                     }
                     // The delete is done by the course's dataIndex, not by its position in the
-                    // list. The screen is then rebuilt afterward.
+                    // list. The screen is then rebuilt afterward, so the queued sharing changes
+                    // are saved first.
                     EditCourseDataDeleteScreen deleteScreen = new EditCourseDataDeleteScreen(e.PlayerIndex, Program.game.editCourseDataAll[editCourseDataAllIndex[selectedEntry - 1]].dataIndex, deleteOKScreenEntrySelected);
-                    LoadingScreen.Load(ScreenManager, true, Strings.Common_Deleting, null, deleteScreen);
+                    LoadingScreen.Load(ScreenManager, true, Strings.Common_Deleting, null, new EditCourseDataAnyAutoSaveScreen(e.PlayerIndex, savedataUpdateIndex, null), deleteScreen);
                 }
             });
             ScreenManager.AddScreen(e3, e.PlayerIndex);

@@ -240,8 +240,10 @@ namespace Main.Game01
 					// nothing is deleted.
 					if (Program.game.storageDevice != null && Program.game.storageDevice.IsConnected)
 					{
+						// The ratings made here are saved first: the new screen starts with none.
 						// 削除します
 						LoadingScreen.Load(ScreenManager, true, Strings.Common_Deleting, null, new BackgroundScreen(),
+							new EditCourseDataAnyAutoSaveScreen(e.PlayerIndex, this.savedataUpdateIndex, null),
 							new EditCourseDataDeleteScreen( e.PlayerIndex, Program.game.editCourseDataAll[editCourseDataAllIndex[this.selectedEntry]].dataIndex,
 							(object sender2, PlayerIndexEventArgs e2) => LoadingScreen.Load(ScreenManager, false, null, null, 
 							new BackgroundScreen(), new SharedCourseScreen())));
