@@ -2,6 +2,7 @@
 // Game or a GraphicsDevice does it through GameThread: one thread, one test after another.
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.Runtime.ExceptionServices;
 using System.Threading;
 using Microsoft.Xna.Framework;
@@ -11,6 +12,8 @@ namespace Tests
 	static class GameThread
 	{
 		static readonly BlockingCollection<Action> queue = new BlockingCollection<Action>();
+		// Every game made stays referenced: a game finalized while a later one runs crashes GL.
+		public static readonly List<Game> Games = new List<Game>();
 
 		static GameThread()
 		{
@@ -45,7 +48,12 @@ namespace Tests
 		// had run crashes MonoGame.
 		public static void Run(Func<Game, int, bool> frame)
 		{
-			Invoke(() => new FrameGame(frame).Run());
+			Invoke(() =>
+			{
+				FrameGame game = new FrameGame(frame);
+				Games.Add(game);
+				game.Run();
+			});
 		}
 
 		class FrameGame : Game

@@ -34,8 +34,6 @@ namespace Tests.Main
 	sealed class GameRun
 	{
 		static readonly TimeSpan FrameTimeout = TimeSpan.FromSeconds(60);
-		// Every game made stays referenced: a game finalized while a later one runs crashes GL.
-		static readonly List<GameStateManagementGame> made = new List<GameStateManagementGame>();
 		// SDL_GameControllerButton numbers of the pad's buttons.
 		static readonly Dictionary<Buttons, int> SdlButton = new Dictionary<Buttons, int>
 		{
@@ -73,7 +71,7 @@ namespace Tests.Main
 					GameThread.Invoke(() =>
 					{
 						run.Game = new GameStateManagementGame();
-						made.Add(run.Game);
+						GameThread.Games.Add(run.Game);
 						typeof(GameStateManagementGame).Assembly.GetType("Main.Program").GetField("game").SetValue(null, run.Game);
 						// SDL is up once a game exists. The pads are plugged in for this run and pulled
 						// out after it; MonoGame sees both at its next event pump.
