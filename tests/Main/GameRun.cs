@@ -245,9 +245,13 @@ namespace Tests.Main
 			Press(Buttons.A);
 		}
 
-		/// <summary>The text of the top menu's selected entry.</summary>
+		/// <summary>The text of the top menu's selected entry, once a menu is on top taking input (a closing box may still be).</summary>
 		public string SelectedEntry()
 		{
+			Type menuScreen = typeof(GameStateManagementGame).Assembly.GetType("Main.MenuScreen");
+			Func<bool> menuOnTop = () => menuScreen.IsInstanceOfType(Screens.Last()) && Screens.Last().ScreenState == ScreenState.Active && !Screens.Last().IsExiting;
+			for (int i = 0; i < 1200 && !menuOnTop(); i++)
+				Frames(1);
 			object menu = Screens.Last();
 			return (string)Member(((IList)Member(menu, "MenuEntries"))[(int)Member(menu, "selectedEntry")], "Text");
 		}

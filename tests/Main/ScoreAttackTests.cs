@@ -97,7 +97,7 @@ namespace Tests.Main
 			{
 				run.ToMainMenu();
 				// The first Play Game only warns.
-				run.Press(Buttons.A);
+				run.Choose(Strings.MainMenu_PlayGame);
 				run.WaitForMessage(Strings.MainMenu_FirstPlayWarrning);
 				run.Press(Buttons.A);
 				run.WaitFor("MainMenuScreen");
