@@ -59,6 +59,8 @@ namespace Tests.AvatarModel
 		[Fact]
 		public void ClipPlaysToItsEndOrLoopsAndFadesIntoTheNext()
 		{
+			if (GameThread.InItsOwnProcess(this))
+				return;
 			WithGame(game =>
 			{
 				AsAvatarModel avatar = CreateAvatar(game);
@@ -97,6 +99,8 @@ namespace Tests.AvatarModel
 		[Fact]
 		public void RightDominantArmPlaysTheClipMirrored()
 		{
+			if (GameThread.InItsOwnProcess(this))
+				return;
 			WithGame(game =>
 			{
 				AsAvatarModel avatar = CreateAvatar(game);

@@ -25,6 +25,8 @@ namespace Tests.BraveFen
 		[Fact]
 		public void TrigPullAndRepeatFollowTheHeldButton()
 		{
+			if (GameThread.InItsOwnProcess(this))
+				return;
 			AsPad pad = new AsPad(PlayerIndex.One);
 			List<uint> trig = new List<uint>(), pull = new List<uint>(), repeat = new List<uint>(), press = new List<uint>();
 			int device = -1;

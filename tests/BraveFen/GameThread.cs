@@ -3,9 +3,12 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Diagnostics;
+using System.Runtime.CompilerServices;
 using System.Runtime.ExceptionServices;
 using System.Threading;
 using Microsoft.Xna.Framework;
+using Xunit;
 
 namespace Tests
 {
@@ -18,6 +21,32 @@ namespace Tests
 		static GameThread()
 		{
 			new Thread(() => { foreach (Action action in queue.GetConsumingEnumerable()) action(); }) { IsBackground = true }.Start();
+		}
+
+		/// <summary>
+		/// The program runs one game a process; the game and MonoGame keep their state in statics, and
+		/// MonoGame deletes an ended game's GL objects in whatever context is current, a later game's.
+		/// So a test that plays runs again in a test process of its own: true here, in the process
+		/// that started it, once that run passed; false in the test's own process.
+		/// </summary>
+		public static bool InItsOwnProcess(object test, [CallerMemberName] string method = null)
+		{
+			const string Variable = "TESTS_OWN_PROCESS";
+			if (Environment.GetEnvironmentVariable(Variable) != null)
+				return false;
+			string name = test.GetType().FullName + "." + method;
+			ProcessStartInfo start = new ProcessStartInfo(Environment.ProcessPath) { RedirectStandardOutput = true, RedirectStandardError = true };
+			foreach (string argument in new[] { "test", test.GetType().Assembly.Location, "--filter", "FullyQualifiedName=" + name })
+				start.ArgumentList.Add(argument);
+			start.Environment[Variable] = name;
+			using (Process process = Process.Start(start))
+			{
+				var errors = process.StandardError.ReadToEndAsync();
+				string output = process.StandardOutput.ReadToEnd();
+				process.WaitForExit();
+				Assert.True(process.ExitCode == 0 && output.Contains("Passed:     1"), output + errors.Result);
+			}
+			return true;
 		}
 
 		// Runs action on the game thread and waits; an exception from it is thrown here.

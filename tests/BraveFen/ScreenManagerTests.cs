@@ -42,6 +42,8 @@ namespace Tests.BraveFen
 		[Fact]
 		public void ScreensFadeOnAreHiddenUnderAFullScreenAndExit()
 		{
+			if (GameThread.InItsOwnProcess(this))
+				return;
 			RunWithManager(manager =>
 			{
 				TestScreen bottom = new TestScreen(0.5, false);
@@ -80,6 +82,8 @@ namespace Tests.BraveFen
 		[Fact]
 		public void APopupTakesTheInputAndLeavesTheScreenBelowDrawn()
 		{
+			if (GameThread.InItsOwnProcess(this))
+				return;
 			RunWithManager(manager =>
 			{
 				TestScreen below = new TestScreen(0, false);

@@ -84,26 +84,6 @@ namespace Tests.Main
 			Assert.Equal(text, run.SelectedEntry());
 		}
 
-		/// <summary>
-		/// Skips the Draw of all but every 30th frame while GameMain is up: its frames take most of
-		/// a second to draw on the software renderer.
-		/// </summary>
-		sealed class SeldomDrawn : GameComponent
-		{
-			int frame;
-
-			public SeldomDrawn(Game game)
-				: base(game)
-			{
-			}
-
-			public override void Update(GameTime gameTime)
-			{
-				if (((GameStateManagementGame)Game).screenManager.GetScreens().OfType<GameMain>().Any() && ++frame % 30 != 0)
-					Game.SuppressDraw();
-			}
-		}
-
 		static GameMain Editor(GameRun run)
 		{
 			return run.Screens.OfType<GameMain>().Single();
@@ -143,12 +123,14 @@ namespace Tests.Main
 		[Fact]
 		public void CourseEditorCreatesEditsSavesAndManagesCourses()
 		{
+			if (GameThread.InItsOwnProcess(this))
+				return;
 			string folder = NewFolder();
 			float turn = MathHelper.ToRadians(5.625f);
 			GameRun.Play(folder, run =>
 			{
 				run.ToMainMenu();
-				run.OnGameThread(() => run.Game.Components.Add(new SeldomDrawn(run.Game)));
+				run.DrawRaceEvery(30);
 				run.Choose(Strings.MainMenu_CourseEdit);
 				run.WaitFor("CourseEditScreen");
 
@@ -336,6 +318,8 @@ namespace Tests.Main
 		[Fact]
 		public void SavedCourseIsRacedAndAnotherPlayersCourseRated()
 		{
+			if (GameThread.InItsOwnProcess(this))
+				return;
 			EditCourseData tower = Received(0, "Tower", 0);
 			tower.creatorName = Me;
 			tower.courseSharingName = null;
@@ -373,7 +357,7 @@ namespace Tests.Main
 					Assert.Equal("Tower", page());
 
 					// The race on Tower's floors; the game's CPU logic climbs for the player.
-					run.OnGameThread(() => run.Game.Components.Add(new SeldomDrawn(run.Game)));
+					run.DrawRaceEvery(30);
 					run.Press(Buttons.A);
 					run.WaitFor("GameMain");
 					GameMain race = Editor(run);
@@ -400,6 +384,8 @@ namespace Tests.Main
 		[Fact]
 		public void SharedCoursesAreRatedDeletedAndSaved()
 		{
+			if (GameThread.InItsOwnProcess(this))
+				return;
 			string folder = NewFolderWith(Received(0, "Beta", 0), Received(1, "Alpha", 2));
 			GameRun.Play(folder, run =>
 			{
@@ -436,6 +422,8 @@ namespace Tests.Main
 		[Fact]
 		public void FloorListEditsKeepStartGoalAndCapacity()
 		{
+			if (GameThread.InItsOwnProcess(this))
+				return;
 			EditCourseData big = Received(0, "Big", 0);
 			big.creatorName = Me;
 			big.courseSharingName = null;
@@ -446,7 +434,7 @@ namespace Tests.Main
 			GameRun.Play(folder, run =>
 			{
 				run.ToMainMenu();
-				run.OnGameThread(() => run.Game.Components.Add(new SeldomDrawn(run.Game)));
+				run.DrawRaceEvery(30);
 				run.Choose(Strings.MainMenu_CourseEdit);
 				run.WaitFor("CourseEditScreen");
 				run.Choose("Big");

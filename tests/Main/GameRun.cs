@@ -49,6 +49,7 @@ namespace Tests.Main
 		readonly SemaphoreSlim go = new SemaphoreSlim(0), parked = new SemaphoreSlim(0);
 		Action work;
 		volatile bool free;
+		int raceDrawEvery, raceFrame;
 		Exception failure;
 
 		/// <summary>True once Run has returned (or thrown).</summary>
@@ -134,6 +135,23 @@ namespace Tests.Main
 						field.SetValue(null, null);
 					else if (field.GetValue(null) is IList list && typeof(Delegate).IsAssignableFrom(field.FieldType.GetGenericArguments().FirstOrDefault()))
 						list.Clear();
+		}
+
+		/// <summary>
+		/// From now on draws only every nth frame while GameMain is up: a race frame takes most of a
+		/// second to draw on the software renderer.
+		/// </summary>
+		public void DrawRaceEvery(int n)
+		{
+			raceDrawEvery = n;
+		}
+
+		/// <summary>Steps until done, failing after maxFrames.</summary>
+		public void StepUntil(Func<bool> done, int maxFrames)
+		{
+			for (int i = 0; i < maxFrames && !done(); i++)
+				Frames(1);
+			Assert.True(done(), "not done after " + maxFrames + " frames");
 		}
 
 		/// <summary>Runs n more Updates (with their Draws), fewer if the game ends.</summary>
@@ -276,6 +294,8 @@ namespace Tests.Main
 
 			public override void Update(GameTime gameTime)
 			{
+				if (run.raceDrawEvery > 0 && run.Screens.OfType<global::Main.Game01.GameMain>().Any() && ++run.raceFrame % run.raceDrawEvery != 0)
+					Game.SuppressDraw();
 				while (!run.free)
 				{
 					run.parked.Release();

@@ -55,29 +55,14 @@ namespace Tests.Main
 			return ((float[])GameRun.Member(run.Game.audioEngine.GetCategory(category), "_volume"))[0];
 		}
 
-		/// <summary>Skips all but every 30th Draw: a race frame takes most of a second to draw on the software renderer.</summary>
-		sealed class SeldomDrawn : GameComponent
-		{
-			int frame;
-
-			public SeldomDrawn(Game game)
-				: base(game)
-			{
-			}
-
-			public override void Update(GameTime gameTime)
-			{
-				if (++frame % 30 != 0)
-					Game.SuppressDraw();
-			}
-		}
-
 		[Fact]
 		public void HowToPlayRunsTheTutorialAndReturnsToTheMainMenu()
 		{
+			if (GameThread.InItsOwnProcess(this))
+				return;
 			PlayFromMainMenu(run =>
 			{
-				run.OnGameThread(() => run.Game.Components.Add(new SeldomDrawn(run.Game)));
+				run.DrawRaceEvery(30);
 				run.Choose(Strings.MainMenu_HowToPlay);
 				run.WaitFor("HowToPlayDefault", 3000);
 				Assert.Equal(global::Main.RunData.RunMode.HowToPlay, run.Game.runData.runMode);
@@ -99,6 +84,8 @@ namespace Tests.Main
 		[Fact]
 		public void OptionsChangeTheSettingsAndBSavesThem()
 		{
+			if (GameThread.InItsOwnProcess(this))
+				return;
 			PlayFromMainMenu(run =>
 			{
 				run.Choose(Strings.MainMenu_Options);
@@ -136,6 +123,8 @@ namespace Tests.Main
 		[Fact]
 		public void CreditsShowAndBGoesBack()
 		{
+			if (GameThread.InItsOwnProcess(this))
+				return;
 			PlayFromMainMenu(run =>
 			{
 				run.Choose(Strings.MainMenu_Credits);
@@ -148,6 +137,8 @@ namespace Tests.Main
 		[Fact]
 		public void MoreGamesPlaysTheVideoAndSwitchesPages()
 		{
+			if (GameThread.InItsOwnProcess(this))
+				return;
 			PlayFromMainMenu(run =>
 			{
 				run.Choose(Strings.MainMenu_MoreGames);
@@ -175,6 +166,8 @@ namespace Tests.Main
 		[Fact]
 		public void UnlockFullGameAndLockedEntriesShowTheMarketplace()
 		{
+			if (GameThread.InItsOwnProcess(this))
+				return;
 			PlayFromMainMenu(run =>
 			{
 				run.Choose(Strings.MainMenu_UnlockFullGame);
@@ -203,6 +196,8 @@ namespace Tests.Main
 		[Fact]
 		public void VolumesStepWithin0To100AndDifficultyCyclesInOrder()
 		{
+			if (GameThread.InItsOwnProcess(this))
+				return;
 			PlayFromMainMenu(run =>
 			{
 				run.OnGameThread(() =>
@@ -237,6 +232,8 @@ namespace Tests.Main
 		[Fact]
 		public void ButtonConfigCyclesTheButtonsIntoThePlayersKeys()
 		{
+			if (GameThread.InItsOwnProcess(this))
+				return;
 			PlayFromMainMenu(run =>
 			{
 				run.Choose(Strings.MainMenu_Options);

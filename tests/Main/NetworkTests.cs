@@ -160,6 +160,8 @@ namespace Tests.Main
 		[Fact]
 		public void ScoreAttackOverXboxLive()
 		{
+			if (GameThread.InItsOwnProcess(this))
+				return;
 			Guide.SimulateTrialMode = false;
 			NetworkSession peer = null;
 			try
@@ -300,6 +302,8 @@ namespace Tests.Main
 		[Fact]
 		public void SharingHostsASessionAndTheCoursesAndRankingsGoRoundTrip()
 		{
+			if (GameThread.InItsOwnProcess(this))
+				return;
 			const uint blankKey = 2389610058, rankingKey = 4172800165, courseKey = 1598704524;
 			Guide.SimulateTrialMode = false;
 			NetworkSession peer = null;

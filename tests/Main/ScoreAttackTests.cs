@@ -49,6 +49,8 @@ namespace Tests.Main
 		[Fact]
 		public void CheckpointsGivePointsByPlace()
 		{
+			if (GameThread.InItsOwnProcess(this))
+				return;
 			GameRun.Play(Directory.CreateTempSubdirectory("storage-").FullName, run =>
 			{
 				run.ToMainMenu();
@@ -63,7 +65,9 @@ namespace Tests.Main
 					run.Game.runData.runMode = RunData.RunMode.Game;
 					run.Game.screenManager.AddScreen(race, null);
 				});
-				StepUntil(run, () => race.state == GameMain.STATE.Run, 600);
+				run.DrawRaceEvery(100);
+				run.StepUntil(() => race.state == GameMain.STATE.Run, 600);
+				run.DrawRaceEvery(0);
 				int[] order = { 2, 0, 3, 1 };
 				for (int place = 0; place < order.Length; place++)
 				{
@@ -78,21 +82,11 @@ namespace Tests.Main
 			});
 		}
 
-		/// <summary>Steps until done, drawing one frame in 100 (a race frame takes seconds to draw on the software renderer).</summary>
-		static void StepUntil(GameRun run, Func<bool> done, int maxFrames)
-		{
-			for (int i = 0; i < maxFrames && !done(); i++)
-			{
-				if (i % 100 != 0)
-					run.OnGameThread(run.Game.SuppressDraw);
-				run.Frames(1);
-			}
-			Assert.True(done(), "not done after " + maxFrames + " frames");
-		}
-
 		[Fact]
 		public void LocalPlayersRaceFromTheLobbyToTheResults()
 		{
+			if (GameThread.InItsOwnProcess(this))
+				return;
 			GameRun.Play(Directory.CreateTempSubdirectory("storage-").FullName, run =>
 			{
 				run.ToMainMenu();
@@ -131,6 +125,7 @@ namespace Tests.Main
 				// All ready: CPU avatars fill the empty slots, then the race.
 				run.WaitFor("GameMain", 3000);
 				GameMain race = run.Screens.OfType<GameMain>().Single();
+				run.DrawRaceEvery(100);
 				Assert.Equal(new[] { false, false, true, true }, race.gameDataList.chara.Select(c => c.Com));
 				Assert.Equal(new[] { run.Game.currentGamer.Gamertag, Gamer.SignedInGamers[PlayerIndex.Two].Gamertag, "COM3", "COM4" }, race.character.Select(c => c.name));
 				Assert.Equal(6, race.enemy.Length);
@@ -142,7 +137,7 @@ namespace Tests.Main
 				run.OnGameThread(() => race.character[0].ChangeComPlayer());
 				// Each goal gives the points of its place, the first one ends the run.
 				int[] before = race.character.Select(c => c.point).ToArray();
-				StepUntil(run, () =>
+				run.StepUntil(() =>
 				{
 					foreach (Character c in race.character.Where(c => c.goalDone && before[c.index] != int.MinValue))
 					{
@@ -156,11 +151,11 @@ namespace Tests.Main
 				}, 7200);
 
 				// The ceremony: more points first, the others drop, the winner walks up and poses.
-				StepUntil(run, () => race.state == GameMain.STATE.ResultBoxtusyuto, 900);
+				run.StepUntil(() => race.state == GameMain.STATE.ResultBoxtusyuto, 900);
 				Assert.Equal(race.character.OrderByDescending(c => c.point).Select(c => c.point), race.characterSort.Select(c => c.point));
-				StepUntil(run, () => race.state == GameMain.STATE.ResultWinner, 900);
+				run.StepUntil(() => race.state == GameMain.STATE.ResultWinner, 900);
 				Assert.Equal(new[] { false, true, true, true }, race.characterSort.Select(c => c.resultBoxtusyuto));
-				StepUntil(run, () => race.state >= GameMain.STATE.ResultEnd, 1800);
+				run.StepUntil(() => race.state >= GameMain.STATE.ResultEnd, 1800);
 				Assert.Equal(120f, race.characterSort[0].pos.Z);
 				Assert.True(race.characterSort[0].model.CheckClip("ResultWinner" + race.characterSort[0].resultwinner));
 				// Offline the game saves the system data and goes back to the main menu.

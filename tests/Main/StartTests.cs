@@ -26,6 +26,8 @@ namespace Tests.Main
 		[Fact]
 		public void StartShowsTheBackgroundAndPressStart()
 		{
+			if (GameThread.InItsOwnProcess(this))
+				return;
 			GameRun.Play(NewFolder(), run =>
 			{
 				run.Frames(2);
@@ -36,6 +38,8 @@ namespace Tests.Main
 		[Fact]
 		public void TitleWritesTheSaveDataAndTheNextStartLoadsIt()
 		{
+			if (GameThread.InItsOwnProcess(this))
+				return;
 			string folder = NewFolder();
 			string systemBin = null;
 			GameRun.Play(folder, run =>
@@ -61,6 +65,8 @@ namespace Tests.Main
 		[Fact]
 		public void ExitSavesAndEndsTheProgram()
 		{
+			if (GameThread.InItsOwnProcess(this))
+				return;
 			string folder = NewFolder();
 			GameStateManagementGame game = null;
 			GameRun.Play(folder, run =>
@@ -86,6 +92,8 @@ namespace Tests.Main
 		[Fact]
 		public void SignOutGoesToTheTitleAndAnInviteIntoTheSession()
 		{
+			if (GameThread.InItsOwnProcess(this))
+				return;
 			GameRun.Play(NewFolder(), run =>
 			{
 				run.ToMainMenu();

@@ -149,7 +149,7 @@ namespace Main.Game01
             }
 
             //描画先を戻す
-            Program.game.graphics.GraphicsDevice.SetRenderTarget(null);
+            Program.game.graphics.GraphicsDevice.SetRenderTarget(ScreenManager.bloom != null ? ScreenManager.bloom.sceneRenderTarget : null);
 
             //エディタオーバーレイ描画
             if (Program.game.runData.runMode == RunData.RunMode.Edit)
