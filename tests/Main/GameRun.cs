@@ -266,8 +266,8 @@ namespace Tests.Main
 		/// <summary>The text of the top menu's selected entry, once a menu is on top taking input (a closing box may still be).</summary>
 		public string SelectedEntry()
 		{
-			Type menuScreen = typeof(GameStateManagementGame).Assembly.GetType("Main.MenuScreen");
-			Func<bool> menuOnTop = () => menuScreen.IsInstanceOfType(Screens.Last()) && Screens.Last().ScreenState == ScreenState.Active && !Screens.Last().IsExiting;
+			// A MenuScreen or a MessageBoxSelectScreen.
+			Func<bool> menuOnTop = () => Screens.Last().GetType().GetProperty("MenuEntries", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic) != null && Screens.Last().ScreenState == ScreenState.Active && !Screens.Last().IsExiting;
 			for (int i = 0; i < 1200 && !menuOnTop(); i++)
 				Frames(1);
 			object menu = Screens.Last();
