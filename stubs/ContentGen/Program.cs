@@ -14,7 +14,7 @@ class Program
 		"Common/AvatarClimbingPackage", "Common/AvatarRunningPackage", "Common/BraroVoLogo", "Common/HowToPlayBoost",
 		"Common/HowToPlayButtonA", "Common/HowToPlayButtonRT", "Common/HowToPlayStickLeft", "Common/HowToPlayStickUp",
 		"Common/MenuKeyLeft", "Common/NewIcon", "Common/chatAble", "Common/chatMute", "Common/chatTalking",
-		"Common/con_top_persp1", "Common/join_frame", "Common/join_frame_cursor", "Common/local", "Common/mb_frame_lb",
+		"Common/con_top_persp1", "Common/local", "Common/mb_frame_lb",
 		"Common/mb_frame_left", "Common/mb_frame_lt", "Common/mb_frame_top", "Common/mb_window", "Common/menuCursorBg",
 		"Common/menuCursorBg2", "Common/ready", "Common/waiticon", "Common/xboxControllerBack",
 		"Common/xboxControllerButtonA", "Common/xboxControllerButtonB", "Common/xboxControllerButtonX",
@@ -136,6 +136,9 @@ class Program
 
 		foreach (string name in Textures)
 			Xnb.BlankTexture(Asset(name));
+		// The lobby lays its four player frames out by the frame's size.
+		Xnb.BlankTexture(Asset("Common/join_frame"), 560, 240);
+		Xnb.BlankTexture(Asset("Common/join_frame_cursor"), 560, 240);
 		for (int i = 0; i < 10; i++)
 			foreach (string name in new[] { "Game01/time/time" + i, "Game01/Remaining/Remaining" + i })
 			{

@@ -84,12 +84,12 @@ class Xnb
 		w.Write(rgba);
 	}
 
-	/// <summary>A blank (transparent) 1x1 texture.</summary>
-	public static void BlankTexture(string path)
+	/// <summary>A blank (transparent) texture, 1x1 unless a layout needs its size.</summary>
+	public static void BlankTexture(string path, int width = 1, int height = 1)
 	{
 		Xnb x = new Xnb();
 		x.Obj(Texture2D);
-		Texture(x.W, 1, 1, new byte[4]);
+		Texture(x.W, width, height, new byte[width * height * 4]);
 		x.Save(path);
 	}
 
