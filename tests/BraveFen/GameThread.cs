@@ -35,7 +35,7 @@ namespace Tests
 			if (Environment.GetEnvironmentVariable(Variable) != null)
 				return false;
 			string name = test.GetType().FullName + "." + method;
-			ProcessStartInfo start = new ProcessStartInfo(Environment.ProcessPath) { RedirectStandardOutput = true, RedirectStandardError = true };
+			ProcessStartInfo start = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, RedirectStandardError = true };
 			foreach (string argument in new[] { "test", test.GetType().Assembly.Location, "--filter", "FullyQualifiedName=" + name })
 				start.ArgumentList.Add(argument);
 			start.Environment[Variable] = name;
