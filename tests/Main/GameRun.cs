@@ -146,12 +146,12 @@ namespace Tests.Main
 			raceDrawEvery = n;
 		}
 
-		/// <summary>Steps until done, failing after maxFrames.</summary>
-		public void StepUntil(Func<bool> done, int maxFrames)
+		/// <summary>Steps until done, failing after maxFrames with what and the screens up.</summary>
+		public void StepUntil(Func<bool> done, int maxFrames = 1200, string what = "not done")
 		{
 			for (int i = 0; i < maxFrames && !done(); i++)
 				Frames(1);
-			Assert.True(done(), "not done after " + maxFrames + " frames");
+			Assert.True(done(), what + " after " + maxFrames + " frames; screens: " + string.Join(", ", Screens.Select(s => s.GetType().Name)));
 		}
 
 		/// <summary>Runs n more Updates (with their Draws), fewer if the game ends.</summary>

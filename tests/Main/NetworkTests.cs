@@ -42,13 +42,6 @@ namespace Tests.Main
 			}
 		}
 
-		static void Until(GameRun run, Func<bool> done, string what, int maxFrames = 1200)
-		{
-			for (int i = 0; i < maxFrames && !done(); i++)
-				run.Frames(1);
-			Assert.True(done(), what + "; screens: " + string.Join(", ", run.Screens.Select(s => s.GetType().Name)));
-		}
-
 		static bool Has(GameRun run, string screenType)
 		{
 			return run.Screens.Any(s => s.GetType().Name == screenType);
@@ -57,11 +50,11 @@ namespace Tests.Main
 		/// <summary>Waits for that menu on top, taking input, and chooses the entry.</summary>
 		static void Choose(GameRun run, string screenType, string entry)
 		{
-			Until(run, () =>
+			run.StepUntil(() =>
 			{
 				GameScreen top = run.Screens.Last();
 				return top.GetType().Name == screenType && top.ScreenState == ScreenState.Active && !top.IsExiting;
-			}, "no " + screenType + " on top");
+			}, what: "no " + screenType + " on top");
 			run.Choose(entry);
 		}
 
@@ -136,9 +129,9 @@ namespace Tests.Main
 		/// <summary>A on the course page the host's lobby opens.</summary>
 		static void PickCourse(GameRun run)
 		{
-			Until(run, () => IsCoursePage(run.Screens.Last()), "no course select");
+			run.StepUntil(() => IsCoursePage(run.Screens.Last()), what: "no course select");
 			run.Press(Buttons.A);
-			Until(run, () => !Has(run, "CourseSelectScreen"), "the course select stays");
+			run.StepUntil(() => !Has(run, "CourseSelectScreen"), what: "the course select stays");
 		}
 
 		/// <summary>
@@ -151,9 +144,9 @@ namespace Tests.Main
 			peer.LocalGamers[0].IsReady = true;
 			Send(peer, w => { w.Write(846323); w.Write(1); });
 			// Sent earlier, the lobby would read it away when it closes.
-			Until(run, () => !Has(run, "JoinPlayerScreen"), "the lobby does not start the race", 3000);
+			run.StepUntil(() => !Has(run, "JoinPlayerScreen"), 3000, "the lobby does not start the race");
 			Send(peer, w => w.Write((byte)GameMain.PacketType.GameReadyData));
-			Until(run, () => run.Screens.OfType<GameMain>().Any(m => m.state == GameMain.STATE.Run), "no race");
+			run.StepUntil(() => run.Screens.OfType<GameMain>().Any(m => m.state == GameMain.STATE.Run), what: "no race");
 			return run.Screens.OfType<GameMain>().Single();
 		}
 
@@ -180,7 +173,7 @@ namespace Tests.Main
 					Choose(run, "MainMenuScreen", Strings.MainMenu_PlayGame);
 					Choose(run, "ModeSelectScreen", Strings.ModeSelect_ScoreAttack);
 					Choose(run, "PlayGameScreen", Strings.PlayGame_XBOXLive);
-					Until(run, () => Has(run, "JoinSessionQuickScreen"), "no session found");
+					run.StepUntil(() => Has(run, "JoinSessionQuickScreen"), what: "no session found");
 					peer.StartGame();
 					run.WaitForMessage(Strings.ErrorSessionNotJoinable);
 					run.Press(Buttons.A);
@@ -212,7 +205,7 @@ namespace Tests.Main
 					Assert.True(session.IsHost);
 					PickCourse(run);
 					peer = Join(0);
-					Until(run, () => session.RemoteGamers.Count == 1, "the other machine is not in the lobby");
+					run.StepUntil(() => session.RemoteGamers.Count == 1, what: "the other machine is not in the lobby");
 					// Back on its slot removes it from the session.
 					run.Press(Buttons.DPadDown);
 					run.Press(Buttons.Back);
@@ -222,7 +215,7 @@ namespace Tests.Main
 					peer.SessionEnded += (s, e) => ended = e.EndReason;
 					peer.Update();
 					Assert.Equal(NetworkSessionEndReason.RemovedByHost, ended);
-					Until(run, () => session.RemoteGamers.Count == 0, "the removed machine is still in the lobby");
+					run.StepUntil(() => session.RemoteGamers.Count == 0, what: "the removed machine is still in the lobby");
 					peer.Dispose();
 					peer = Join(0);
 					peer.SessionEnded += (s, e) => ended = e.EndReason;
@@ -230,7 +223,7 @@ namespace Tests.Main
 					run.Press(Buttons.DPadUp);
 					run.Press(Buttons.Back);
 					Assert.True(Guide.IsVisible);
-					Until(run, () => !Guide.IsVisible, "the invite pane stays up");
+					run.StepUntil(() => !Guide.IsVisible, what: "the invite pane stays up");
 
 					// The race, and back to the lobby from the pause menu.
 					StartRace(run, peer);
@@ -253,13 +246,13 @@ namespace Tests.Main
 						for (int i = 0; i < main.character.Length; i++)
 							goal.Invoke(main.character[i], new object[] { new GameTime(), i });
 					});
-					Until(run, () => Has(run, "JoinPlayerScreen"), "no lobby after the results", 3000);
+					run.StepUntil(() => Has(run, "JoinPlayerScreen"), 3000, "no lobby after the results");
 					Assert.Contains(Received(peer), p => p[0] == (byte)GameMain.PacketType.GameResultData);
 					Assert.False(session.IsDisposed);
 					Assert.Equal(NetworkSessionState.Lobby, session.SessionState);
 
 					// The host leaves its lobby: the session ends for all.
-					Until(run, () => IsCoursePage(run.Screens.Last()), "no course select");
+					run.StepUntil(() => IsCoursePage(run.Screens.Last()), what: "no course select");
 					run.Press(Buttons.B);
 					run.WaitFor("JoinPlayerScreen");
 					run.Press(Buttons.B);
