@@ -42,8 +42,17 @@ namespace BraveFen
 			float bonbo = lengthA * lengthB - (float)Math.Pow(dotAB, 2);
 
 			//２つの直線の最近点を求める
-			float tA = (lengthB * dotA - dotAB * dotB) / bonbo;
-			float tB = (dotAB * dotA - lengthA * dotB) / bonbo;
+			float tA, tB;
+			if (bonbo <= 0.0f)
+			{
+				tB = MathHelper.Clamp(-dotB / lengthB, 0.0f, 1.0f);
+				tA = (dotA + tB * dotAB) / lengthA;
+			}
+			else
+			{
+				tA = (lengthB * dotA - dotAB * dotB) / bonbo;
+				tB = (dotAB * dotA - lengthA * dotB) / bonbo;
+			}
 
 			pResultAP = pLineAA + tA * vA;
 			pResultBP = pLineBA + tB * vB;
@@ -199,7 +208,7 @@ namespace BraveFen
 			posP = sphere.pos - planeNormal * length;
 
 			//posPが三角面内にあれば接触
-			if (DotTriangleSide(ref posP, ref v0, ref v1, ref v2, ref planeNormal) && length <= sphere.radius)
+			if (DotTriangleSide(ref posP, ref v0, ref v1, ref v2, ref planeNormal) && Math.Abs(length) <= sphere.radius)
 				return true;
 
 			//辺と球の中心の距離が半径以下ならば接触
@@ -335,6 +344,7 @@ namespace BraveFen
 			// checked.
 			AABB aabbPushed = new AABB(aabb);
 			aabbPushed.pos += planeNormal * length;
+			aabbPushed.UpdateVertex();
 
 			//山手線内に何か存在するなら
 			for (int v = 0; v < 8; v++)
@@ -426,6 +436,7 @@ namespace BraveFen
 
 			OBB obbPushed = new OBB(obb);
 			obbPushed.pos += planeNormal * length;
+			obbPushed.UpdateVertex();
 
 			//山手線内に何か存在するなら
 			for (int v = 0; v < 8; v++)
@@ -1085,15 +1096,15 @@ namespace BraveFen
 		{
 			float frome;
 			Vector3 n;
-			PlaneNormal(ref pos, ref v2, ref v1, out n);
+			PlaneNormal(ref pos, ref v0, ref v1, out n);
 			Vector3.Dot(ref n, ref planeNormal, out frome);
 			if (frome < 0.0f)
 				return false;
-			PlaneNormal(ref pos, ref v1, ref v0, out n);
+			PlaneNormal(ref pos, ref v1, ref v2, out n);
 			Vector3.Dot(ref n, ref planeNormal, out frome);
 			if (frome < 0.0f)
 				return false;
-			PlaneNormal(ref pos, ref v0, ref v2, out n);
+			PlaneNormal(ref pos, ref v2, ref v0, out n);
 			Vector3.Dot(ref n, ref planeNormal, out frome);
 
 			if (frome < 0.0f)
@@ -1542,10 +1553,13 @@ namespace BraveFen
 			//位置、各軸の長さ、法線をコピーします
 			public OBB(OBB src) : base(src)
 			{
+				rot = src.rot;
 				normal = new Vector3[3];
 				normal[0] = src.normal[0];
 				normal[1] = src.normal[1];
 				normal[2] = src.normal[2];
+				rotnormal = new Vector3[3];
+				src.rotnormal.CopyTo(rotnormal, 0);
 			}
 
 			public void Copy(ref OBB src)
