@@ -215,6 +215,7 @@ namespace BraveFen
                     // vertices carrying blend data. That is why AsSkinnedModel sets its own bounds
                     // from mesh spheres instead of reading vertex data.
                     Vector3[] vertexPosList = GetVertexPositionList(meshPart);
+                    Vector3.Transform(vertexPosList, ref absoluteBoneTransforms[mesh.ParentBone.Index], vertexPosList);
 
                     foreach(Vector3 vertexV3 in vertexPosList)
                     {
