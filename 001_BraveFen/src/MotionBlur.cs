@@ -8,7 +8,7 @@ namespace BraveFen
     /// Renders the scene into sceneRenderTarget and writes motion vectors into two velocity targets
     /// that swap roles each frame.
     /// </summary>
-    public class MotionBlur
+    public class MotionBlur : IDisposable
     {
         public enum Setting
         {
@@ -69,7 +69,7 @@ namespace BraveFen
             SetMotionBlur(MotionBlurCount);
         }
 
-        ~MotionBlur()
+        public void Dispose()
         {
             sceneRenderTarget.Dispose();
 
