@@ -94,9 +94,15 @@ namespace Main.Game00
                                     storageSaveLoadContainer.DeleteFile(string.Format(EditCourseData.FILE_NAME, Program.game.editCourseDataAll[savedataIndex[i]].dataIndex));
                                 }
                                 Stream fileSave = storageSaveLoadContainer.CreateFile(string.Format(EditCourseData.FILE_NAME, Program.game.editCourseDataAll[savedataIndex[i]].dataIndex));
-                                System.Xml.Serialization.XmlSerializer serializer = new System.Xml.Serialization.XmlSerializer(typeof(EditCourseData));
-                                serializer.Serialize(fileSave, Program.game.editCourseDataAll[savedataIndex[i]]);
-                                fileSave.Close();
+                                try
+                                {
+                                    System.Xml.Serialization.XmlSerializer serializer = new System.Xml.Serialization.XmlSerializer(typeof(EditCourseData));
+                                    serializer.Serialize(fileSave, Program.game.editCourseDataAll[savedataIndex[i]]);
+                                }
+                                finally
+                                {
+                                    fileSave.Close();
+                                }
                             }
                             // The caller's list is cleared only after every file is written. If
                             // the save fails, the list keeps all its entries.
@@ -108,6 +114,11 @@ namespace Main.Game00
                 }
                 catch
                 {
+                    if ((storageSaveLoadContainer != null) &&
+                        (!storageSaveLoadContainer.IsDisposed))
+                    {
+                        storageSaveLoadContainer.Dispose();
+                    }
                     strageRun = Event.Done;
                 }
 
