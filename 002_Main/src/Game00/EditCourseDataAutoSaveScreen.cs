@@ -109,10 +109,16 @@ namespace Main.Game00
                         case Event.SaveLoadFile:
                             {
                                 Stream fileSave = storageSaveLoadContainer.CreateFile(string.Format(EditCourseData.FILE_NAME, editCourseData.dataIndex));
-                                System.Xml.Serialization.XmlSerializer serializer = new System.Xml.Serialization.XmlSerializer(typeof(EditCourseData));
-                                serializer.Serialize(fileSave, editCourseData);
-                                fileSave.Close();
-                                // The container is disposed only on success, and the next pass
+                                try
+                                {
+                                    System.Xml.Serialization.XmlSerializer serializer = new System.Xml.Serialization.XmlSerializer(typeof(EditCourseData));
+                                    serializer.Serialize(fileSave, editCourseData);
+                                }
+                                finally
+                                {
+                                    fileSave.Close();
+                                }
+                                // On success the container is disposed here, and the next pass
                                 // ends the loop through the IsDisposed check.
                                 storageSaveLoadContainer.Dispose();
                                 strageRun = Event.Done;
@@ -122,6 +128,11 @@ namespace Main.Game00
                 }
                 catch
                 {
+                    if ((storageSaveLoadContainer != null) &&
+                        (!storageSaveLoadContainer.IsDisposed))
+                    {
+                        storageSaveLoadContainer.Dispose();
+                    }
                     strageRun = Event.Done;
                 }
 
