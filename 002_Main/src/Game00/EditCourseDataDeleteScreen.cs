@@ -125,6 +125,9 @@ namespace Main.Game00
 
                 Thread.Sleep(100);
             }
+            if ((storageSaveLoadContainer != null) &&
+                (!storageSaveLoadContainer.IsDisposed))
+                storageSaveLoadContainer.Dispose();
             ScreenManager.Game.ResetElapsedTime();
         }
 
