@@ -129,8 +129,8 @@ namespace Main.Game00
                             serializer2.Serialize(fileSave2, editCourseData);
                             fileSave2.Close();
 
-                            // A single Dispose covers both writes. Any exception before this point
-                            // leaves the container open.
+                            // A single Dispose covers both writes. On an exception before this point
+                            // the container is disposed in the catch below.
                             storageSaveLoadContainer.Dispose();
                             strageRun = Event.Done;
                             break;
@@ -138,6 +138,11 @@ namespace Main.Game00
                 }
                 catch
                 {
+                    if ((storageSaveLoadContainer != null) &&
+                        (!storageSaveLoadContainer.IsDisposed))
+                    {
+                        storageSaveLoadContainer.Dispose();
+                    }
                     strageRun = Event.Done;
                 }
 
