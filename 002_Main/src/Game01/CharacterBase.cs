@@ -3428,12 +3428,12 @@ namespace Main.Game01
             {
                 //浮遊モード
                 if (!childChara.IsStateCaught) continue;
-                if (repairFloorIndex != childChara.caughtFloorIndex) continue;
+                if (floorIndex != childChara.caughtFloorIndex) continue;
                 checkInt = childChara.caughtBlockIndex;
                 Map.FloorCollisionList.Block chaBlock =
-                    Map.floorCollision[(int)screen.map.floorList[repairFloorIndex].type].block[checkInt];
+                    Map.floorCollision[(int)screen.map.floorList[floorIndex].type].block[checkInt];
                 Map.FloorCollisionList.Block repairBlock =
-                    Map.floorCollision[(int)screen.map.floorList[repairFloorIndex].type].block[repairBlockIndex];
+                    Map.floorCollision[(int)screen.map.floorList[floorIndex].type].block[blockIndex];
                 if ((repairBlock.leftBlock != null && repairBlock.leftBlock == chaBlock) ||
                     (repairBlock.rightBlock != null && repairBlock.rightBlock == chaBlock))
                 {
