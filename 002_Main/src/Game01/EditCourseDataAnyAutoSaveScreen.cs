@@ -115,6 +115,10 @@ namespace Main.Game01
     }
     catch
     {
+     if (storageSaveLoadContainer != null && !storageSaveLoadContainer.IsDisposed)
+     {
+      storageSaveLoadContainer.Dispose();
+     }
      strageRun = Event.Done;              // 何らかのエラーが発生したため中止
     }
     Thread.Sleep(100);
