@@ -70,7 +70,7 @@ namespace Main.Game01
                 width,
                 height,
                 false,
-                (SurfaceFormat)HowToPlayReplaseFloor,
+                SurfaceFormat.Color,
                 DepthFormat.None);
             // The G-buffer pass writes colour, depth-of-field and normals in one pass through
             // multiple render targets. The light pass writes diffuse and specular together.
