@@ -639,7 +639,7 @@ namespace Main.Game01
                 }
 
                 //Save
-                if (Program.game.storageDevice != null && Program.game.storageDevice.IsConnected)
+                if (index >= 0 && Program.game.storageDevice != null && Program.game.storageDevice.IsConnected)
                 {
                     // The saves run one after another: first the course data, then system data,
                     // and only then course selection opens.
