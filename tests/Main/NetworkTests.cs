@@ -246,6 +246,20 @@ namespace Tests.Main
 						for (int i = 0; i < main.character.Length; i++)
 							goal.Invoke(main.character[i], new object[] { new GameTime(), i });
 					});
+					// Once the results start, a global record is skipped whole, so the record after
+					// it in the same packet is still read.
+					run.StepUntil(() => main.state >= GameMain.STATE.Result, what: "no results");
+					run.OnGameThread(() => main.character[1].resultwinner = 0);
+					Send(peer, w =>
+					{
+						w.Write((byte)GameMain.PacketType.GlobalData);
+						w.Write(unchecked((long)0xF2F2F2F2F2F2F2F2));
+						w.Write(0L);
+						w.Write(0f);
+						w.Write((byte)((1 << 4) | (int)GameMain.PacketType.ResultWinnerData));
+						w.Write((byte)2);
+					});
+					run.StepUntil(() => main.character[1].resultwinner == 2, what: "the record after a skipped global record is lost");
 					run.StepUntil(() => Has(run, "JoinPlayerScreen"), 3000, "no lobby after the results");
 					Assert.Contains(Received(peer), p => p[0] == (byte)GameMain.PacketType.GameResultData);
 					Assert.False(session.IsDisposed);

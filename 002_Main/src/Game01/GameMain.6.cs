@@ -473,6 +473,13 @@ namespace Main.Game01
                         break;
                     }
 
+                    // Character records skipped after the goal camera starts have no known length
+                    // here, so the rest of the packet is dropped.
+                    if (state >= GameMain.STATE.Result && type != PacketType.GlobalData && type != PacketType.CheckPointData && type != PacketType.GameResultData && type != PacketType.ResultWinnerData)
+                    {
+                        break;
+                    }
+
                     switch ((PacketType)type)
                     {
                         case PacketType.GlobalData:
@@ -481,6 +488,12 @@ namespace Main.Game01
                             if (state < GameMain.STATE.Result)
                             {
                                 ReadGlobalPacket(packetReader, gameTime, sender);
+                            }
+                            else
+                            {
+                                packetReader.ReadInt64();
+                                packetReader.ReadInt64();
+                                packetReader.ReadSingle();
                             }
                             break;
                         case PacketType.CharacterData:
@@ -546,6 +559,13 @@ namespace Main.Game01
                                     character[win].point = packetReader.ReadInt16();
                                 }
                                 networkResultFlag = true;
+                            }
+                            else
+                            {
+                                for (int skip = 0; skip < character.Length; skip++)
+                                {
+                                    packetReader.ReadInt16();
+                                }
                             }
                             
                             break;
