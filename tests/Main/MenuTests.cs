@@ -107,6 +107,8 @@ namespace Tests.Main
 				run.Press(Buttons.DPadRight);   // Run: Y -> LB
 				run.Press(Buttons.B);
 				WaitTop(run, "OptionsMenuScreen");
+				// Back from the button config leaves one options menu and no config screen under it.
+				run.StepUntil(() => run.Screens.Count(s => s.GetType().Name.StartsWith("Options")) == 1, what: "one options screen");
 				run.Press(Buttons.B);
 				WaitTop(run, "MainMenuScreen");
 				string xml = File.ReadAllText(run.SaveFile(global::Main.SystemData.FILE_NAME));

@@ -424,8 +424,9 @@ namespace Main.Game01
 
             //戻る
             selectedEntry = -1;
-            // Opens the options menu on cancel. This screen does not call ExitScreen here.
+            // Opens the options menu on cancel and closes this screen.
             ScreenManager.AddScreen(new OptionsMenuScreen(), playerIndex);
+            ExitScreen();
         }
 
         /// <summary> 描画 </summary>

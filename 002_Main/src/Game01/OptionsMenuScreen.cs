@@ -330,6 +330,7 @@ namespace Main.Game01
 			Program.game.SE_PlayOK();
 
 			ScreenManager.AddScreen(new OptionsButtonConfigScreen(e.PlayerIndex), e.PlayerIndex);
+			ExitScreen();
 		}
     }
 }
