@@ -754,6 +754,8 @@ namespace Main
                                 {
                                     p2pSharingJoinResult = null;
                                 }
+                                try
+                                {
 
                                 // こちらのデータを送信する
                                 if (p2pSharingThreadExit == false)
@@ -788,7 +790,11 @@ namespace Main
                                     }
                                 }
 
-                                networkSession.Dispose();
+                                }
+                                finally
+                                {
+                                    networkSession.Dispose();
+                                }
                             }
                         }
                         catch
@@ -830,6 +836,8 @@ namespace Main
                             {
                                 p2pSharingCreateResult = null;
                             }
+                            try
+                            {
 
                             // 終了のフラグまでデータ受信
                             while (p2pSharingThreadExit == false)
@@ -840,7 +848,11 @@ namespace Main
                                 System.Threading.Thread.Sleep(TimeSpan.FromMilliseconds(1000.0 / FPS));
                             }
 
-                            networkSession.Dispose();
+                            }
+                            finally
+                            {
+                                networkSession.Dispose();
+                            }
                         }
                     }
                 }
