@@ -159,7 +159,7 @@ namespace Main
             // 画面の出入り遷移の度合いに従って、フェードする
             if (screen.ScreenState == ScreenState.TransitionOff && isSelected != false)
                 color = Color.White;
-            else if (screen.ScreenState != ScreenState.Active && isSelected != false)
+            else if (isSelected != false)
                 color = new Color(Color.YellowGreen.ToVector4());
             else
                 color = Color.DarkGray;
