@@ -277,7 +277,10 @@ namespace Main
 
                     case AutoLoadEvent.LoadFile:
                     {
-                        System.IO.Stream stream = this.storageSaveLoadContainer.OpenFile(SystemData.FILE_NAME, FileMode.Open);
+                        System.IO.Stream stream = null;
+                        try
+                        {
+                        stream = this.storageSaveLoadContainer.OpenFile(SystemData.FILE_NAME, FileMode.Open);
                         System.Xml.Serialization.XmlSerializer serializer = new System.Xml.Serialization.XmlSerializer(typeof(SystemData));
                         
                         // The deserialized object replaces systemData outright, so these defaults
@@ -285,8 +288,15 @@ namespace Main
                         Program.game.systemData.SetDefault();
 
                         Program.game.systemData = (SystemData)serializer.Deserialize(stream);
-                        stream.Close();
-                        this.storageSaveLoadContainer.Dispose();
+                        }
+                        finally
+                        {
+                            if (stream != null)
+                            {
+                                stream.Close();
+                            }
+                            this.storageSaveLoadContainer.Dispose();
+                        }
                         this.state = STATE.GoNext;
                         // Volumes are stored as 0 to 100 and scaled to 0.0 to 1.0; for example, 80
                         // gives 0.8.
