@@ -386,6 +386,11 @@ namespace Main
             }
             catch
             {
+                if ((this.storageSaveLoadContainer != null) &&
+                    (!this.storageSaveLoadContainer.IsDisposed))
+                {
+                    this.storageSaveLoadContainer.Dispose();
+                }
                 string message = Strings.Common_SaveError;
                 EventHandler<PlayerIndexEventArgs> autoSaveScreenEvent = (a, b) =>
                 {

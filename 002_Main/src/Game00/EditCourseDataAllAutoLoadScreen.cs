@@ -112,7 +112,6 @@ namespace Main.Game00
                 }
                 catch
                 {
-                    // Only this screen releases the container when a failure occurs.
                     if (storageSaveLoadContainer != null)
                         storageSaveLoadContainer.Dispose();
                     strageRun = Event.Done;

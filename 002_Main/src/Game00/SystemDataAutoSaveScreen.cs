@@ -74,6 +74,11 @@ namespace Main.Game00
                 }
                 catch (Exception)
                 {
+                    if ((storageSaveLoadContainer != null) &&
+                        (!storageSaveLoadContainer.IsDisposed))
+                    {
+                        storageSaveLoadContainer.Dispose();
+                    }
                    strageRun = Event.Done;
                 }
                 Thread.Sleep(100);

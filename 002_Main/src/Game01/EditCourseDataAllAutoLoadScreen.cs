@@ -83,8 +83,7 @@ namespace Main.Game01 {
 							break;
 					}
 				} catch {
-					// Unlike the save and delete screens, the container is disposed on failure
-					// here too.
+					// As in the save and delete screens, the container is disposed on failure too.
 					if (storageSaveLoadContainer != null) {
 						storageSaveLoadContainer.Dispose();
 					}

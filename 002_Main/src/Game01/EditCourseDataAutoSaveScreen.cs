@@ -113,6 +113,10 @@ namespace Main.Game01
     }
     catch
     {
+     if (storageSaveLoadContainer != null && !storageSaveLoadContainer.IsDisposed)
+     {
+      storageSaveLoadContainer.Dispose();
+     }
      strageRun = Event.Done;              // 何らかのエラーが発生したため中止
     }
     // LoadContent blocks, checking every 100 ms until the save ends.

@@ -82,8 +82,10 @@ namespace Main.Game01 {
 							break;
 					}
 				} catch {
-					// On failure the delete is dropped with no report, and the container is not
-					// disposed.
+					// On failure the delete is dropped with no report.
+					if (storageSaveLoadContainer != null && !storageSaveLoadContainer.IsDisposed) {
+						storageSaveLoadContainer.Dispose();
+					}
 					strageRun = Event.Done;
 				}
 				Thread.Sleep(100);

@@ -115,8 +115,11 @@ namespace Main.Game01 {
 							break;
 					}
 				} catch {
-					// Any exception ends the save silently; the container may stay open and some
-					// files may be written while others are not.
+					// Any exception ends the save silently; some files may be written while others
+					// are not.
+					if (storageSaveLoadContainer != null && !storageSaveLoadContainer.IsDisposed) {
+						storageSaveLoadContainer.Dispose();
+					}
 					strageRun = Event.Done;
 				}
 				Thread.Sleep(100);

@@ -98,6 +98,10 @@ namespace Main.Game01
     catch
     {
      // Any exception ends the save without telling the player.
+     if (storageSaveLoadContainer != null && !storageSaveLoadContainer.IsDisposed)
+     {
+      storageSaveLoadContainer.Dispose();
+     }
      strageRun = Event.Done;              // 何らかのエラーが発生したため中止
     }
     // LoadContent blocks, checking every 100 ms until the save ends.
