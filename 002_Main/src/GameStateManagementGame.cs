@@ -1146,7 +1146,7 @@ namespace Main
             for (int n = 0; n < rankingNum; n++)
             {
                 // ランキングを更新する
-                AddRanking(systemData.onlineRanking, courseName, packetReader.ReadString(), packetReader.ReadInt64(), false, 1000);
+                AddRanking(systemData.onlineRanking, courseName, packetReader.ReadString(), packetReader.ReadInt64(), false, SystemData.FixedOnlineRankingMax);
             }
         }
 
@@ -1283,7 +1283,7 @@ namespace Main
                 // ランキングリストを更新する
                 for (int n = 0; n < editCourseData.onlineRanking.Count; n++)
                 {
-                    AddRanking(Program.game.editCourseDataAll[courseExistsIndex].onlineRanking, editCourseData.onlineRanking[n].name, editCourseData.onlineRanking[n].timeTick, false, 100);
+                    AddRanking(Program.game.editCourseDataAll[courseExistsIndex].onlineRanking, editCourseData.onlineRanking[n].name, editCourseData.onlineRanking[n].timeTick, false, EditCourseData.EditOnlineRankingMax);
                 }
                 // The received list is merged into the stored list and the stored list is then
                 // reattached, so earlier entries survive and the lists stay capped at 100.
@@ -1292,7 +1292,7 @@ namespace Main
                 // 評価リストを更新する
                 for (int n = 0; n < editCourseData.evaluation.Count; n++)
                 {
-                    AddEvaluation(Program.game.editCourseDataAll[courseExistsIndex].evaluation, editCourseData.evaluation[n].name, editCourseData.evaluation[n].evaluation, 100);
+                    AddEvaluation(Program.game.editCourseDataAll[courseExistsIndex].evaluation, editCourseData.evaluation[n].name, editCourseData.evaluation[n].evaluation, EditCourseData.EditEvaluationMax);
                 }
                 editCourseData.evaluation = Program.game.editCourseDataAll[courseExistsIndex].evaluation;
 

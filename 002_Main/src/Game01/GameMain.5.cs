@@ -573,7 +573,7 @@ namespace Main.Game01
                     Program.game.systemData.localRanking = new List<SystemData.RankingList>(Map.FixedCourseList.Length);
                 }
                 // The ranking value is the total game time in ticks.
-                Program.game.AddRanking(Program.game.systemData.localRanking, gameDataList.course.name, Program.game.currentGamer.Gamertag, (long)gameTimeTotal.Ticks, true, TimeAttackEnemyMax);
+                Program.game.AddRanking(Program.game.systemData.localRanking, gameDataList.course.name, Program.game.currentGamer.Gamertag, (long)gameTimeTotal.Ticks, true, SystemData.FixedLocalRankingMax);
 
                 if (Program.game.systemData.onlineRanking == null)
                 {
@@ -582,9 +582,7 @@ namespace Main.Game01
                 // Trial mode adds no entry to the online ranking.
                 if (!Guide.IsTrialMode)
                 {
-                    // The last argument is 1000 here, compared with TimeAttackEnemyMax for the
-                    // local list and 100 for created courses.
-                    Program.game.AddRanking(Program.game.systemData.onlineRanking, gameDataList.course.name, Program.game.currentGamer.Gamertag, (long)gameTimeTotal.Ticks, false, 1000);
+                    Program.game.AddRanking(Program.game.systemData.onlineRanking, gameDataList.course.name, Program.game.currentGamer.Gamertag, (long)gameTimeTotal.Ticks, false, SystemData.FixedOnlineRankingMax);
                 }
 
 
@@ -629,10 +627,10 @@ namespace Main.Game01
                     editCourseData.newFlag = false;
                     
                     //ローカルランキングとオンラインランキングの追加
-                    Program.game.AddRanking(editCourseData.localRanking, Program.game.currentGamer.Gamertag, (long)gameTimeTotal.Ticks, true, TimeAttackEnemyMax);
+                    Program.game.AddRanking(editCourseData.localRanking, Program.game.currentGamer.Gamertag, (long)gameTimeTotal.Ticks, true, EditCourseData.EditLocalRankingMax);
                     if (!Guide.IsTrialMode)
                     {
-                        Program.game.AddRanking(editCourseData.onlineRanking, Program.game.currentGamer.Gamertag, (long)gameTimeTotal.Ticks, false, 100);
+                        Program.game.AddRanking(editCourseData.onlineRanking, Program.game.currentGamer.Gamertag, (long)gameTimeTotal.Ticks, false, EditCourseData.EditOnlineRankingMax);
                     }
 
                     Program.game.editCourseDataAll[index] = editCourseData;
