@@ -342,15 +342,15 @@ namespace Main
                                             // A racer that is still flashing after a respawn
                                             // cannot take a goal slot; this stops it holding two
                                             // goal points. It gets its flashing time shortened to
-                                            // CollisionLossSpeed instead and can claim the slot
-                                            // once that ends.
+                                            // 0.1 seconds instead and can claim the slot once that
+                                            // ends.
                                             if (flashingEnable)
                                             {
                                                 // リスポーンでアイテムを回収してもゴール判定もしてしまい
                                                 // 2つのゴールポイントを押さえバグになるので内部時間が 100% 復旧しているかで判断する
-                                                if (flashingTotalTimeSec > CollisionLossSpeed)
+                                                if (flashingTotalTimeSec > 0.1f)
                                                 {
-                                                    SetFlashingEnable(true, CollisionLossSpeed);
+                                                    SetFlashingEnable(true, 0.1f);
                                                 }
                                             }
                                             else
@@ -1720,7 +1720,7 @@ namespace Main
 
                                 // NET対応で引っ張るように見えるので
                                 // 初期値に戻す
-                                if (pad.lsx > CollisionLossSpeed)
+                                if (pad.lsx > 0.1f)
                                 {
                                     ChangeDominantArm(BraveFen.AsAvatarModel.DominantArm.Right);
                                 }
@@ -1760,7 +1760,7 @@ namespace Main
                         if (IsStateJump)
                         {
                             bool jumpChange = false;
-                            if (pad.lsx > CollisionLossSpeed)
+                            if (pad.lsx > 0.1f)
                             {
                                 ChangeDominantArm(BraveFen.AsAvatarModel.DominantArm.Right);
                             }
@@ -2223,14 +2223,13 @@ namespace Main
                                             }
                                             // Looks ahead at steps 0, 4, 8 and 12 of both racers'
                                             // velocity; the racer counts as near when the other is
-                                            // within 20 units in front. WalkMaxSpeed is used here
-                                            // as the cosine limit.
+                                            // within 20 units in front, at a cosine above 0.8.
                                             for (int ii = 0; ii < 4 * 4; ii += 4)
                                             {
                                                 Vector3 v = (enemyCollsionCalc.pos + RotateVec(cb.vec) * ii) - (charCollsionCalc.pos + RotateVec(vec) * ii);
                                                 Vector3 vn2 = v;
                                                 vn2.Normalize();
-                                                if (Vector3.Dot(vn2, vn) > WalkMaxSpeed && v.Length() < 20.0f)
+                                                if (Vector3.Dot(vn2, vn) > 0.8f && v.Length() < 20.0f)
                                                 {
                                                     algoCollsionCharNear = true;
                                                 }

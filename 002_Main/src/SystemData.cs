@@ -131,9 +131,7 @@ namespace Main
             randomParam[0] = 50;
             randomParam[1] = 30;
             randomParam[2] = 30;
-            // The last random parameter is tied to the local ranking size, so changing
-            // FixedLocalRankingMax changes this default too.
-            randomParam[3] = FixedLocalRankingMax;
+            randomParam[3] = 10;
             floorCapacityLength = 50;
             // New floors get an edit base speed between 0.5 and 1.5.
             floorEditBaseSpeedMin = 0.5f;

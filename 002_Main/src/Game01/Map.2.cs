@@ -928,10 +928,10 @@ namespace Main.Game01
             // タイムアタックの場合にタイム表示用のRenderTargetを作成、TimeAttackのMaterialの書き換え
             if (Program.game.runData.gameMode == RunData.GameMode.TimeAttack)
             {
-                // One row per FloorGrassNum in height, 256 wide; colour and normal targets are
-                // drawn together through the bindings.
-                timeRT = new RenderTarget2D(Program.game.GraphicsDevice, 256, FloorGrassNum, false, SurfaceFormat.Color, DepthFormat.None);
-                time_normRT = new RenderTarget2D(Program.game.GraphicsDevice, 256, FloorGrassNum, false, SurfaceFormat.NormalizedByte4, DepthFormat.None);
+                // 256 wide and 128 high; colour and normal targets are drawn together through the
+                // bindings.
+                timeRT = new RenderTarget2D(Program.game.GraphicsDevice, 256, 128, false, SurfaceFormat.Color, DepthFormat.None);
+                time_normRT = new RenderTarget2D(Program.game.GraphicsDevice, 256, 128, false, SurfaceFormat.NormalizedByte4, DepthFormat.None);
                 renderTimeBindings = new RenderTargetBinding[2];
                 renderTimeBindings[0] = new RenderTargetBinding(timeRT);
                 renderTimeBindings[1] = new RenderTargetBinding(time_normRT);
@@ -981,8 +981,8 @@ namespace Main.Game01
             // スコアアタックの場合は残数表示用のRenderTargetを作成、ScoreAttackのMaterialの書き換え
             if (Program.game.runData.gameMode == RunData.GameMode.ScoreAttack)
             {
-                remainingRT = new RenderTarget2D(Program.game.GraphicsDevice, 256, FloorGrassNum, false, SurfaceFormat.Color, DepthFormat.None);
-                remaining_normRT = new RenderTarget2D(Program.game.GraphicsDevice, 256, FloorGrassNum, false, SurfaceFormat.NormalizedByte4, DepthFormat.None);
+                remainingRT = new RenderTarget2D(Program.game.GraphicsDevice, 256, 128, false, SurfaceFormat.Color, DepthFormat.None);
+                remaining_normRT = new RenderTarget2D(Program.game.GraphicsDevice, 256, 128, false, SurfaceFormat.NormalizedByte4, DepthFormat.None);
                 renderRemainingBindings = new RenderTargetBinding[2];
                 renderRemainingBindings[0] = new RenderTargetBinding(remainingRT);
                 renderRemainingBindings[1] = new RenderTargetBinding(remaining_normRT);

@@ -161,7 +161,7 @@ namespace Main.Game01
 
 							// エフェクト
 							screen.starParticle.AddParticle(
-								pos, Vector3.Zero, FloorEndSepalate);
+								pos, Vector3.Zero, 30);
 						}
 					}
 				}

@@ -768,9 +768,9 @@ namespace Main.Game01
                 return;
             }
 
-            // SetData uploads this frame's instances and returns the stride used for the instance
-            // vertex buffer binding.
-            int InstanceVertexStride = model.instance.SetData();
+            // SetData uploads this frame's instances and returns their start offset in the instance
+            // vertex buffer, used by the binding.
+            int vbStartOffset = model.instance.SetData();
 
             for (int i = 0; i < model.model.model.Meshes.Count; i++)
             {
@@ -789,7 +789,7 @@ namespace Main.Game01
                     model.instance.vbBindings[0] = new VertexBufferBinding(part.VertexBuffer, part.VertexOffset);
                     // The second binding advances once per instance, not once per vertex, so every
                     // instance reuses the same mesh vertices.
-                    model.instance.vbBindings[1] = new VertexBufferBinding(model.instance.instanceVB.VertexBuffer, InstanceVertexStride, 1);
+                    model.instance.vbBindings[1] = new VertexBufferBinding(model.instance.instanceVB.VertexBuffer, vbStartOffset, 1);
 
                     Program.game.GraphicsDevice.SetVertexBuffers(model.instance.vbBindings);
 

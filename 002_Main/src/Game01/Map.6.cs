@@ -272,7 +272,7 @@ namespace Main.Game01
 				courseEditData[i] = new CourseEditData();
 				courseEditData[i].floorRenderTexture = new RenderTarget2D(
 					Program.game.GraphicsDevice,
-					FloorGrassNum, FloorGrassNum,
+					128, 128,
 					false,
 					SurfaceFormat.Color,
 					DepthFormat.Depth24,

@@ -389,10 +389,9 @@ namespace Main.Game01
                         }
 
                         // 誤差分を修復
-                        for (int a = 0; a < Map.BasicMapBlockNum; a++)
+                        for (int a = 0; a < 64; a++)
                         {
-                            // Each candidate is a multiple of 5.625 degrees, tried up to
-                            // BasicMapBlockNum steps.
+                            // Each candidate is a multiple of 5.625 degrees, tried up to 64 steps.
                             float ang_a = 5.625f * a;
                             float ang_b = MathHelper.ToDegrees(instanceRotY);
                             // Front-left positions come out negative. For example, -45 degrees
