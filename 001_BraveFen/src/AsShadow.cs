@@ -168,20 +168,20 @@ namespace BraveFen
             }
 
             // 視体積が前回と等しいか
-            bool equals = false;
+            bool changed = false;
             for (int i = 0; i < frustumCorners.Length; i++)
             {
-                // Despite its name, the flag becomes true when any corner differs from the
-                // previous frame, and only then is the box rebuilt.
+                // The flag becomes true when any corner differs from the previous frame, and only
+                // then is the box rebuilt.
                 if (frustumCornersPrev[i] != frustumCorners[i])
                 {
-                    equals = true;
+                    changed = true;
                     break;
                 }
             }
 
             // バウンディングボックス
-            BoundingBox lightBox = (equals) ? BoundingBox.CreateFromPoints(frustumCorners) : lightBoxPrev;
+            BoundingBox lightBox = (changed) ? BoundingBox.CreateFromPoints(frustumCorners) : lightBoxPrev;
             // The chosen box is saved so an unchanged frustum reuses it next frame.
             lightBoxPrev = lightBox;
 

@@ -13,7 +13,6 @@ using Microsoft.Xna.Framework.Audio;
 using BraveFen;
 using Microsoft.Xna.Framework.Net;
 using System.Threading;
-using ReceiveDataEnter = System.Byte;
 
 namespace Main
 {

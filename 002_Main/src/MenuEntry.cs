@@ -165,7 +165,7 @@ namespace Main
                 color = Color.DarkGray;
 
             // Ranges from 0 to 2 and only drives the arrow offset below.
-            float gotPI = (float)Math.Sin(time) + 1;
+            float pulsate = (float)Math.Sin(time) + 1;
             float size = 1f;
             // Scaling the whole Color scales its alpha as well, so the text fades with both the
             // screen transition and the caller's alpha.
@@ -283,7 +283,7 @@ namespace Main
                     position += drawOrigin;
 
                     //---位置---//
-                    float diff = gotPI * selectionFade * 2;
+                    float diff = pulsate * selectionFade * 2;
                     Rectangle squareRect = new Rectangle(
                         (int)(position.X - menuKeyLeftTexture.Width - diff),
                         (int)(position.Y - menuKeyLeftTexture.Height / 2f),
@@ -315,7 +315,7 @@ namespace Main
                     position += drawOrigin;
 
                     //---位置---//
-                    float diff = gotPI * selectionFade * 2;
+                    float diff = pulsate * selectionFade * 2;
                     Rectangle squareRect = new Rectangle(
                         (int)(position.X + diff),
                         (int)(position.Y - menuKeyLeftTexture.Height / 2f),

@@ -145,11 +145,11 @@ namespace Main
             spriteBatch.DrawString(font, message, stringPos, color);
 
             // Cursor
-            float sin = (float)gameTime.TotalGameTime.TotalSeconds * 3;
+            float rotation = (float)gameTime.TotalGameTime.TotalSeconds * 3;
             // Spinner is centred horizontally and in the bottom icon band, turning at 3 radians
             // per second about its own centre.
             Vector2 iconPos = new Vector2(stringPos.X + stringSize.X / 2, stringPos.Y + stringSize.Y - iconSize.Y / 2);
-            spriteBatch.Draw(waitTexture, iconPos, null, color, sin, iconSize / 2, 1, SpriteEffects.None, 0);
+            spriteBatch.Draw(waitTexture, iconPos, null, color, rotation, iconSize / 2, 1, SpriteEffects.None, 0);
 
             spriteBatch.End();
         }

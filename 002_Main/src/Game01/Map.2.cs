@@ -547,29 +547,27 @@ namespace Main.Game01
                         // linking below.
                         if (b.plane.Count > 0)
                         {
-                            // Despite the names, max tracks the smallest coordinates and min the
-                            // largest, which is why max becomes the box Min below.
-                            Vector3 max = new Vector3(float.MaxValue);
-                            Vector3 min = new Vector3(float.MinValue);
+                            Vector3 min = new Vector3(float.MaxValue);
+                            Vector3 max = new Vector3(float.MinValue);
                             foreach (FloorCollisionList.Plane p in b.plane)
                             {
                                 for (int f = 0; f < p.face.Length; f++)
                                 {
-                                    max.X = Math.Min(max.X, coll.pos[p.face[f]].X);
-                                    max.Y = Math.Min(max.Y, coll.pos[p.face[f]].Y);
-                                    max.Z = Math.Min(max.Z, coll.pos[p.face[f]].Z);
-                                    min.X = Math.Max(min.X, coll.pos[p.face[f]].X);
-                                    min.Y = Math.Max(min.Y, coll.pos[p.face[f]].Y);
-                                    min.Z = Math.Max(min.Z, coll.pos[p.face[f]].Z);
+                                    min.X = Math.Min(min.X, coll.pos[p.face[f]].X);
+                                    min.Y = Math.Min(min.Y, coll.pos[p.face[f]].Y);
+                                    min.Z = Math.Min(min.Z, coll.pos[p.face[f]].Z);
+                                    max.X = Math.Max(max.X, coll.pos[p.face[f]].X);
+                                    max.Y = Math.Max(max.Y, coll.pos[p.face[f]].Y);
+                                    max.Z = Math.Max(max.Z, coll.pos[p.face[f]].Z);
                                 }
                             }
                             // Half of the extent; e.g. corners (0,0,0) and (2,2,0) give center
                             // (1,1,0) and radius √2 ≈ 1.41.
-                            Vector3 radius = (min - max) / 2;
-                            b.boundingSphere.Center = max + radius;
+                            Vector3 radius = (max - min) / 2;
+                            b.boundingSphere.Center = min + radius;
                             b.boundingSphere.Radius = radius.Length();
-                            b.boundingBox.Min = max;
-                            b.boundingBox.Max = min;
+                            b.boundingBox.Min = min;
+                            b.boundingBox.Max = max;
                         }
                     }
 

@@ -325,10 +325,8 @@ namespace Main.Game01
                     {
                         instanceTrans = Vector3.Zero;
                         instanceRotY = 0.0f;
-                        // pos_max starts at float.MaxValue and keeps smaller values, so it ends as
-                        // the per-axis minimum. pos_min ends as the per-axis maximum.
-                        Vector3 pos_max = new Vector3(float.MaxValue);
-                        Vector3 pos_min = new Vector3(float.MinValue);
+                        Vector3 pos_min = new Vector3(float.MaxValue);
+                        Vector3 pos_max = new Vector3(float.MinValue);
                         foreach (ModelMeshPart part in mesh.MeshParts)
                         {
                             // GetData<short> requires a 16-bit index buffer.
@@ -342,26 +340,26 @@ namespace Main.Game01
                                     // Every vertex of every triangle in the part feeds the bounds,
                                     // not only the first vertex.
                                     Vector3 baseCenter = pos_list[part.VertexOffset + index_buffer[part.StartIndex + (i * 3) + ii]];
-                                    if (pos_max.X > baseCenter.X)
-                                        pos_max.X = baseCenter.X;
-                                    if (pos_max.Y > baseCenter.Y)
-                                        pos_max.Y = baseCenter.Y;
-                                    if (pos_max.Z > baseCenter.Z)
-                                        pos_max.Z = baseCenter.Z;
-                                    if (pos_min.X < baseCenter.X)
+                                    if (pos_min.X > baseCenter.X)
                                         pos_min.X = baseCenter.X;
-                                    if (pos_min.Y < baseCenter.Y)
+                                    if (pos_min.Y > baseCenter.Y)
                                         pos_min.Y = baseCenter.Y;
-                                    if (pos_min.Z < baseCenter.Z)
+                                    if (pos_min.Z > baseCenter.Z)
                                         pos_min.Z = baseCenter.Z;
+                                    if (pos_max.X < baseCenter.X)
+                                        pos_max.X = baseCenter.X;
+                                    if (pos_max.Y < baseCenter.Y)
+                                        pos_max.Y = baseCenter.Y;
+                                    if (pos_max.Z < baseCenter.Z)
+                                        pos_max.Z = baseCenter.Z;
                                 }
                             }
                         }
-                        // This is the half extent. pos_max + size is the box centre. For example,
+                        // This is the half extent. pos_min + size is the box centre. For example,
                         // bounds from (0,0,0) to (4,2,6) give half extent (2,1,3), centre (2,1,3)
                         // and radius sqrt(14).
-                        Vector3 size = (pos_min - pos_max) / 2.0f;
-                        BoundingSphere boundingSphere = new BoundingSphere((pos_max + size), size.Length());
+                        Vector3 size = (pos_max - pos_min) / 2.0f;
+                        BoundingSphere boundingSphere = new BoundingSphere((pos_min + size), size.Length());
                         Vector2 pos_2 = new Vector2(boundingSphere.Center.X, boundingSphere.Center.Z);
                         // A centre on the Y axis has no horizontal direction, so the rotation
                         // stays 0 and instanceTrans stays zero.

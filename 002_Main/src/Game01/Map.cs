@@ -515,11 +515,5 @@ namespace Main.Game01
 
 #endif
         #endregion
-
-        /// <summary>
-        /// Converts a RadomCreateParamType value to double by way of its underlying enum value, so
-        /// that the parameter can be used in floating-point arithmetic.
-        /// </summary>
-        static Func<RadomCreateParamType, double> ct = (x) => (double)x;
     }
 }
