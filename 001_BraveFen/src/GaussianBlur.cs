@@ -31,7 +31,7 @@ namespace BraveFen
 			this.SetBlurEffectParameters (theta, 0.5f / BraveFen.renderTarget1.Width, 0);
 			BraveFen.game.GraphicsDevice.SetRenderTarget (BraveFen.renderTarget1);
 			BraveFen.spriteBatch.Begin (SpriteSortMode.Deferred, BlendState.Opaque, null, DepthStencilState.None, null, this.gaussianBlurEffect);
-			BraveFen.spriteBatch.Draw (srcRenderTarget, new Rectangle(0, 0, (int)BraveFen.renderTarget1.Width, (int)BraveFen.renderTarget1.Height), Color.White);
+			BraveFen.spriteBatch.Draw (srcRenderTarget, new Rectangle(0, 0, BraveFen.renderTarget1.Width, BraveFen.renderTarget1.Height), Color.White);
 			BraveFen.spriteBatch.End ();
 
 			// Second pass blurs vertically. The step is taken from renderTarget2's height, not
@@ -41,7 +41,7 @@ namespace BraveFen
 			BraveFen.spriteBatch.Begin (SpriteSortMode.Deferred, BlendState.Opaque, null, DepthStencilState.None, null, this.gaussianBlurEffect);
 			// Reads the horizontal result back from renderTarget1, so renderTarget1 must not be
 			// the same target as srcRenderTarget or dstRenderTarget.
-			BraveFen.spriteBatch.Draw (BraveFen.renderTarget1, new Rectangle(0, 0, (int)dstRenderTarget.Width, (int)dstRenderTarget.Height), Color.White);
+			BraveFen.spriteBatch.Draw (BraveFen.renderTarget1, new Rectangle(0, 0, dstRenderTarget.Width, dstRenderTarget.Height), Color.White);
 			BraveFen.spriteBatch.End ();
 		}
 

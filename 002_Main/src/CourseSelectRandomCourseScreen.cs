@@ -247,7 +247,7 @@ namespace Main
                     //移動量
                     var addMove = 10.0f * move;
                     //設定
-                    Program.game.systemData.floorCapacityLength = (int)MathHelper.Clamp(((float)Program.game.systemData.floorCapacityLength + (float)addMove), Map.FloorCapacityMin, Map.FloorCapacityMax);
+                    Program.game.systemData.floorCapacityLength = (int)MathHelper.Clamp(((float)Program.game.systemData.floorCapacityLength + addMove), Map.FloorCapacityMin, Map.FloorCapacityMax);
                     // If the clamp leaves the value unchanged, the player has hit a limit, so the
                     // NG sound plays instead of the cursor sound.
                     if (oldBuf != Program.game.systemData.floorCapacityLength)

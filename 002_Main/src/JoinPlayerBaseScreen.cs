@@ -1012,7 +1012,7 @@ namespace Main
                     //コントローラー入力
                     foreach (AsPad pad in input)
                     {
-                        PlayerIndex playerIndex = (PlayerIndex)pad.index;
+                        PlayerIndex playerIndex = pad.index;
 
                         //サインオンまたは準備完了
                         if ((pad.trig & AsPad.key.A) > 0)

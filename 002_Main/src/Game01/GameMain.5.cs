@@ -573,7 +573,7 @@ namespace Main.Game01
                     Program.game.systemData.localRanking = new List<SystemData.RankingList>(Map.FixedCourseList.Length);
                 }
                 // The ranking value is the total game time in ticks.
-                Program.game.AddRanking(Program.game.systemData.localRanking, gameDataList.course.name, Program.game.currentGamer.Gamertag, (long)gameTimeTotal.Ticks, true, SystemData.FixedLocalRankingMax);
+                Program.game.AddRanking(Program.game.systemData.localRanking, gameDataList.course.name, Program.game.currentGamer.Gamertag, gameTimeTotal.Ticks, true, SystemData.FixedLocalRankingMax);
 
                 if (Program.game.systemData.onlineRanking == null)
                 {
@@ -582,7 +582,7 @@ namespace Main.Game01
                 // Trial mode adds no entry to the online ranking.
                 if (!Guide.IsTrialMode)
                 {
-                    Program.game.AddRanking(Program.game.systemData.onlineRanking, gameDataList.course.name, Program.game.currentGamer.Gamertag, (long)gameTimeTotal.Ticks, false, SystemData.FixedOnlineRankingMax);
+                    Program.game.AddRanking(Program.game.systemData.onlineRanking, gameDataList.course.name, Program.game.currentGamer.Gamertag, gameTimeTotal.Ticks, false, SystemData.FixedOnlineRankingMax);
                 }
 
 
@@ -627,10 +627,10 @@ namespace Main.Game01
                     editCourseData.newFlag = false;
                     
                     //ローカルランキングとオンラインランキングの追加
-                    Program.game.AddRanking(editCourseData.localRanking, Program.game.currentGamer.Gamertag, (long)gameTimeTotal.Ticks, true, EditCourseData.EditLocalRankingMax);
+                    Program.game.AddRanking(editCourseData.localRanking, Program.game.currentGamer.Gamertag, gameTimeTotal.Ticks, true, EditCourseData.EditLocalRankingMax);
                     if (!Guide.IsTrialMode)
                     {
-                        Program.game.AddRanking(editCourseData.onlineRanking, Program.game.currentGamer.Gamertag, (long)gameTimeTotal.Ticks, false, EditCourseData.EditOnlineRankingMax);
+                        Program.game.AddRanking(editCourseData.onlineRanking, Program.game.currentGamer.Gamertag, gameTimeTotal.Ticks, false, EditCourseData.EditOnlineRankingMax);
                     }
 
                     Program.game.editCourseDataAll[index] = editCourseData;

@@ -480,7 +480,7 @@ namespace Main.Game01
                         break;
                     }
 
-                    switch ((PacketType)type)
+                    switch (type)
                     {
                         case PacketType.GlobalData:
                             // Gameplay records are ignored once the goal camera starts, so late
@@ -505,47 +505,47 @@ namespace Main.Game01
                         case PacketType.ChangeStateData:
                             if (state < GameMain.STATE.Result)
                             {
-                                characterList[charNo].ReadChangeStatePacket((PacketType)type, packetReader, gameTime, sender);
+                                characterList[charNo].ReadChangeStatePacket(type, packetReader, gameTime, sender);
                             }
                             break;
                         case PacketType.CourseOutData:
                             if (state < GameMain.STATE.Result)
                             {
-                                characterList[charNo].ReadCourseOutPacket((PacketType)type, packetReader, gameTime, sender);
+                                characterList[charNo].ReadCourseOutPacket(type, packetReader, gameTime, sender);
                             }
                             break;
                         case PacketType.PointData:
                             if (state < GameMain.STATE.Result)
                             {
-                                character[charNo].ReadPointPacket((PacketType)type, packetReader, gameTime, sender);
+                                character[charNo].ReadPointPacket(type, packetReader, gameTime, sender);
                             }
                             break;
                         case PacketType.CheckPointData:
                             // Checkpoint records are read even after the goal camera starts.
-                            character[charNo].ReadCheckPointPacket((PacketType)type, packetReader, gameTime, sender);
+                            character[charNo].ReadCheckPointPacket(type, packetReader, gameTime, sender);
                             break;
                         case PacketType.GoalData:
                             if (state < GameMain.STATE.Result)
                             {
-                                character[charNo].ReadGoalPacket((PacketType)type, packetReader, gameTime, sender);
+                                character[charNo].ReadGoalPacket(type, packetReader, gameTime, sender);
                             }
                             break;
                         case PacketType.UpBreakData:
                             if (state < GameMain.STATE.Result)
                             {
-                                characterList[charNo].ReadUpBreakPacket((PacketType)type, packetReader, gameTime, sender);
+                                characterList[charNo].ReadUpBreakPacket(type, packetReader, gameTime, sender);
                             }
                             break;
                         case PacketType.BlockEnableData:
                             if (state < GameMain.STATE.Result)
                             {
-                                characterList[charNo].ReadBlockEnablePacket((PacketType)type, packetReader, gameTime, sender);
+                                characterList[charNo].ReadBlockEnablePacket(type, packetReader, gameTime, sender);
                             }
                             break;
                         case PacketType.EnemyAttackData:
                             if (state < GameMain.STATE.Result)
                             {
-                                characterList[charNo].ReadEnemyAttackPacket((PacketType)type, packetReader, gameTime, sender);
+                                characterList[charNo].ReadEnemyAttackPacket(type, packetReader, gameTime, sender);
                             }
                             break;
                         case PacketType.GameResultData:
@@ -590,10 +590,8 @@ namespace Main.Game01
                 case PacketType.UpBreakData:
                 case PacketType.BlockEnableData:
                 case PacketType.EnemyAttackData:
-                    // Cast to ICollection only to get Count. Indexes below zero cannot occur
-                    // because a nibble is always 0 to 15.
-                    System.Collections.ICollection list = characterList;
-                    return charNo < list.Count;
+                    // Indexes below zero cannot occur because a nibble is always 0 to 15.
+                    return charNo < characterList.Length;
                 case PacketType.PointData:
                 case PacketType.CheckPointData:
                 case PacketType.GoalData:

@@ -31,7 +31,7 @@ namespace Main.Game01
                 if (editEditInfoDisp)
                 {
                     // backgrounds
-                    Rectangle rectangle1 = new Rectangle(0, (int)(Program.game.viewport.Height * 0.1f), (int)(Program.game.viewport.Width), 80);
+                    Rectangle rectangle1 = new Rectangle(0, (int)(Program.game.viewport.Height * 0.1f), Program.game.viewport.Width, 80);
                     Program.game.spriteBatch.Draw(windowTexture, rectangle1, color);
 
                     // key descriptions (top bar)
@@ -271,7 +271,7 @@ namespace Main.Game01
                 if (editEditInfoDisp)
                 {
                     // backgrounds
-                    Rectangle rectangle1 = new Rectangle(0, (int)(Program.game.viewport.Height * 0.1f), (int)(Program.game.viewport.Width), 80);
+                    Rectangle rectangle1 = new Rectangle(0, (int)(Program.game.viewport.Height * 0.1f), Program.game.viewport.Width, 80);
                     Program.game.spriteBatch.Draw(windowTexture, rectangle1, color);
 
                     // key descriptions (top bar)

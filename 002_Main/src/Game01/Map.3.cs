@@ -554,8 +554,7 @@ namespace Main.Game01
                                                         if (networkGamer.IsDisposed)
                                                             continue;
 
-                                                        const byte type = (byte)GameMain.PacketType.BlockEnableData;
-                                                        screen.packetWriter.Write(type);
+                                                        screen.packetWriter.Write((byte)GameMain.PacketType.BlockEnableData);
 
                                                         screen.packetWriter.Write((Int16)floorIndex);
                                                         screen.packetWriter.Write((Int16)block.index);

@@ -65,11 +65,9 @@ namespace Main.Game01
                         {
                             effect.Parameters["View"].SetValue(view);
                             effect.Parameters["Projection"].SetValue(proj);
-                            // The depth-of-field values are read from the bloom component, so
-                            // screen.bloom must be a BloomComponent_DepthOfField or this cast
-                            // throws.
-                            effect.Parameters["FocalPlane"].SetValue(((BloomComponent_DepthOfField)this.screen.bloom).FocalPlane);
-                            effect.Parameters["HyperFocalDistance"].SetValue(((BloomComponent_DepthOfField)this.screen.bloom).HyperFocalDistance);
+                            // The depth-of-field values are read from the bloom component.
+                            effect.Parameters["FocalPlane"].SetValue(this.screen.bloom.FocalPlane);
+                            effect.Parameters["HyperFocalDistance"].SetValue(this.screen.bloom.HyperFocalDistance);
                         }
                     }
                 }
@@ -82,8 +80,8 @@ namespace Main.Game01
                         {
                             effect.Parameters["View"].SetValue(view);
                             effect.Parameters["Projection"].SetValue(proj);
-                            effect.Parameters["FocalPlane"].SetValue(((BloomComponent_DepthOfField)this.screen.bloom).FocalPlane);
-                            effect.Parameters["HyperFocalDistance"].SetValue(((BloomComponent_DepthOfField)this.screen.bloom).HyperFocalDistance);
+                            effect.Parameters["FocalPlane"].SetValue(this.screen.bloom.FocalPlane);
+                            effect.Parameters["HyperFocalDistance"].SetValue(this.screen.bloom.HyperFocalDistance);
                         }
                     }
                 }
@@ -98,8 +96,8 @@ namespace Main.Game01
                         {
                             effect.Parameters["View"].SetValue(view);
                             effect.Parameters["Projection"].SetValue(proj);
-                            effect.Parameters["FocalPlane"].SetValue(((BloomComponent_DepthOfField)this.screen.bloom).FocalPlane);
-                            effect.Parameters["HyperFocalDistance"].SetValue(((BloomComponent_DepthOfField)this.screen.bloom).HyperFocalDistance);
+                            effect.Parameters["FocalPlane"].SetValue(this.screen.bloom.FocalPlane);
+                            effect.Parameters["HyperFocalDistance"].SetValue(this.screen.bloom.HyperFocalDistance);
                         }
                     }
                 }
@@ -112,8 +110,8 @@ namespace Main.Game01
                         {
                             effect.Parameters["View"].SetValue(view);
                             effect.Parameters["Projection"].SetValue(proj);
-                            effect.Parameters["FocalPlane"].SetValue(((BloomComponent_DepthOfField)this.screen.bloom).FocalPlane);
-                            effect.Parameters["HyperFocalDistance"].SetValue(((BloomComponent_DepthOfField)this.screen.bloom).HyperFocalDistance);
+                            effect.Parameters["FocalPlane"].SetValue(this.screen.bloom.FocalPlane);
+                            effect.Parameters["HyperFocalDistance"].SetValue(this.screen.bloom.HyperFocalDistance);
                         }
                     }
                 }
@@ -124,8 +122,8 @@ namespace Main.Game01
                     {
                         effect.Parameters["View"].SetValue(view);
                         effect.Parameters["Projection"].SetValue(proj);
-                        effect.Parameters["FocalPlane"].SetValue(((BloomComponent_DepthOfField)this.screen.bloom).FocalPlane);
-                        effect.Parameters["HyperFocalDistance"].SetValue(((BloomComponent_DepthOfField)this.screen.bloom).HyperFocalDistance);
+                        effect.Parameters["FocalPlane"].SetValue(this.screen.bloom.FocalPlane);
+                        effect.Parameters["HyperFocalDistance"].SetValue(this.screen.bloom.HyperFocalDistance);
                     }
                 }
 
@@ -342,8 +340,8 @@ namespace Main.Game01
                             // PMD無視
                             model.mesh[i].effect[j].View.SetValue(view);
                             model.mesh[i].effect[j].Projection.SetValue(proj);
-                            model.mesh[i].effect[j].FocalPlane.SetValue(((BloomComponent_DepthOfField)this.screen.bloom).FocalPlane);
-                            model.mesh[i].effect[j].HyperFocalDistance.SetValue(((BloomComponent_DepthOfField)this.screen.bloom).HyperFocalDistance);
+                            model.mesh[i].effect[j].FocalPlane.SetValue(this.screen.bloom.FocalPlane);
+                            model.mesh[i].effect[j].HyperFocalDistance.SetValue(this.screen.bloom.HyperFocalDistance);
                         }
                     }
                 }
@@ -359,8 +357,8 @@ namespace Main.Game01
                             // PMD無視
                             model.mesh[i].effect[j].View.SetValue(view);
                             model.mesh[i].effect[j].Projection.SetValue(proj);
-                            model.mesh[i].effect[j].FocalPlane.SetValue(((BloomComponent_DepthOfField)this.screen.bloom).FocalPlane);
-                            model.mesh[i].effect[j].HyperFocalDistance.SetValue(((BloomComponent_DepthOfField)this.screen.bloom).HyperFocalDistance);
+                            model.mesh[i].effect[j].FocalPlane.SetValue(this.screen.bloom.FocalPlane);
+                            model.mesh[i].effect[j].HyperFocalDistance.SetValue(this.screen.bloom.HyperFocalDistance);
                         }
                     }
                 }

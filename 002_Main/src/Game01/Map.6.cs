@@ -294,7 +294,7 @@ namespace Main.Game01
 				normalMappingEffect = Program.game.Content.Load<Effect>("Shader/NormalMapping").Clone();
 
 				camera.Copy(screen.camera);
-                camera.aspectRatio = (float)((Texture2D)courseEditData[i].floorRenderTexture).Width / (float)((Texture2D)courseEditData[i].floorRenderTexture).Height;
+                camera.aspectRatio = (float)courseEditData[i].floorRenderTexture.Width / (float)courseEditData[i].floorRenderTexture.Height;
 
 				Vector3 fwd = camera.target - camera.position;
 				fwd.Normalize();
@@ -307,8 +307,8 @@ namespace Main.Game01
 				// The light points halfway between the view direction and straight down.
 				delta = Vector3.Lerp(delta, Vector3.Down, 0.5f);
 
-				var mapModel = floorTypeList[(int)i];
-				var asModel = floorTypeList[(int)i].model;
+				var mapModel = floorTypeList[i];
+				var asModel = floorTypeList[i].model;
 				var view = camera.ViewMatrix();
 				var proj = camera.ProjectionMatrix();
 				var transform = view * proj;
