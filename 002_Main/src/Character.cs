@@ -154,11 +154,11 @@ namespace Main
                     {
                         // The IsStateDownAll check stops a knocked-down racer from losing 100
                         // points again every frame while it is still below the line.
-                        if (fpos.Y < -85.0f && !IsStateDownAll)
+                        if (fpos.Y < CourseOutLevel1Y && !IsStateDownAll)
                         {
 
                             CourseOutLevel1Action(gameTime);
-                            PointAdd(-100);
+                            PointAdd(PointCourseOut);
                             if (screen.networkSession != null && !screen.networkSession.IsDisposed)
                             {
                                 LocalNetworkGamer lg = gamer as LocalNetworkGamer;
@@ -273,7 +273,7 @@ namespace Main
                         // Checkpoint n starts at floor (n+1)*10. For example, with checkPointIndex
                         // 0 the line is 10 floors times FloorSapalateHeightSize; the top of the whole floor
                         // list ends the range so the goal area gives no checkpoint.
-                        float cpBeginY = (checkPointIndex + 1) * 10.0f * Map.FloorSapalateHeightSize;
+                        float cpBeginY = (checkPointIndex + 1) * Map.FloorCheckPointSepalate * Map.FloorSapalateHeightSize;
                         float cpEndY = screen.map.floorListTotalSize * Map.FloorSapalateHeightSize;
                         if (pos.Y >= cpBeginY && pos.Y < cpEndY)
                         {
@@ -1790,8 +1790,8 @@ namespace Main
                                     // this frame's hand height minus 6 and last frame's plus 6, so
                                     // a fast fall that passes the edge within one frame still
                                     // grabs it.
-                                    mpos.Y += 44.0f;
-                                    mposbef.Y += 44.0f;
+                                    mpos.Y += CaughtHeight;
+                                    mposbef.Y += CaughtHeight;
                                     float mposy = float.MinValue;
                                     Vector3 mposv = Vector3.Zero;
                                     for (int pi = 0; pi < mapCaughtPrimitive.Length; pi++)
@@ -2097,8 +2097,8 @@ namespace Main
                                         cc.vecNext = v2;
                                         cc.HitAction(gameTime);
                                         cc.SetVibration(1.0f, -0.05f, 1.0f, -0.05f);
-                                        PointAdd(100);
-                                        cc.PointAdd(-100);
+                                        PointAdd(PointAttack);
+                                        cc.PointAdd(PointDown);
                                     }
                                 }
                                 else if (cb is Enemy)
@@ -2154,7 +2154,7 @@ namespace Main
                                                 }
                                             }
                                         }
-                                        PointAdd(100);
+                                        PointAdd(PointAttack);
                                     }
                                 }
                             }
@@ -2378,7 +2378,7 @@ namespace Main
                                                         vec = ev * 2.0f;
                                                         HitAction(gameTime);
                                                         SetVibration(1.0f, -0.05f, 1.0f, -0.05f);
-                                                        PointAdd(-100);
+                                                        PointAdd(PointDown);
                                                     }
                                                 }
                                             }
@@ -2497,7 +2497,7 @@ namespace Main
                                                     vec = cvec;
                                                     HitAction(gameTime);
                                                     SetVibration(1.0f, -0.05f, 1.0f, -0.05f);
-                                                    PointAdd(-100);
+                                                    PointAdd(PointDown);
                                                 }
                                                 // 一つ上のフロアの移動する円形フロアにぶつかることがある
                                                 if (algoType == AlgoType.Com)

@@ -165,7 +165,7 @@ namespace Main
                     // Menu entries 4 to 7 line up with randomParam indexes 0 to 3 through the
                     // RandomBeginIndex offset. Reordering the constructor's entry array would
                     // break this mapping.
-                    this.MenuEntries[i + 4].TextSub = Program.game.systemData.randomParam[i] + "%";
+                    this.MenuEntries[i + RandomBeginIndex].TextSub = Program.game.systemData.randomParam[i] + "%";
                 }
             }
             else

@@ -254,7 +254,7 @@ namespace Main
                 menuEntry.Position = position;
 
                 // move down for next entry
-                position.Y += menuEntry.GetHeight(this) + 12;
+                position.Y += menuEntry.GetHeight(this) + MenuSepalateV;
             }
         }
 

@@ -146,7 +146,7 @@ namespace Main.Game01
             else
             {
                 playerNum = 4;
-                enemyMaxMake = 6;
+                enemyMaxMake = ScoreAttackEnemyMax;
             }
             camera = new Camera(this);
 

@@ -386,7 +386,7 @@ namespace Main.Game01
                                 addValue = 0.1f;
                             }
                             map.floorList[editFloorInsertCursor].editBaseSpeed += addValue;
-                            map.floorList[editFloorInsertCursor].editBaseSpeed = MathHelper.Clamp(map.floorList[editFloorInsertCursor].editBaseSpeed, 0.01f, 3);
+                            map.floorList[editFloorInsertCursor].editBaseSpeed = MathHelper.Clamp(map.floorList[editFloorInsertCursor].editBaseSpeed, Map.FloorBaseSpeedMin, Map.FloorBaseSpeedMax);
                             camera.EditCameraScrollUpdate();
                             map.drawFrontArea.Reset();
                             foreach (Enemy e in enemy)
@@ -454,7 +454,7 @@ namespace Main.Game01
                                 // Stick fine-tuning changes the speed by 0.01 per unit of tilt
                                 // each frame and uses the same 0.01 to 3 limits as the D-pad.
                                 map.floorList[editFloorInsertCursor].editBaseSpeed += power * 0.01f;
-                                map.floorList[editFloorInsertCursor].editBaseSpeed = MathHelper.Clamp(map.floorList[editFloorInsertCursor].editBaseSpeed, 0.01f, 3);
+                                map.floorList[editFloorInsertCursor].editBaseSpeed = MathHelper.Clamp(map.floorList[editFloorInsertCursor].editBaseSpeed, Map.FloorBaseSpeedMin, Map.FloorBaseSpeedMax);
                                 camera.EditCameraScrollUpdate();
                                 map.drawFrontArea.Reset();
                                 foreach (Enemy e in enemy)
@@ -638,7 +638,7 @@ namespace Main.Game01
                     }
                 }
                 networkSession.Update();
-                if ((++framesSinceLastSend) >= 3)
+                if ((++framesSinceLastSend) >= FramesBetweenPackets)
                 {
                     framesSinceLastSend = 0;
                 }

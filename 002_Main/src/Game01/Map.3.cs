@@ -245,11 +245,11 @@ namespace Main.Game01
                             block.moveOffsetMatrixPrev = block.moveOffsetMatrix;
                             // Time is normalised to the 0.2 s bounce. At time1 = 0.5 the sine is
                             // 1, giving the 5-unit peak.
-                            float time1 = (float)(time.TotalSeconds / 0.2f);
+                            float time1 = (float)(time.TotalSeconds / BlockBreakMoveTimeSec);
 
-                            block.moveOffsetMatrix = Matrix.CreateTranslation(0f, 5f * (float)Math.Sin(Math.PI * time1), 0f);
+                            block.moveOffsetMatrix = Matrix.CreateTranslation(0f, BlockBreakMoveY * (float)Math.Sin(Math.PI * time1), 0f);
 
-                            if (time.TotalSeconds >= 0.2f)
+                            if (time.TotalSeconds >= BlockBreakMoveTimeSec)
                             {
                                 block.moveEnable = false;
                             }

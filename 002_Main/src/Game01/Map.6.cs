@@ -54,7 +54,7 @@ namespace Main.Game01
         {
             // The limit is checked against the total before this floor is added, so the new total
             // must stay below 300.
-            if (floorListTotalSize + FloorSize[(int)type] >= 300)
+            if (floorListTotalSize + FloorSize[(int)type] >= FloorCapacityMax)
                 return false;
 
             // The index must lie after the start floor and at most at the goal floor, so a floor
@@ -77,7 +77,7 @@ namespace Main.Game01
                 // Each floor is checked against the running total, which grows as floors are
                 // taken, so the batch stops at the first floor that would reach 300. Later floors
                 // are not tried even if they are smaller.
-                if (floorListTotalSize + FloorSize[item.floorType] >= 300 ||
+                if (floorListTotalSize + FloorSize[item.floorType] >= FloorCapacityMax ||
                     index <= floorListBegin || index > floorListEnd)
                     break;
                 flr.Add(new Floor((FloorType)item.floorType, item.editOffsetRotY, item.editBaseSpeed));
