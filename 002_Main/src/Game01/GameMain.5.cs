@@ -21,7 +21,7 @@ namespace Main.Game01
         {
             stateTime += gameTime.ElapsedGameTime;
             // The lowest score (the last entry) is the start of the count and the highest score
-            // (the first entry) is its end. The loop at 34 treats the first entry as the winner,
+            // (the first entry) is its end. The loop below treats the first entry as the winner,
             // so this relies on characterSort being ordered from high to low.
             float point = characterSort[characterSort.Count - 1].point;
             float pointTarget = characterSort[0].point;
@@ -219,7 +219,7 @@ namespace Main.Game01
                 state = STATE.ResultWinner;
                 stateTime = TimeSpan.FromSeconds(0);
             }
-            // This keeps dropped characters sinking during the pause, in the same way as at 152.
+            // This keeps dropped characters sinking during the pause, in the same way as in UpdateResultBoxtusyuto.
             for (int i = 0; i < characterSort.Count; i++)
             {
                 if (characterSort[i].resultBoxtusyuto)
@@ -234,7 +234,7 @@ namespace Main.Game01
         //アップデート(ステート ResultWinner)
         void UpdateResultWinner(GameTime gameTime, bool otherScreenHasFocus, bool coveredByOtherScreen)
         {
-            // The winner walks toward Z = 120. The clamp at 269 makes the position land exactly on
+            // The winner walks toward Z = 120. The clamp below makes the position land exactly on
             // 120, so this test passes on the next frame.
             if (characterSort[0].pos.Z >= 120f)
             {
@@ -248,7 +248,7 @@ namespace Main.Game01
 
                     characterSort[0].model.StartClip(string.Format("ResultWinner{0}", characterSort[0].resultwinner), TimeSpan.FromSeconds(0.2f));
 
-                    // With looping off, the pose ends and EndMotion at 250 can move the state on
+                    // With looping off, the pose ends and EndMotion below can move the state on
                     // to ResultEnd.
                     characterSort[0].model.LoopEnable = false;
 
@@ -330,11 +330,11 @@ namespace Main.Game01
                 Matrix matrix = Matrix.CreateTranslation(0f, -0.1f, 0f);
                 Matrix headMatrix = Matrix.Identity;
                 // headMatrix holds the head bone's world matrix, which is combined with the offset
-                // at 286.
+                // in the camera target below.
                 characterSort[0].model.BoneWorldMatrix(AvatarBone.Head, ref headMatrix);
                 if (character.Length > 1)
                 {
-                    // The camera's X follows the same centring as the winner's X at 262, so the
+                    // The camera's X follows the same centring as the winner's X above, so the
                     // winner stays in the middle of the shot.
                     camera.position = Vector3.Lerp(camera.position, new Vector3(20f * character.Length / 2f, 30f, 200f), 0.1f);
                 }
@@ -346,7 +346,7 @@ namespace Main.Game01
 
                 #endregion
             }
-            // This is the same sinking step as at 152.
+            // This is the same sinking step as in UpdateResultBoxtusyuto.
             for (int i = 0; i < characterSort.Count; i++)
             {
                 if (characterSort[i].resultBoxtusyuto)
@@ -399,7 +399,7 @@ namespace Main.Game01
                 {
                     case RunData.GameMode.ScoreAttack:
                         ExitScoreAttackGame();
-                        // Each offline path returns here, so IsExiting at 389 is set only for
+                        // Each offline path returns here, so IsExiting at the end of ExitGame is set only for
                         // network sessions.
                         return;
                     case RunData.GameMode.TimeAttack:
@@ -524,7 +524,7 @@ namespace Main.Game01
         //ゲームを終了する (スコアアタック ExitScreen)
         void ExitScoreAttackGameExitScreen()
         {
-            // This is the same branch on save and online state as at 352–383.
+            // This is the same branch on save and online state as in ExitGame's network score attack case.
             if (Program.game.storageDevice != null && Program.game.storageDevice.IsConnected)
             {
                 LoadingScreen.Load(ScreenManager, true, Strings.Common_Saving, null,
@@ -563,7 +563,7 @@ namespace Main.Game01
         void ExitTimeAttackGame()
         {
             // Fixed courses keep their rankings in system data. Created courses keep their
-            // rankings in their own course data at 538.
+            // rankings in their own course data.
             if (gameDataList.course.type == Map.CourseType.FixedListCreate)
             {
                 //ローカルランキングとオンラインランキングの追加
@@ -622,7 +622,7 @@ namespace Main.Game01
 
                 if (index >= 0)
                 {
-                    // The entry is read, changed and then stored back at 544.
+                    // The entry is read, changed and then stored back below.
                     EditCourseData editCourseData = Program.game.editCourseDataAll[index];
                     editCourseData.newFlag = false;
                     
