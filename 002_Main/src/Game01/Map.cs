@@ -84,7 +84,7 @@ namespace Main.Game01
 
         Effect normalMappingEffect;
          
-#if false // repeated in full in Map.7.cs
+#if false // repeated in full in Map.FixedCourses.cs
         /// <summary>
         /// Floor type pools grouped by category. They are static and shared by every Map instance.
         /// </summary>
@@ -164,7 +164,7 @@ namespace Main.Game01
         Texture2D remainingSepalateNormTexture;
 
         #region 固定マップ
-#if false // repeated in full in Map.7.cs
+#if false // repeated in full in Map.FixedCourses.cs
         /// <summary>
         /// Each fixed course is a separate array instance. Courses whose contents match (for
         /// example 11 to 24) can still be edited one at a time without changing the others.
