@@ -97,7 +97,7 @@ namespace Main.Game01
                             break;
                         }
 
-                        drawOffset.Y += 58f * Map.FloorSize[type];
+                        drawOffset.Y += Map.FloorSapalateHeightSize * Map.FloorSize[type];
                         drawSize += Map.FloorSize[type];
                     }
                 }
@@ -186,12 +186,12 @@ namespace Main.Game01
                             // goalFloorOffset ends as the height of the goal floor's base, 58
                             // units per floor size; if no goal floor is in the drawn range it
                             // holds the last floor's base.
-                            goalFloorOffset.Y = drawSize * 58f;
+                            goalFloorOffset.Y = drawSize * Map.FloorSapalateHeightSize;
                             if (screen.map.floorList[floor].type == Map.FloorType.FloorGoal)
                             {
                                 break;
                             }
-                            drawOffset.Y += 58f * Map.FloorSize[type];
+                            drawOffset.Y += Map.FloorSapalateHeightSize * Map.FloorSize[type];
                             drawSize += Map.FloorSize[type];
                         }
 
@@ -351,7 +351,7 @@ namespace Main.Game01
                 // Edit scrolling stays between the bottom and one floor unit above the whole tower
                 // (58 units per size unit).
                 if (scrollPos.Y < 0) scrollPos.Y = 0;
-                if (scrollPos.Y > (screen.map.floorListTotalSize + 1) * 58f) scrollPos.Y = (screen.map.floorListTotalSize + 1) * 58f;
+                if (scrollPos.Y > (screen.map.floorListTotalSize + 1) * Map.FloorSapalateHeightSize) scrollPos.Y = (screen.map.floorListTotalSize + 1) * Map.FloorSapalateHeightSize;
             }
         }
 

@@ -224,7 +224,7 @@ namespace Main.Game01
                 length = float.MaxValue;
             }
             /// <summary>リングが有効かチェックします</summary>
-            public bool IsEnable() { return ((floorIndex >= 0) && (blockIndex >= 0) && (length < 69.600006f)); }
+            public bool IsEnable() { return ((floorIndex >= 0) && (blockIndex >= 0) && (length < Map.FloorSapalateHeightSize * 1.2f)); }
         }
         /// <summary>地形の当たり判定の計算予約情報のクラスです</summary>
         public class MapCollisionCalcData
@@ -1173,7 +1173,7 @@ namespace Main.Game01
         /// <param name="pass">パス番号</param>
         public virtual void DrawSprite(GameTime gameTime, int pass)
         {
-            if (pass == 0)
+            if (pass == DrawType.OpaqueEffect)
             {
                 Matrix world = model.WorldMatrix();
                 world.Translation =
@@ -1301,7 +1301,7 @@ namespace Main.Game01
                         case STATE.DownLoopBack:
                             screen.landingParticle.AddParticle(
                                 new Vector3(Pos().X, Pos().Y + 4.0f, Pos().Z),
-                                Vector3.Up, PointBlockBreak);
+                                Vector3.Up, 10);
                             Program.game.SE_Play("se_down");
                             ChangeState(STATE.DownNowBack);
                             break;
@@ -1309,7 +1309,7 @@ namespace Main.Game01
                         case STATE.DownLoopFront:
                             screen.landingParticle.AddParticle(
                                 new Vector3(Pos().X, Pos().Y + 4.0f, Pos().Z),
-                                Vector3.Up, PointBlockBreak);
+                                Vector3.Up, 10);
                             Program.game.SE_Play("se_down");
                             ChangeState(STATE.DownNowFront);
                             break;
@@ -1346,7 +1346,7 @@ namespace Main.Game01
                     //埃を表示
                     screen.landingParticle.AddParticle(
                         new Vector3(model.pos.X, model.pos.Y + 4.0f, model.pos.Z),
-                        Vector3.Up, PointBlockBreak);
+                        Vector3.Up, 10);
                     Program.game.SE_Play("se_landing");
                     //接地モードに変更
                     ChangeState(STATE.Landing);
@@ -1401,7 +1401,7 @@ namespace Main.Game01
                                                     //復帰
                                                     byte type = (byte)GameMain.PacketType.BlockEnableData;
                                                     type |= (byte)(index << 4);
-                                                    screen.packetWriter.Write((byte)type);
+                                                    screen.packetWriter.Write(type);
                                                     screen.packetWriter.Write((short)repairFloorIndex);
                                                     screen.packetWriter.Write((short)repairBlockIndex);
                                                     screen.packetWriter.Write((byte)1);
@@ -1503,7 +1503,7 @@ namespace Main.Game01
                                                     //アッパー攻撃用消滅情報送信
                                                     byte type = (byte)GameMain.PacketType.UpBreakData;
                                                     type |= (byte)(index << 4);
-                                                    screen.packetWriter.Write((byte)type);
+                                                    screen.packetWriter.Write(type);
                                                     screen.packetWriter.Write((short)mapCollsionFloorIndex);
                                                     screen.packetWriter.Write((short)mapCollsionPlane.block.index);
                                                     item.SendData(screen.packetWriter, SendDataOptions.ReliableInOrder, remoteGamer);
@@ -1530,7 +1530,7 @@ namespace Main.Game01
                                                     //アッパー攻撃用消滅情報送信
                                                     byte type = (byte)GameMain.PacketType.UpBreakData;
                                                     type |= (byte)(index << 4);
-                                                    screen.packetWriter.Write((byte)type);
+                                                    screen.packetWriter.Write(type);
                                                     screen.packetWriter.Write((short)-1);
                                                     screen.packetWriter.Write((short)-1);
                                                     item.SendData(screen.packetWriter, SendDataOptions.ReliableInOrder, remoteGamer);
@@ -1815,7 +1815,7 @@ namespace Main.Game01
 
                 if (pos.Y >= posFloorBegin.Y) mapCharAreaFloorIndex = i;
 
-                posFloorBegin.Y += 58.0f * Map.FloorSize[floorIndex];
+                posFloorBegin.Y += Map.FloorSapalateHeightSize * Map.FloorSize[floorIndex];
                 sizeFloorBegin += Map.FloorSize[floorIndex];
             }
         }
@@ -1868,7 +1868,7 @@ namespace Main.Game01
                                                 //衝突情報を送信
                                                 byte type = (byte)GameMain.PacketType.EnemyAttackData;
                                                 type |= (byte)(block.moveChara.index << 4);
-                                                screen.packetWriter.Write((byte)type);
+                                                screen.packetWriter.Write(type);
                                                 screen.packetWriter.Write((byte)index);
                                                 screen.packetWriter.Write((short)stateNext);
                                                 screen.packetWriter.Write(vec);
@@ -2167,7 +2167,7 @@ namespace Main.Game01
                 {
                     int floorBlock = (int)screen.map.floorList[floorIndex].type;
                     Map.FloorCollisionList floortemp = Map.floorCollision[floorBlock];
-                    temp.Y = floorIndexSize * 58.0f;
+                    temp.Y = floorIndexSize * Map.FloorSapalateHeightSize;
 
                     Ray shadowRayFloorLocal = new Ray();
                     Ray algoCollsionFootRayFloorLocal = new Ray();
@@ -2775,7 +2775,7 @@ namespace Main.Game01
                         }
                         #endregion
                     }
-                    floorIndexDeltaPosition.Y += 58.0f * Map.FloorSize[floorBlock];
+                    floorIndexDeltaPosition.Y += Map.FloorSapalateHeightSize * Map.FloorSize[floorBlock];
                     floorIndexSize += Map.FloorSize[floorBlock];
                 }
                 #endregion
@@ -2902,7 +2902,7 @@ namespace Main.Game01
                 Vector3 floorIndexDeltaPosition = screen.map.drawFrontArea.offsetBegin;
                 for (int floorIndex = screen.map.drawFrontArea.floorBegin; floorIndex < mapCollsionFloorIndex; floorIndex++)
                 {
-                    floorIndexDeltaPosition.Y += 58.0f * Map.FloorSize[(int)screen.map.floorList[floorIndex].type];
+                    floorIndexDeltaPosition.Y += Map.FloorSapalateHeightSize * Map.FloorSize[(int)screen.map.floorList[floorIndex].type];
                 }
                 Vector3 temp = floorIndexDeltaPosition;
                 int floorBlock = (int)screen.map.floorList[mapCollsionFloorIndex].type;
@@ -2930,7 +2930,7 @@ namespace Main.Game01
                 Vector3 floorIndexDeltaPosition = screen.map.drawFrontArea.offsetBegin;
                 for (int floorIndex = screen.map.drawFrontArea.floorBegin; floorIndex < mapCaughtFloorIndex; floorIndex++)
                 {
-                    floorIndexDeltaPosition.Y += 58.0f * Map.FloorSize[(int)screen.map.floorList[floorIndex].type];
+                    floorIndexDeltaPosition.Y += Map.FloorSapalateHeightSize * Map.FloorSize[(int)screen.map.floorList[floorIndex].type];
                 }
                 Vector3 temp = floorIndexDeltaPosition;
                 int floorBlock = (int)screen.map.floorList[mapCaughtFloorIndex].type;
@@ -3182,7 +3182,7 @@ namespace Main.Game01
             }
         }
         /// <summary>地上状態の場合はtrue</summary>
-        public bool IsStateGround { get { return (0 <= (int)state) && ((int)state < (int)STATE_SEPALETE.GroundEnd); } }
+        public bool IsStateGround { get { return ((int)STATE_SEPALETE.GroundBegin <= (int)state) && ((int)state < (int)STATE_SEPALETE.GroundEnd); } }
         /// <summary>空中状態の場合はtrue</summary>
         public bool IsStateJump { get { return ((int)STATE_SEPALETE.JumpBegin <= (int)state) && ((int)state < (int)STATE_SEPALETE.JumpEnd); } }
         /// <summary>掴まっている状態の場合はtrue</summary>
@@ -3454,7 +3454,7 @@ namespace Main.Game01
         {
             byte type = (byte)GameMain.PacketType.CharacterData;
             type |= (byte)(index << 4);
-            packetWriter.Write((byte)type);
+            packetWriter.Write(type);
 
             packetWriter.Write((float)gameTime.TotalGameTime.TotalSeconds);
 
@@ -3493,10 +3493,10 @@ namespace Main.Game01
                 latency += TimeSpan.FromSeconds(deltaClockSecond);
 
                 float deltaNow = (float)(latency.TotalMilliseconds / Program.game.TargetElapsedTime.TotalMilliseconds);
-                float appendSpeed = JumpAddRunSpeed + SlipSeparateSpeed * (deltaNow / 8.0f);
-                appendSpeed = MathHelper.Clamp(appendSpeed, JumpAddRunSpeed, 0.9f);
+                float appendSpeed = 0.2f + 0.7f * (deltaNow / 8.0f);
+                appendSpeed = MathHelper.Clamp(appendSpeed, 0.2f, 0.9f);
                 //速度を加速させて遅延負荷を下げる
-                currentSmoothing = MathHelper.Lerp(currentSmoothing, appendSpeed, JumpAddRunSpeed);
+                currentSmoothing = MathHelper.Lerp(currentSmoothing, appendSpeed, 0.2f);
 
                 //大きく離れている場合は瞬間移動させる
                 if ((Pos() - sendState.pos).Length() > 500.0f)
@@ -3552,7 +3552,7 @@ namespace Main.Game01
                 case STATE.DownNowBack:
                     screen.landingParticle.AddParticle(
                                 new Vector3(Pos().X, Pos().Y + 4.0f, Pos().Z),
-                                Vector3.Up, PointBlockBreak);
+                                Vector3.Up, 10);
                     Program.game.SE_Play("se_down");
                     break;
                 case STATE.DownUpFront:
@@ -3570,11 +3570,11 @@ namespace Main.Game01
                 case STATE.Landing:
                     screen.landingParticle.AddParticle(
                                 new Vector3(Pos().X, Pos().Y + 4.0f, Pos().Z),
-                                Vector3.Up, PointBlockBreak);
+                                Vector3.Up, 10);
                     Program.game.SE_Play("se_landing");
                     break;
             }
-            ChangeState((STATE)updateState);
+            ChangeState(updateState);
 
         }
         /// <summary>アッパー攻撃で上位ブロックを崩壊させた場合に実行されます</summary>
@@ -3652,12 +3652,12 @@ namespace Main.Game01
         {
             int index = packetReader.ReadByte();
             STATE s = (STATE)packetReader.ReadInt16();
-            Vector3 pos = packetReader.ReadVector3();
+            Vector3 receivedVec = packetReader.ReadVector3();
             Enemy enemy = screen.characterList[index] as Enemy;
             #region CSアタック
             if (enemy != null)
             {
-                enemy.vec = pos;
+                enemy.vec = receivedVec;
                 enemy.ChangeState(s);
                 enemy.HitAction(gameTime);
             }
@@ -3700,7 +3700,7 @@ namespace Main.Game01
                             {
                                 byte type = (byte)GameMain.PacketType.ChangeStateData;
                                 type |= (byte)(index << 4);
-                                screen.packetWriter.Write((byte)type);
+                                screen.packetWriter.Write(type);
                                 screen.packetWriter.Write((byte)updateState);
                                 switch (updateState)
                                 {

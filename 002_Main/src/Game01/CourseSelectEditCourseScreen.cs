@@ -319,7 +319,7 @@ namespace Main.Game01
             Program.game.SE_PlayOK();
             // Records this gamer's rating on the course. The course index is then queued so the
             // changed data is included when sharing resumes.
-            Program.game.AddEvaluation(Program.game.editCourseDataAll[courseIndex].evaluation, Program.game.currentGamer.Gamertag, evaluationList[select], 100);
+            Program.game.AddEvaluation(Program.game.editCourseDataAll[courseIndex].evaluation, Program.game.currentGamer.Gamertag, evaluationList[select], EditCourseData.EditEvaluationMax);
             Program.game.editCourseDataAllUpdateIndex.Add(courseIndex);
             Program.game.StartP2PSharingUpdate();
         }

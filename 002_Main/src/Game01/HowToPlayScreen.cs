@@ -183,9 +183,9 @@ namespace Main.Game01 {
 		/// <summary>
 		/// Counters start at DISP_FRAME so no highlight shows before the first press.
 		/// </summary>
-		int countY = 8;
-		int countB = 8;
-		int countRT = 8;
+		int countY = DISP_FRAME;
+		int countB = DISP_FRAME;
+		int countRT = DISP_FRAME;
 
 		public HowToPlayDefault(string m, EventHandler<PlayerIndexEventArgs> okEvent = null) : base(m, okEvent) {
 		}

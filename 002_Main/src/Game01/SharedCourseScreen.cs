@@ -216,7 +216,7 @@ namespace Main.Game01
 
 			// The chosen score from evaluationList, +3 down to -3, is stored under the current
 			// gamertag.
-			Program.game.AddEvaluation(Program.game.editCourseDataAll[editCourseDataAllIndex[this.selectedEntry]].evaluation, Program.game.currentGamer.Gamertag, evaluationList[select], 100);
+			Program.game.AddEvaluation(Program.game.editCourseDataAll[editCourseDataAllIndex[this.selectedEntry]].evaluation, Program.game.currentGamer.Gamertag, evaluationList[select], EditCourseData.EditEvaluationMax);
 			
 			this.savedataUpdateIndex.Add(editCourseDataAllIndex[this.selectedEntry]);
 
