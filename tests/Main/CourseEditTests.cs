@@ -1,4 +1,4 @@
-// Jobs 8, 9 and 10 through the real game (GameRun): the course editor, racing and rating an edit
+// Through the real game (GameRun): the course editor, racing and rating an edit
 // course, the shared courses; and the rules they rest on (Map's floor-list edits, the file number
 // of a new course, the evaluation total).
 using System;

@@ -1,4 +1,4 @@
-// Jobs 12, 13, 15, 16 and 17 through the real game (GameRun): How To Play, Options, Credits,
+// Through the real game (GameRun): How To Play, Options, Credits,
 // More Games and Unlock Full Game from the main menu; and the rules the options rest on.
 using System;
 using System.Collections;

@@ -1,7 +1,7 @@
-// Jobs 6 and 11 through the real game and the Net stand-in: score attack over Xbox LIVE (find,
+// Through the real game and the Net stand-in: score attack over Xbox LIVE (find,
 // join, host, lobby, race, results, leave) and the background course and ranking sharing. The
 // test plays the other machine with a second session of its own, signed in on pad Two.
-// (Job 19, the accepted invite, is in StartTests.)
+// (The accepted invite is in StartTests.)
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -1,4 +1,4 @@
-// Job 5 through the real game (GameRun): score attack with local players, from the main menu
+// Through the real game (GameRun): score attack with local players, from the main menu
 // through the lobby, the race and the result ceremony; plus the rules it rests on: checkpoint and
 // goal points by place (Character.cs) and the results order (GameMain.CompareCharacterPoint).
 using System;

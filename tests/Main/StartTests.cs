@@ -1,4 +1,4 @@
-// Jobs 1, 2, 18 and 19 through the real game (GameRun): start, title to main menu with the save
+// Through the real game (GameRun): start, title to main menu with the save
 // data, Exit, a profile signing out and an accepted invite.
 using System.IO;
 using System.Linq;

@@ -1,4 +1,4 @@
-// Jobs 3, 4, 7 and 14 through the real game (GameRun): time attack on a fixed and on a random
+// Through the real game (GameRun): time attack on a fixed and on a random
 // course, the rankings from course select and the pause menu in a race; plus the ranking insert.
 using System;
 using System.Collections;
