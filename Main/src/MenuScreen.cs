@@ -894,9 +894,9 @@ namespace Main {
 			// The shadow is the title in black at 70% of its alpha, offset by 2 pixels. It is
 			// drawn first so the title covers it.
 			Color shadowColor = color;
-			shadowColor.R = (byte)0;
-			shadowColor.G = (byte)0;
-			shadowColor.B = (byte)0;
+			shadowColor.R = 0;
+			shadowColor.G = 0;
+			shadowColor.B = 0;
 			shadowColor.A = (byte)(shadowColor.A * 0.7f);
 			Program.game.spriteBatch.DrawString( font, menuTitle, new Vector2( position.X + 2, position.Y + 2), shadowColor, 0,
 												origin, titleScale, SpriteEffects.None, 0);
