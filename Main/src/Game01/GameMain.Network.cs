@@ -364,9 +364,9 @@ namespace Main.Game01
                 // nibble and the packet type in the low nibble, which limits indexes to 0 to 15.
                 if (networkSession.IsHost)
                 {
-                    byte tmp = (byte)PacketType.GlobalData;
-                    tmp |= (byte)(charactorIndex << 4);
-                    packetWriter.Write(tmp);
+                    byte header = (byte)PacketType.GlobalData;
+                    header |= (byte)(charactorIndex << 4);
+                    packetWriter.Write(header);
                     // Sends screen time, game time and charMaxY, the order ReadGlobalPacket
                     // expects.
                     packetWriter.Write(screenTimeTotal.Ticks);
@@ -458,12 +458,12 @@ namespace Main.Game01
 
                 while (packetReader.Position < packetReader.Length)
                 {
-                    byte tmp = packetReader.ReadByte();
+                    byte header = packetReader.ReadByte();
 
                     // Low nibble is the packet type and high nibble the character number. Example:
                     // 0x32 gives type 2 and character 3.
-                    PacketType type = (PacketType)(tmp & 0xf);
-                    int charNo = (tmp & 0xf0) >> 4;
+                    PacketType type = (PacketType)(header & 0xf);
+                    int charNo = (header & 0xf0) >> 4;
 
                     // Record lengths are implicit, so a rejected record leaves the reader
                     // misaligned and the rest of the packet is dropped.

@@ -340,16 +340,16 @@ namespace Main.Game01
 
             ButtonIndex buttonIndex = ButtonIndex.A;
 
-            uint dummy = 0;
+            uint buttonCode = 0;
             switch (selectedEntry)
             {
-                case 0: dummy = Program.game.systemData.keyConfig[(int)ControllingPlayer.Value].buttomDash; break;   //走る
-                case 1: dummy = Program.game.systemData.keyConfig[(int)ControllingPlayer.Value].buttomJump; break;   //ジャンプ
-                case 2: dummy = Program.game.systemData.keyConfig[(int)ControllingPlayer.Value].buttomAttack; break;  //攻撃
+                case 0: buttonCode = Program.game.systemData.keyConfig[(int)ControllingPlayer.Value].buttomDash; break;   //走る
+                case 1: buttonCode = Program.game.systemData.keyConfig[(int)ControllingPlayer.Value].buttomJump; break;   //ジャンプ
+                case 2: buttonCode = Program.game.systemData.keyConfig[(int)ControllingPlayer.Value].buttomAttack; break;  //攻撃
             }
             // Maps a stored button code to its position in the cycle. An unknown code falls back
             // to A.
-            switch (dummy)
+            switch (buttonCode)
             {
                 case 16: buttonIndex = ButtonIndex.Y; break;
                 case 32: buttonIndex = ButtonIndex.A; break; 
@@ -371,27 +371,27 @@ namespace Main.Game01
             if (buttonIndex >= ButtonIndex.Max) buttonIndex = ButtonIndex.A;
 
             // 移動先ボタンIDへ変換する
-            dummy = 0;
+            buttonCode = 0;
             // Reverse of the mapping above. Both tables must stay in sync, and Draw holds a third
             // copy.
             switch (buttonIndex)
             {
-                case ButtonIndex.Y: dummy = 16; break;
-                case ButtonIndex.A: dummy = 32; break;
-                case ButtonIndex.X: dummy = 64; break;
-                case ButtonIndex.B: dummy = 128; break;
-                case ButtonIndex.LB: dummy = 256; break;
-                case ButtonIndex.RB: dummy = 1024; break;
-                case ButtonIndex.LT: dummy = 512; break;
-                case ButtonIndex.RT: dummy = 2048; break;
+                case ButtonIndex.Y: buttonCode = 16; break;
+                case ButtonIndex.A: buttonCode = 32; break;
+                case ButtonIndex.X: buttonCode = 64; break;
+                case ButtonIndex.B: buttonCode = 128; break;
+                case ButtonIndex.LB: buttonCode = 256; break;
+                case ButtonIndex.RB: buttonCode = 1024; break;
+                case ButtonIndex.LT: buttonCode = 512; break;
+                case ButtonIndex.RT: buttonCode = 2048; break;
             }
 
             // 反映
             switch (selectedEntry)
             {
-                case 0: Program.game.systemData.keyConfig[(int)ControllingPlayer.Value].buttomDash = dummy; break;  //走る
-                case 1: Program.game.systemData.keyConfig[(int)ControllingPlayer.Value].buttomJump = dummy; break;  //ジャンプ
-                case 2: Program.game.systemData.keyConfig[(int)ControllingPlayer.Value].buttomAttack = dummy; break; //攻撃
+                case 0: Program.game.systemData.keyConfig[(int)ControllingPlayer.Value].buttomDash = buttonCode; break;  //走る
+                case 1: Program.game.systemData.keyConfig[(int)ControllingPlayer.Value].buttomJump = buttonCode; break;  //ジャンプ
+                case 2: Program.game.systemData.keyConfig[(int)ControllingPlayer.Value].buttomAttack = buttonCode; break; //攻撃
             }
         }
         void ChangeVibration()
@@ -443,14 +443,14 @@ namespace Main.Game01
                 ButtonIndex buttonIndex = ButtonIndex.A;
 
                 //ボタンの表示を取得
-                uint dummy = 0;
+                uint buttonCode = 0;
                 switch (i)
                 {
-                    case 0: dummy = Program.game.systemData.keyConfig[(int)ControllingPlayer.Value].buttomDash; break;   //走る
-                    case 1: dummy = Program.game.systemData.keyConfig[(int)ControllingPlayer.Value].buttomJump; break;   //ジャンプ
-                    case 2: dummy = Program.game.systemData.keyConfig[(int)ControllingPlayer.Value].buttomAttack; break;  //攻撃
+                    case 0: buttonCode = Program.game.systemData.keyConfig[(int)ControllingPlayer.Value].buttomDash; break;   //走る
+                    case 1: buttonCode = Program.game.systemData.keyConfig[(int)ControllingPlayer.Value].buttomJump; break;   //ジャンプ
+                    case 2: buttonCode = Program.game.systemData.keyConfig[(int)ControllingPlayer.Value].buttomAttack; break;  //攻撃
                 }
-                switch (dummy)
+                switch (buttonCode)
                 {
                     case 16: buttonIndex = ButtonIndex.Y; break;
                     case 32: buttonIndex = ButtonIndex.A; break;
