@@ -2826,9 +2826,9 @@ namespace Main
                 {
                     return;
                 }
-                // The sender's full score replaces the local one before GoalAction adds the goal
-                // points, so the totals match the host.
-                point = pt;
+                // The host sends its full score with the goal points already in, so the local score
+                // takes it less those points and GoalAction adds them back, and the totals match.
+                point = pt - PointGoalRank[rank];
                 GoalAction(gameTime, rank);
             }
 

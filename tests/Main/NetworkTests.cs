@@ -240,11 +240,21 @@ namespace Tests.Main
 					// Again, to the goal: the results end in the same session's lobby.
 					PickCourse(run);
 					GameMain main = StartRace(run, peer);
+					// A goal record carries the sender's total with the goal points in, and the total stays as sent.
+					Send(peer, w =>
+					{
+						w.Write((byte)((1 << 4) | (int)GameMain.PacketType.GoalData));
+						w.Write((byte)1);
+						w.Write(1200);
+					});
+					run.StepUntil(() => main.character[1].goalDone, what: "the goal record is not read");
+					Assert.Equal(1200, main.character[1].point);
 					MethodInfo goal = typeof(Character).GetMethod("GoalAction", BindingFlags.Instance | BindingFlags.NonPublic);
 					run.OnGameThread(() =>
 					{
 						for (int i = 0; i < main.character.Length; i++)
-							goal.Invoke(main.character[i], new object[] { new GameTime(), i });
+							if (i != 1)
+								goal.Invoke(main.character[i], new object[] { new GameTime(), i });
 					});
 					// Once the results start, a global record is skipped whole, so the record after
 					// it in the same packet is still read.
