@@ -153,9 +153,9 @@ namespace Main
                 // FloorBaseSpeedMin..FloorBaseSpeedMax.
                 Program.game.systemData.floorEditBaseSpeedMin = (Map.FloorBaseSpeedMin + (Map.FloorBaseSpeedMax - Map.FloorBaseSpeedMin) * (buf));
                 buf2 = (float)(1 - Math.Cos(MathHelper.PiOver2 * buf2));
-                // The maximum is a plain fraction of FloorBaseSpeedMax with no offset from
-                // FloorBaseSpeedMin, so its mapping differs from the minimum's.
-                Program.game.systemData.floorEditBaseSpeedMax = (Map.FloorBaseSpeedMax * (buf2));
+                // The maximum takes the minimum's mapping, so the larger draw never gives the
+                // smaller speed.
+                Program.game.systemData.floorEditBaseSpeedMax = (Map.FloorBaseSpeedMin + (Map.FloorBaseSpeedMax - Map.FloorBaseSpeedMin) * (buf2));
 
                 this.MenuEntries[1].TextSub = Program.game.systemData.floorCapacityLength.ToString();
                 this.MenuEntries[2].TextSub = Program.game.systemData.floorEditBaseSpeedMin.ToString("F2");

@@ -147,7 +147,13 @@ namespace Tests.Main
 					// Randomize, then one step on the last share, the speeds inward and the length down.
 					for (int i = 0; i < 8; i++)
 						run.Press(Buttons.DPadDown);
-					run.Press(Buttons.A);
+					// Every randomize gives a speed range within the page's bounds, the minimum not above the maximum.
+					for (int i = 0; i < 500; i++)
+					{
+						run.Press(Buttons.A);
+						SystemData randomized = run.Game.systemData;
+						Assert.InRange(randomized.floorEditBaseSpeedMax, Math.Max(Map.FloorBaseSpeedMin, randomized.floorEditBaseSpeedMin), Map.FloorBaseSpeedMax);
+					}
 					run.Press(Buttons.DPadUp);
 					run.Press(Buttons.DPadRight);
 					for (int i = 0; i < 4; i++)
